@@ -1,0 +1,79 @@
+using UnityEngine;
+using System.Collections;
+
+public class StarsTest : MonoBehaviour
+{
+	[SerializeField]
+	private TweenController [] stars;
+
+	[SerializeField]
+	private GameObject [] effects;
+
+	[SerializeField]
+	private float initialDelay = 0.25f;
+
+	[SerializeField]
+	private float starDelay = 0.25f;
+
+	[SerializeField]
+	private float effectDelay = 0.5f;
+
+	// Use this for initialization
+	void Start () 
+	{		
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{
+		if (Input.GetKeyDown("1"))
+		{
+			StartCoroutine(StarStart(1));
+		}
+		else if (Input.GetKeyDown("2"))
+		{
+			StartCoroutine(StarStart(2));
+		}
+		else if (Input.GetKeyDown("3"))
+		{
+			StartCoroutine(StarStart(3));
+		}
+	}
+
+	IEnumerator StarStart(int num)
+	{
+		// Resets every star so a new key press restarts the sequence.
+		for (int i = 0; i < stars.Length; i++)
+		{
+			stars[i].ResetAll();
+		}
+
+		yield return new WaitForSeconds(initialDelay);		
+
+		// num must not exceed the length of stars or effects.
+		for (int i = 0; i < num; i++)
+		{
+			if (stars[i] != null)
+			{
+				stars[i].ResetAndPlayAll(true, null);
+			}
+
+			// Star i starts after initialDelay + i*starDelay; star 1's effect fires at
+			// 0.25+0.25+0.5 = 1.0s.
+			StartCoroutine(StartEffect(i));
+
+			yield return new WaitForSeconds(starDelay);
+		}
+	}
+
+	IEnumerator StartEffect(int num)
+	{
+		yield return new WaitForSeconds(effectDelay);
+
+		if (effects[num] != null)
+		{
+			effects[num].SetActive(true);
+			effects[num].GetComponent<ParticleSystem>().Play();			
+		}
+	}
+}
