@@ -1,0 +1,52 @@
+// Stand-in for the second store's billing plugin: item data from store.json in the data folder; every purchase
+// answers failed (cancelled) unless a test sets TestPaid. Answers come on a later frame.
+using System;
+using System.Collections.Generic;
+using LitJson;
+using UnityEngine;
+
+public class AmazonItem { public string sku, title, description, price; }
+
+public class AmazonReceipt { public string sku, token; }
+
+public class AmazonIAPManager : MonoBehaviour
+{
+	public static event Action itemDataRequestFailedEvent, purchaseUpdatesRequestFailedEvent;
+	public static event Action<List<string>, List<AmazonItem>> itemDataRequestFinishedEvent;
+	public static event Action<string> onGetUserIdResponseEvent, purchaseFailedEvent;
+	public static event Action<bool> onSdkAvailableEvent;
+	public static event Action<AmazonReceipt> purchaseSuccessfulEvent;
+	public static event Action<List<string>, List<AmazonReceipt>> purchaseUpdatesRequestSuccessfulEvent;
+
+	internal static void ItemData(List<string> unavailable, List<AmazonItem> items) { StandIns.Later(() => itemDataRequestFinishedEvent?.Invoke(unavailable, items)); }
+	internal static void Purchased(AmazonReceipt r, string reason) { StandIns.Later(() => { if (r != null) purchaseSuccessfulEvent?.Invoke(r); else purchaseFailedEvent?.Invoke(reason); }); }
+}
+
+public static class AmazonIAP
+{
+	/// <summary>Test-only: while true, purchases are paid. Nothing in the game or its data sets it.</summary>
+	public static bool TestPaid;
+	static int receipts;
+
+	static AmazonIAP() { Host.Resetting += () => TestPaid = false; }
+
+	public static void initiateItemDataRequest(string[] items)
+	{
+		List<string> unavailable = new List<string>();
+		List<AmazonItem> found = new List<AmazonItem>();
+		foreach (string sku in items)
+		{
+			JsonData p = GoogleIAB.Product(sku);
+			if (p == null) unavailable.Add(sku);
+			else found.Add(new AmazonItem { sku = sku, title = StandIns.Str(p, "title"), description = StandIns.Str(p, "description"), price = StandIns.Str(p, "price") });
+		}
+		AmazonIAPManager.ItemData(unavailable, found);
+	}
+
+	public static void initiatePurchaseRequest(string sku)
+	{
+		if (GoogleIAB.Product(sku) == null) AmazonIAPManager.Purchased(null, "invalid sku");
+		else if (!TestPaid) AmazonIAPManager.Purchased(null, "cancelled");
+		else AmazonIAPManager.Purchased(new AmazonReceipt { sku = sku, token = "receipt." + ++receipts }, null);
+	}
+}

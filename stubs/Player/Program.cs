@@ -1,0 +1,138 @@
+// Stand-in for the Unity player: loads the first scene, runs frames and feeds the game typed input.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	static string scene;
+
+	public static int Main(string[] args)
+	{
+		string data = "playerdata", first = "Shell";
+		int seed = 0;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			if (args[i] == "--data") data = args[i + 1];
+			else if (args[i] == "--seed") seed = int.Parse(args[i + 1]);
+			else if (args[i] == "--scene") first = args[i + 1];
+		}
+		if (!File.Exists(Path.Combine(Host.ContentRoot, "Scenes", first + ".layout")))
+		{
+			Console.Error.WriteLine("no scene '" + first + "' to load");
+			return 1;
+		}
+		Host.Start(Path.GetFullPath(data), seed);
+		Application.LoadLevel(first);
+		Frames(1);
+		return Run(Console.In, Console.Out);
+	}
+
+	public static int Run(TextReader input, TextWriter output)
+	{
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0 || w[0].StartsWith("#")) continue;
+			try
+			{
+				switch (w[0])
+				{
+					case "quit": return 0;
+					case "wait": Frames(Mathf.CeilToInt(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) * 30f)); break;
+					case "click": Click(Need(w[1])); break;
+					case "drag": Drag(w.Skip(1).Select(Need).ToArray()); break;
+					case "back": Input.PressKey(KeyCode.Escape); Frames(1); break;
+					case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Frames(1); break;
+					case "show": Show(output, w.Length > 1 ? Need(w[1]) : null); break;
+					default: output.WriteLine("? " + line); break;
+				}
+			}
+			catch (ArgumentException e) { output.WriteLine("! " + e.Message); }
+			if (Host.QuitRequested) return 0;
+		}
+		return 0;
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Host.Frame();
+			if (Application.loadedLevelName != scene)
+			{
+				scene = Application.loadedLevelName;
+				Console.WriteLine("[scene " + scene + "]");
+			}
+		}
+	}
+
+	static GameObject Need(string path)
+	{
+		GameObject go = Find(path);
+		if (go == null) throw new ArgumentException("no active object at " + path);
+		return go;
+	}
+
+	public static GameObject Find(string path)
+	{
+		string[] parts = path.Split('/');
+		Transform t = Host.Roots.Where(r => r && r.activeSelf && r.name == parts[0]).Select(r => r.transform).FirstOrDefault();
+		for (int i = 1; t != null && i < parts.Length; i++)
+		{
+			Transform next = null;
+			foreach (Transform c in t)
+				if (c.name == parts[i] && c.gameObject.activeSelf) { next = c; break; }
+			t = next;
+		}
+		return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
+	}
+
+	static void Click(GameObject go)
+	{
+		UICamera.hoveredObject = go;
+		UICamera.Notify(go, "OnPress", true);
+		Frames(1);
+		UICamera.Notify(go, "OnPress", false);
+		UICamera.Notify(go, "OnClick", null);
+		Frames(1);
+	}
+
+	static void Drag(GameObject[] path)
+	{
+		GameObject first = path[0];
+		UICamera.hoveredObject = first;
+		UICamera.Notify(first, "OnPress", true);
+		Frames(1);
+		for (int i = 1; i < path.Length; i++)
+		{
+			Vector3 delta = path[i].transform.position - path[i - 1].transform.position;
+			UICamera.hoveredObject = path[i];
+			UICamera.Notify(first, "OnDrag", new Vector2(delta.x, delta.y));
+			Frames(1);
+		}
+		UICamera.Notify(first, "OnPress", false);
+		UICamera.Notify(UICamera.hoveredObject, "OnDrop", first);
+		Frames(1);
+	}
+
+	public static void Show(TextWriter output, GameObject at)
+	{
+		if (at != null) Show(output, at.transform, "");
+		else foreach (GameObject r in Host.Roots.ToArray()) if (r && r.activeSelf) Show(output, r.transform, "");
+	}
+
+	static void Show(TextWriter output, Transform t, string indent)
+	{
+		string s = indent + t.name;
+		UILabel label = t.GetComponent<UILabel>();
+		if (label != null && !string.IsNullOrEmpty(label.text)) s += " \"" + label.text + "\"";
+		UISprite sprite = t.GetComponent<UISprite>();
+		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) s += " [" + sprite.spriteName + "]";
+		output.WriteLine(s);
+		foreach (Transform c in t)
+			if (c.gameObject.activeSelf) Show(output, c, indent + "  ");
+	}
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Debug: log messages go to standard output, one line each; this runs as a release build.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static bool isDebugBuild => false;
+		public static void Log(object message) => Console.Out.WriteLine(message);
+		public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
+		public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
+		public static void LogException(Exception exception) => Console.Out.WriteLine("Exception: " + exception);
+	}
+}
