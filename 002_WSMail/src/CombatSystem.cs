@@ -85,7 +85,7 @@ public class CombatSystem : MonoBehaviour
 		
 	    // With no damage or a default board state no attack plays, so the flags are cleared to let
 	    // MonsterActionUpdate move on.
-	    if (GameBoard.Inst.MatchState != default(BoardState) && (mainDamage != 0 || cascadeDamage != 0))
+	    if (GameBoard.Inst.MatchState != default(GameBoard.MatchingState) && (mainDamage != 0 || cascadeDamage != 0))
 	    {
 	        // figure out player attack
 	        switch (type)

@@ -434,7 +434,7 @@ public class ContinueScreen : GUIPanel
     public override void ButtonClicked(GUIButton button)
     {
 		// Ignores clicks during a transition so a double tap cannot act twice.
-		if (_transitionDir != TRANSITION_TYPE.TT_NONE)
+		if (_transitionDir != 0)
 		{
 			return;
 		}

@@ -100,7 +100,7 @@ public class FixedTile : MonoBehaviour
 		
 		if (active)
 		{
-			PowerNodePulse.ResetAndPlayAll();
+			PowerNodePulse.ResetAndPlayAll(true);
 		}
 	}
 	
@@ -116,7 +116,7 @@ public class FixedTile : MonoBehaviour
 	public void ActivateGlow()
 	{
 		GlowTweens.gameObject.SetActive(true);
-		GlowTweens.ResetAndPlayAll();
+		GlowTweens.ResetAndPlayAll(true);
 		StartCoroutine(DisableGlow());
 	}
 	
@@ -353,7 +353,7 @@ public class FixedTile : MonoBehaviour
 	public IEnumerator DoSparkleHint()
 	{
 		SparkleControl.gameObject.SetActive(true);
-		SparkleControl.ResetAndPlayAll();
+		SparkleControl.ResetAndPlayAll(true);
 		yield return StartCoroutine(GameMgr.Inst.WaitRealUnsuspendedTime(SparkleControl.GetDuration()));
 		SparkleControl.gameObject.SetActive(false);
 	}

@@ -33,11 +33,11 @@ public class GameLoader : MonoBehaviour {
 		{
 			if( GameSystem.Inst._loadLevelName == string.Empty )
 			{
-				GameMgr.Inst.SetupLevel( string.Empty );
+				GameMgr.Inst.SetupLevel( string.Empty, string.Empty, 0, true );
 			}
 			else
 			{
-				GameMgr.Inst.SetupLevel( GameSystem.Inst._loadLevelName );
+				GameMgr.Inst.SetupLevel( GameSystem.Inst._loadLevelName, string.Empty, 0, true );
 			}
 		}
 		

@@ -338,12 +338,12 @@ public class GameMgr : MonoBehaviour
 
 						}
 
-						PlayerProfile.Inst.UpdateGameData();
+						PlayerProfile.Inst.UpdateGameData(false);
 						LoadingScreen.Inst.LoadLevel("Game");
 				}
 				else if(_data.levelDef.LevelID != levelName)
 				{
-						PlayerProfile.Inst.UpdateGameData(assignLoadout: true);
+						PlayerProfile.Inst.UpdateGameData(true);
 
 						_data.levelDef.NumObjectives = GameSystem.Inst.NumObjectives;
 						_data.levelDef.ParTimeInSeconds = GameSystem.Inst.ParTime;
@@ -357,7 +357,7 @@ public class GameMgr : MonoBehaviour
 				}
 				else
 				{
-						PlayerProfile.Inst.UpdateGameData();
+						PlayerProfile.Inst.UpdateGameData(false);
 				}
 
 				Defines.InventoryItem unlockedBoost = BoostForLevel(levelName);
@@ -777,7 +777,7 @@ public class GameMgr : MonoBehaviour
 						NewCityMapPanel cityMap = (NewCityMapPanel) ShellManager.Inst.getPanel("CityMapScreen");
 						if(!SetupController.Inst.SkippedShell)
 						{
-								cityMap.InitializeMap(CurrentCity, skipEntranceSequence: false);
+								cityMap.InitializeMap(CurrentCity, forceLoad: false);
 								cityMap.GameLevelHasEnded(_data.levelDef.LevelID, _data._levelResult, _data._previousLevelScore);
 						}
 				}

@@ -1,9 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using PowerTileDefines;
 using System.Collections.Generic;
-using CombatDefs;
-using Defines = PowerTileDefines;
 
 public class GameSystem : MonoBehaviour
 {

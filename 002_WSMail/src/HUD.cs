@@ -277,7 +277,7 @@ public class HUD : GUIPanel
 				if( GameMgr.Inst.StarsReward < 1 && GameMgr.Inst.LevelScore >= GameMgr.Inst.FirstStarGoal)
 				{
 					GameMgr.Inst.StarsReward++;
-					Stars[0].GetComponent<TweenController>().ResetAndPlayAll();
+					Stars[0].GetComponent<TweenController>().ResetAndPlayAll(true);
 						
 					// The activation object's children are switched off first, then the object is
 					// enabled and its particles played.
@@ -292,7 +292,7 @@ public class HUD : GUIPanel
 				else if( GameMgr.Inst.StarsReward < 2 && GameMgr.Inst.LevelScore >= GameMgr.Inst.SecondStarGoal)
 				{
 					GameMgr.Inst.StarsReward++;
-					Stars[1].GetComponent<TweenController>().ResetAndPlayAll();
+					Stars[1].GetComponent<TweenController>().ResetAndPlayAll(true);
 					
 					GameObject starOn = Stars[1].FindChild( "Star_Activate" ).gameObject;
 					
@@ -306,7 +306,7 @@ public class HUD : GUIPanel
 				else if( GameMgr.Inst.StarsReward < 3 && GameMgr.Inst.LevelScore >= GameMgr.Inst.ThirdStarGoal)
 				{
 					GameMgr.Inst.StarsReward++;
-					Stars[2].GetComponent<TweenController>().ResetAndPlayAll();
+					Stars[2].GetComponent<TweenController>().ResetAndPlayAll(true);
 						
 					GameObject starOn = Stars[2].FindChild( "Star_Activate" ).gameObject;
 
@@ -361,7 +361,7 @@ public class HUD : GUIPanel
 	public override void ButtonClicked( GUIButton button )
 	{
 		// Clicks are ignored while the panel is transitioning.
-		if( _transitionDir != DirID.NONE )
+		if( _transitionDir != 0 )
 			return;
 		
 		switch( button.name )

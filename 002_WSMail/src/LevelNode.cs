@@ -1,4 +1,5 @@
 using UnityEngine;
+using System;
 
 /// <summary>
 /// A city map node that follows a 3D node position. It shows the name, stars, lock, gate

@@ -667,13 +667,13 @@ public class MatchItem : MonoBehaviour
 		switch (this.advancedEffect)
 		{
 		case Defines.AdvancedTileTypes.Reinforced:
-			ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.Reinforced);
+			ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.Reinforced, 1);
 			break;
 		case Defines.AdvancedTileTypes.FireSpread:
-			ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.FireSpread);
+			ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.FireSpread, 1);
 			break;
 		default:
-			ObjectiveMgr.Inst.UpdateMatchObjective(cell.cellType);
+			ObjectiveMgr.Inst.UpdateMatchObjective(cell.cellType, 1);
 			break;
 		}
 	}
@@ -721,7 +721,7 @@ public class MatchItem : MonoBehaviour
 	
 	public void SetupFreeBlast()
 	{
-		int score = PlayerProfile.Inst.GetTileScore(this, 1);
+		int score = PlayerProfile.Inst.GetTileScore(this, 1, false);
 		
 		GameBoard.Inst.fixedTiles[point.x, point.y].DisplayTileScore(score);
 		
@@ -1065,7 +1065,7 @@ public class MatchItem : MonoBehaviour
 	private void DoHardBlockerIntro()
 	{
 		SetTileDimmer(false, true);
-		HardBlockIntroTweens.ResetAndPlayAll();
+		HardBlockIntroTweens.ResetAndPlayAll(true);
 	}
 	
 	public void DisableAddonAfterTween()

@@ -49,7 +49,7 @@ public class NavBar : GUIPanel
 	{
 		// Clicks are ignored during a transition, while an overlay or the purchase screen is up,
 		// or while the world map is refusing input.
-		if (_transitionDir != GUIPanel.TransitionStates.None ||
+		if (_transitionDir != 0 ||
             ShellManager.Inst.OverlayPanelActive ||
             CommonScreensMgr.Inst.IsPanelActive("PurchaseScreen") ||
             !ShellManager.Inst.getPanel("WorldMap").GetComponent<WorldMap>().AllowInput)

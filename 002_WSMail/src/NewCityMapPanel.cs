@@ -382,7 +382,7 @@ public class NewCityMapPanel : GUIPanel
                 }
                 else
                 {
-                    PlayerProfile.Inst.SetLevelMaxScore(CurrentCity.LevelList[currentLevelIndex]);
+                    PlayerProfile.Inst.SetLevelMaxScore(CurrentCity.LevelList[currentLevelIndex], GameMgr.Inst.LoadLevelDef(CurrentCity.LevelList[currentLevelIndex]).ThirdStarGoalScore);
                     StartCoroutine(DoLevelProgression(CurrentCity.LevelList[currentLevelIndex], true));
                 }
             }
@@ -1055,7 +1055,7 @@ public class NewCityMapPanel : GUIPanel
             CityManager.AllowInput = true;
             yield break;
         }
-        else if (GameMgr.Inst.UnlockedBoost != PlayerItem.Boost.BoostType.None)
+        else if (GameMgr.Inst.UnlockedBoost != Defines.InventoryItem.NoItem)
         {
             // Not awaited; it waits by itself for an open boost screen to close.
             StartCoroutine(OpenBoostUnlock());

@@ -15,7 +15,7 @@ public partial class PlayerProfile : MonoBehaviour {
 	/// when pulling.
 	/// </summary>
 	public float CascadeValueFactor {
-		get { return MyData.Player.currentMonster.CascadeDamageFactor; }
+		get { return (float)MyData.Player.currentMonster.CascadeDamageFactor; }
 		set { MyData.Player.currentMonster.CascadeDamageFactor = value; }
 	}
 	/// <summary>
@@ -76,17 +76,17 @@ public partial class PlayerProfile : MonoBehaviour {
 	public float MonsterBreathDamage			{ get { return MyData.Player.currentMonster.GetBreathDamage(); } }
 	public int MonsterScalingBreathDamage		{ get { return MyData.Player.currentMonster.BonusBreathScalingDamage; } }
 	public float MonsterBreathSplashDamage		{ get { return MyData.Player.currentMonster.GetBreathSplashDamage(); } }
-	public float MonsterCriticalAttackChance	{ get { return MyData.Player.currentMonster.CriticalStrikeChance; } }
+	public float MonsterCriticalAttackChance	{ get { return (float)MyData.Player.currentMonster.CriticalStrikeChance; } }
 	public float MonsterFrenzyMultiplier		{ get { return MyData.Player.currentMonster.GetFrenzyDamageMultiplier(); } }
-	public float MonsterAttackEnrageMultiplier	{ get { return MyData.Player.currentMonster.EnrageMultiplier; } }
-	public float MonsterComboSplashMultiplier	{ get { return MyData.Player.currentMonster.CascadeDamageFactor; } }
-	public float MonsterLastStandMultiplier		{ get { return MyData.Player.currentMonster.DefenseMultiplier; } }
-	public float MonsterAttackStunChance		{ get { return MyData.Player.currentMonster.StunChance; } }
+	public float MonsterAttackEnrageMultiplier	{ get { return (float)MyData.Player.currentMonster.EnrageMultiplier; } }
+	public float MonsterComboSplashMultiplier	{ get { return (float)MyData.Player.currentMonster.CascadeDamageFactor; } }
+	public float MonsterLastStandMultiplier		{ get { return (float)MyData.Player.currentMonster.DefenseMultiplier; } }
+	public float MonsterAttackStunChance		{ get { return (float)MyData.Player.currentMonster.StunChance; } }
 	public int MonsterBreathRefundValue			{ get { return MyData.Player.currentMonster.NukeRefundValue; } }
-	public float MonsterBreathRefundChance		{ get { return MyData.Player.currentMonster.NukeRefundChance; } }
+	public float MonsterBreathRefundChance		{ get { return (float)MyData.Player.currentMonster.NukeRefundChance; } }
 	public int MonsterBonusNukeCharges			{ get { return MyData.Player.currentMonster.BonusNukeCharges; } }
 	public int MonsterStartingNukeCharges		{ get { return MyData.Player.currentMonster.StartingNukeCharges; } }
-	public float CriticalHealthThreshold		{ get { return MyData.Player.currentMonster.CriticalHealthLimit; } }
+	public float CriticalHealthThreshold		{ get { return (float)MyData.Player.currentMonster.CriticalHealthLimit; } }
 
 	/// <summary>
 	/// UpdateGameData overwrites these three from GameSystem when pulling.

@@ -29,12 +29,12 @@ public partial class PlayerProfile : MonoBehaviour {
 	}
 
 	public float MusicVolume {
-		get { return MyData.Player.musicVolume; }
+		get { return (float)MyData.Player.musicVolume; }
 		set { MyData.Player.musicVolume = value; }
 	}
 
 	public float SFXVolume {
-		get { return MyData.Player.sfxVolume; }
+		get { return (float)MyData.Player.sfxVolume; }
 		set { MyData.Player.sfxVolume = value; }
 	}
 }

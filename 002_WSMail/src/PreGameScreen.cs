@@ -322,7 +322,7 @@ public class PreGameScreen : GUIPanel
 		{
 			// LevelPowerups needs at least as many entries as there are displays. A slot holding
 			// None is hidden.
-			if(selectedLevel.LevelPowerups[i] != Defines.InventoryItem.None)
+			if(selectedLevel.LevelPowerups[i] != Defines.InventoryItem.NoItem)
 			{
 				powerupDisplays[i].gameObject.SetActive(true);
 				powerupDisplays[i].BindTo(selectedLevel.LevelPowerups[i]);

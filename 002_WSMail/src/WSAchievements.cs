@@ -26,7 +26,7 @@ public class WSAchievements : WebService
         }
         else
         {
-            newCommand = go.AddComponent<WSAndroidAchievements>();
+            newCommand = go.AddComponent<WSAchievementsAndroid>();
         }
         DontDestroyOnLoad(newCommand);
         return newCommand;

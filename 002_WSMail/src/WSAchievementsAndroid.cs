@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 
-public class WSAchievementsAndroid : WebService {
+public class WSAchievementsAndroid : WSAchievements {
     enum GPGAchievementState
     {
         GPGAchievementStateUnknown = -1,
@@ -35,9 +35,7 @@ public class WSAchievementsAndroid : WebService {
         get { return AuthenticatedState == CompletionState.COMP_FALSE; }
     }
 
-    public CompletionState ServicesState { get; private set; }
     public string          AuthenticatedResult { get; private set; }
-    public CompletionState AuthenticatedState { get; private set; }
 
 
     [System.Diagnostics.Conditional("WSLOG")]
@@ -121,7 +119,7 @@ public class WSAchievementsAndroid : WebService {
         GPGManager.unlockAchievementFailedEvent -= unlockAchievementFailedEvent;
     }
     
-    public IEnumerator StartServices()
+    public override IEnumerator StartServices()
     {
 
         if (ServicesState != CompletionState.COMP_TRUE)
@@ -135,7 +133,7 @@ public class WSAchievementsAndroid : WebService {
 
     }
 
-    public void EndServices()
+    public override void EndServices()
     {
         // Sign-out and the state reset happen only after a successful sign-in; after a failed or
         // pending one, ServicesState stays COMP_TRUE and StartServices will not authenticate
@@ -197,7 +195,7 @@ public class WSAchievementsAndroid : WebService {
     }
 
     
-    public void ShowAchievements()
+    public override void ShowAchievements()
     {
         if (Authenticated)
         {
