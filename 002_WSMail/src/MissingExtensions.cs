@@ -1,0 +1,65 @@
+using UnityEngine;
+using System.Collections.Generic;
+using LitJson;
+
+/// <summary>
+/// Helpers for reading saved JSON (a missing or null key gives the default) and for score sets.
+/// </summary>
+public static class MissingExtensions
+{
+	public static JsonData GetData(this JsonData data, string key)
+	{
+		return data.IsObject && data.ContainsKey(key) ? data[key] : null;
+	}
+
+	public static int GetInt(this JsonData data, string key, int defaultValue = 0)
+	{
+		JsonData d = data.GetData(key);
+		return d == null ? defaultValue : d.IsInt ? (int)d : d.IsLong ? (int)(long)d : d.IsDouble ? (int)(double)d : defaultValue;
+	}
+
+	public static double GetDouble(this JsonData data, string key, double defaultValue = 0)
+	{
+		JsonData d = data.GetData(key);
+		return d == null ? defaultValue : d.IsDouble ? (double)d : d.IsInt ? (int)d : d.IsLong ? (long)d : defaultValue;
+	}
+
+	public static bool GetBool(this JsonData data, string key, bool defaultValue = false)
+	{
+		JsonData d = data.GetData(key);
+		return d != null && d.IsBoolean ? (bool)d : defaultValue;
+	}
+
+	public static string GetString(this JsonData data, string key, string defaultValue = null)
+	{
+		JsonData d = data.GetData(key);
+		return d != null && d.IsString ? (string)d : defaultValue;
+	}
+
+	// A missing list reads as an empty one.
+	public static JsonData GetList(this JsonData data, string key)
+	{
+		JsonData d = data.GetData(key);
+		if (d != null && d.IsArray)
+			return d;
+		d = new JsonData();
+		d.SetJsonType(JsonType.Array);
+		return d;
+	}
+
+	public static int GetScore(this Dictionary<string, int> scores, string key)
+	{
+		int score;
+		return scores.TryGetValue(key, out score) ? score : 0;
+	}
+
+	public static void SetScore(this Dictionary<string, int> scores, string key, int score)
+	{
+		scores[key] = score;
+	}
+
+	public static T PickRandom<T>(this List<T> list)
+	{
+		return list[Random.Range(0, list.Count)];
+	}
+}

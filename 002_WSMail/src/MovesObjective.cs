@@ -1,0 +1,37 @@
+/// <summary>
+/// The limit of a MoveLimit level: ObjectiveMgr fails the level when no moves remain.
+/// </summary>
+public class MovesObjective : Objective
+{
+	private int _parMoves;
+
+	public MovesObjective(int parMoves)
+	{
+		myType = ObjectiveType.MaxMoves;
+		_parMoves = parMoves;
+	}
+
+	public override string IconName { get { return "icon_extramoves"; } }
+	public override string GoalText { get { return _parMoves.ToString(); } }
+	public override string ProgressText { get { return ObjectiveMgr.Inst.GetMovesString(); } }
+
+	public override bool CheckTriggered()
+	{
+		return ObjectiveMgr.Inst.GetRemainingMoves() <= 0;
+	}
+
+	public void SetMovesDisplay()
+	{
+		if (_display) _display.Pulse();
+	}
+
+	public override int GetFinalBonusScore()
+	{
+		return Per(ObjectiveMgr.Inst.GetRemainingMoves(), 1) * GameMgr.Inst.Level.ScoreBonusPerMove;
+	}
+
+	public override int GetNumVictoryBlastTiles()
+	{
+		return Per(ObjectiveMgr.Inst.GetRemainingMoves(), GameSystem.Inst.CeremonyMovesToBlasts);
+	}
+}

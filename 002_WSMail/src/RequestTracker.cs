@@ -1,0 +1,7 @@
+// one pending service request, found by the id the service returned
+public class RequestTracker
+{
+	public int requestId;
+	public WebService.CompletionState state;
+	public object[] data;
+}
