@@ -55,6 +55,7 @@ namespace WSMail {
 				if (callback != null) callback(message, "Message type not supported");
 				return;
 			}
+			foreach (KeyValuePair<Message, SendMailCallback> s in sending.Values) if (s.Key == message) return; //already on its way
 			if (sending.Count == 0) {
 				FuseAPI.MailAcknowledged += MailAcknowledged;
 				FuseAPI.MailError += MailError;
