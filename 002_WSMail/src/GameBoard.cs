@@ -12,7 +12,7 @@ public class GameBoard : MonoBehaviour
 {
 	public enum MatchingState { Traveling, InCombat }
 
-	public const int WIDTH = 7, HEIGHT = 6, MIN_MATCH = 3;
+	private const int WIDTH = 7, HEIGHT = 6, MIN_MATCH = 3;
 	private const float TILE_SIZE = 150f, SPAWN_STAGGER = 0.1f;
 
 	private static GameBoard _inst;
@@ -285,6 +285,7 @@ public class GameBoard : MonoBehaviour
 	IEnumerator DoMatch()
 	{
 		List<MatchItem> chain = new List<MatchItem>(curTiles);
+		Defines.TileTypes type = ChainType(chain);
 		curTiles.Clear();
 		BeginTurn();
 		ObjectiveMgr.Inst.LevelMoves++;
@@ -309,7 +310,7 @@ public class GameBoard : MonoBehaviour
 		foreach (MatchItem n in nodes)
 			yield return StartCoroutine(Blast(n, ++combo));
 
-		yield return StartCoroutine(EndTurn(ChainType(chain), false));
+		yield return StartCoroutine(EndTurn(type, false));
 	}
 
 	IEnumerator DoFreeBlast(MatchItem t)

@@ -20,7 +20,7 @@ public partial class PlayerProfile : MonoBehaviour {
 
 	public int CurrentHealth {
 		get { return MyData.Player.currentHealth; }
-		set { MyData.Player.currentHealth = 8; }
+		set { MyData.Player.currentHealth = value; }
 	}
 
 	public bool NotificationsActive {
