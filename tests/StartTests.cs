@@ -1,0 +1,57 @@
+// The program's start through SetupController, and a level played with the Player's commands.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class StartTests
+{
+	static void Run(string commands) => Program.Run(new StringReader(commands), TextWriter.Null);
+
+	[Fact]
+	public void ShellStartsThroughSetupControllerToTheTitleScreen()
+	{
+		TestEngine.Reset();
+		Application.LoadLevel("Shell");
+		Host.Wait(4);
+		Assert.False(SetupController.Inst.SkippedShell);
+		Assert.True(ShellManager.Inst.getPanel("TitleScreen").IsActive);
+		Assert.False(LoadingScreen.Inst.IsLoading);
+	}
+
+	[Fact]
+	public void FirstLevelIsPlayedToItsResultAndSaved()
+	{
+		TestEngine.Reset();
+		Application.LoadLevel("Shell");
+		Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
+		for (int turn = 0; turn < 10 && !GameMgr.Inst.LevelEnd; turn++)
+		{
+			// The longest chain of one tile type, grown greedily from each tile.
+			List<MatchItem> best = new List<MatchItem>();
+			foreach (MatchItem start in GameBoard.Inst.tiles)
+			{
+				List<MatchItem> chain = new List<MatchItem> { start };
+				for (MatchItem next = start; next != null; )
+				{
+					MatchItem last = chain[chain.Count - 1];
+					next = GameBoard.Inst.tiles.FirstOrDefault(t => !chain.Contains(t) && !t.TutorialDeactivation && t.cell.cellType == start.cell.cellType
+						&& Mathf.Abs(t.point.x - last.point.x) <= 1 && Mathf.Abs(t.point.y - last.point.y) <= 1);
+					if (next != null) chain.Add(next);
+				}
+				if (!start.TutorialDeactivation && chain.Count > best.Count) best = chain;
+			}
+			Run("drag " + string.Join(" ", best.Select(t => "Board/" + t.name)) + "\nwait 4");
+		}
+		Run("wait 8");
+		Assert.Equal(Defines.LevelResultEnum.Win, GameMgr.Inst.LevelResult);
+		Assert.True(GameSystem.Inst.ResultsPanel.IsActive);
+
+		Run("click GameUI/ResultsScreen/ContinueBtn\nwait 8");
+		Assert.Equal("Shell", Application.loadedLevelName);
+		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
+		Assert.Contains("LEVEL001", PlayerPrefs.GetString("DefaultUser"));
+	}
+}
