@@ -12,8 +12,10 @@ public static class Program
 	{
 		string data = "playerdata", first = "Shell";
 		int seed = 0;
-		for (int i = 0; i + 1 < args.Length; i += 2)
+		for (int i = 0; i < args.Length; i += 2)
 		{
+			if (args[i] == "--development") { Debug.isDebugBuild = true; i--; continue; }
+			if (i + 1 == args.Length) break;
 			if (args[i] == "--data") data = args[i + 1];
 			else if (args[i] == "--seed") seed = int.Parse(args[i + 1]);
 			else if (args[i] == "--scene") first = args[i + 1];

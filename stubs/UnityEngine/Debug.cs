@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild => false;
+		public static bool isDebugBuild { get; set; } // a development build: the Player's --development
 		public static void Log(object message) => Console.Out.WriteLine(message);
 		public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
 		public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);

@@ -50,6 +50,7 @@ namespace UnityEngine
 			Application.loadedLevelName = ""; pendingLevel = null; QuitRequested = building = inFrame = false;
 			PlayerPrefs.Clear();
 			Input.Reset();
+			Debug.isDebugBuild = false;
 			Resetting?.Invoke();
 		}
 
