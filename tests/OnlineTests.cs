@@ -157,7 +157,8 @@ public class OnlineTests
 		Start();
 		List<string> done = new List<string>();
 		App.SetAchievementProgressSucceededEvent += done.Add;
-		AchievementMgr.Inst.SetAchievementProgress("LevelUp", 0.5f);
+		AchievementMgr.Inst.SetAchievementProgress("LevelUp", 1f);
+		Host.Wait(0.2f);
 		Assert.Equal(new[] { "LevelUp" }, done);
 		Assert.IsType<WSAchievementsAndroid>(App.WSAchievements);
 	}

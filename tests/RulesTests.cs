@@ -43,8 +43,8 @@ public class RulesTests
 		Assert.Equal(120, GameMgr.Inst.LoadLevelDef("LEVEL004").ParTimeInSeconds);
 		Play("LEVEL011");
 		var goals = ObjectiveMgr.Inst.LevelWinObjectives;
-		Assert.Equal(new[] { "33", "7000" }, goals.Select(o => o.GoalText));
-		Assert.Equal("33", CommonScreensMgr.Inst.getPanel("GoalSubScreen").GetComponentsInChildren<ObjectiveDisplayUI>(true)[0].GetComponent<UILabel>().text);
+		Assert.Equal(new[] { "0/33", "0/7000" }, goals.Select(o => o.ProgressText));
+		Assert.Equal("0/33", CommonScreensMgr.Inst.getPanel("GoalSubScreen").GetComponentsInChildren<ObjectiveDisplayUI>(true)[0].GetComponent<UILabel>().text);
 		Assert.Empty(ObjectiveMgr.Inst.LevelLimitObjectives);
 		ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.AttackOne, 5);
 		ObjectiveMgr.Inst.UpdateMatchObjective(Defines.TileTypes.AttackTwo, 9);
@@ -74,7 +74,7 @@ public class RulesTests
 		Boot();
 		Play("LEVEL009");
 		Objective limit = ObjectiveMgr.Inst.LevelLimitObjectives.Single();
-		Assert.Equal("01:30", limit.GoalText);
+		Assert.Equal("01:30", limit.ProgressText);
 		ObjectiveMgr.Inst.LevelTime = 84.5f;
 		Assert.Equal("00:05", ObjectiveMgr.Inst.GetTimeString());
 		ObjectiveMgr.Inst.AddTimeBonus(10);

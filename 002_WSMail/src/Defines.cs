@@ -60,12 +60,12 @@ public class Defines
 	// NPCHud holds one rank icon per value.
 	public enum NPCRank { Grunt, Elite, Boss }
 
-	public enum EnemyTypes { Tank, Jet, Monster }
+	public enum EnemyTypes { }
 
 	// LevelNode holds one challenge colour per value.
 	public enum ChallengeType { Score, Waves }
 
-	public enum UIAnchor { Left, Center, Right }
+	public class UIAnchor { }
 
 	[System.Serializable]
 	public class AnimationInfo

@@ -108,9 +108,10 @@ public class GameBoard : MonoBehaviour
 		return (p.x >= 0 && p.x < WIDTH && p.y >= 0 && p.y < HEIGHT) ? _grid[p.x, p.y] : null;
 	}
 
+	// A tile a ceremony blast is flying to is taken already.
 	public List<MatchItem> GetAllCleanTiles()
 	{
-		return tiles.FindAll(t => t.IsClean());
+		return tiles.FindAll(t => t.IsClean() && !_blastQueue.Contains(t));
 	}
 
 	public void EnableGameBoard(bool enable)

@@ -26,7 +26,6 @@ public class MatchQuantityObjective : Objective
 			return MatchItem.matchSprites[0];
 		}
 	}
-	public override string GoalText { get { return GoalMatches.ToString(); } }
 	public override string ProgressText { get { return System.Math.Min(_matched, GoalMatches) + "/" + GoalMatches; } }
 
 	public override bool CheckTriggered()

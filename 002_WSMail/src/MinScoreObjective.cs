@@ -12,7 +12,6 @@ public class MinScoreObjective : Objective
 	}
 
 	public override string IconName { get { return "icon_target"; } }
-	public override string GoalText { get { return GoalScore.ToString(); } }
 	public override string ProgressText { get { return System.Math.Min(GameMgr.Inst.LevelScore, GoalScore) + "/" + GoalScore; } }
 
 	public override bool CheckTriggered()

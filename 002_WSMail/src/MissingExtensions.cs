@@ -12,10 +12,10 @@ public static class MissingExtensions
 		return data.IsObject && data.ContainsKey(key) ? data[key] : null;
 	}
 
-	public static int GetInt(this JsonData data, string key, int defaultValue = 0)
+	public static int GetInt(this JsonData data, string key)
 	{
 		JsonData d = data.GetData(key);
-		return d == null ? defaultValue : d.IsInt ? (int)d : d.IsLong ? (int)(long)d : d.IsDouble ? (int)(double)d : defaultValue;
+		return d == null ? 0 : d.IsInt ? (int)d : d.IsLong ? (int)(long)d : d.IsDouble ? (int)(double)d : 0;
 	}
 
 	public static double GetDouble(this JsonData data, string key, double defaultValue = 0)
@@ -30,10 +30,10 @@ public static class MissingExtensions
 		return d != null && d.IsBoolean ? (bool)d : defaultValue;
 	}
 
-	public static string GetString(this JsonData data, string key, string defaultValue = null)
+	public static string GetString(this JsonData data, string key)
 	{
 		JsonData d = data.GetData(key);
-		return d != null && d.IsString ? (string)d : defaultValue;
+		return d != null && d.IsString ? (string)d : null;
 	}
 
 	// A missing list reads as an empty one.

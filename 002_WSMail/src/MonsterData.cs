@@ -746,7 +746,7 @@ public class MonsterData {
 	public float GetEnrageMultiplier() {
 		float mult = 1.0f;
 		if (GameSystem.Inst != null) {
-			if (GameSystem.Inst.pcControl.CurrentHealth / GameSystem.Inst.pcControl.MaxHealth < CriticalHealthLimit)
+			if ((float)GameSystem.Inst.pcControl.CurrentHealth / GameSystem.Inst.pcControl.MaxHealth < CriticalHealthLimit)
 				mult *= (float)EnrageMultiplier;
 		}
 		return mult;

@@ -1,18 +1,15 @@
 /// <summary>
-/// The limit of a MoveLimit level: ObjectiveMgr fails the level when no moves remain.
+/// The limit of a MoveLimit level (ObjectiveMgr counts the moves against GameMgr.ParMoves): it
+/// fails the level when no moves remain.
 /// </summary>
 public class MovesObjective : Objective
 {
-	private int _parMoves;
-
 	public MovesObjective(int parMoves)
 	{
 		myType = ObjectiveType.MaxMoves;
-		_parMoves = parMoves;
 	}
 
 	public override string IconName { get { return "icon_extramoves"; } }
-	public override string GoalText { get { return _parMoves.ToString(); } }
 	public override string ProgressText { get { return ObjectiveMgr.Inst.GetMovesString(); } }
 
 	public override bool CheckTriggered()

@@ -18,8 +18,7 @@ public abstract class Objective
 	private int _bonusGiven;
 
 	public abstract string IconName { get; }
-	// What the goal overlay shows before play, and what the HUD bar shows during it.
-	public abstract string GoalText { get; }
+	// What the HUD bar and the goal overlay (pause, continue) show.
 	public abstract string ProgressText { get; }
 
 	public abstract bool CheckTriggered();

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// One goal of the goal overlay: its label shows what the objective asks for, beside the optional
+/// One goal of the goal overlay: its label shows the objective's progress, beside the optional
 /// icon. Bound to null it shows the level's number of enemy waves.
 /// </summary>
 [RequireComponent(typeof(UILabel))]
@@ -20,6 +20,6 @@ public class ObjectiveDisplayUI : MonoBehaviour
 	{
 		if (_icon)
 			_icon.spriteName = _objective != null ? _objective.IconName : "icon_wave";
-		GetComponent<UILabel>().text = _objective != null ? _objective.GoalText : GameMgr.Inst.NumObjectives.ToString();
+		GetComponent<UILabel>().text = _objective != null ? _objective.ProgressText : GameMgr.Inst.NumObjectives.ToString();
 	}
 }

@@ -29,11 +29,11 @@ public class PCHealthBar : MonoBehaviour
 		Set(_predictedBonusHealth, bonusHealth);
 	}
 
-	// World point on the bar where the given amount of health ends.
+	// World point on the bar where the current health, plus or minus the given amount, ends.
 	public Vector3 GetWorldPointOnHealth(float health)
 	{
-		int max = GameSystem.Inst.pcControl.MaxHealth;
-		return _start && _end ? Vector3.Lerp(_start.position, _end.position, max > 0 ? health / max : 0f) : transform.position;
+		PcControl pc = GameSystem.Inst.pcControl;
+		return _start && _end ? Vector3.Lerp(_start.position, _end.position, pc.MaxHealth > 0 ? (pc.CurrentHealth + health) / pc.MaxHealth : 0f) : transform.position;
 	}
 
 	private static void Set(UISlider slider, float value)

@@ -1,19 +1,15 @@
 /// <summary>
-/// The limit of a Timed level. Running out of time fails the level once; a continue resets it.
+/// The limit of a Timed level (ObjectiveMgr counts the time against GameMgr.ParTime). Running out of
+/// time fails the level once: FailLevel ends it, and a continue starts it again.
 /// </summary>
 public class TimeObjective : Objective
 {
-	private int _parTime;
-	private bool _timeUp;
-
 	public TimeObjective(int parTime)
 	{
 		myType = ObjectiveType.MaxTime;
-		_parTime = parTime;
 	}
 
 	public override string IconName { get { return "icon_time_flat"; } }
-	public override string GoalText { get { return (_parTime / 60).ToString("D2") + ":" + (_parTime % 60).ToString("D2"); } }
 	public override string ProgressText { get { return ObjectiveMgr.Inst.GetTimeString(); } }
 
 	public override bool CheckTriggered()
@@ -23,22 +19,13 @@ public class TimeObjective : Objective
 
 	public void UpdateTimer()
 	{
-		if (!_timeUp && !GameMgr.Inst.LevelEnd && CheckTriggered())
-		{
-			_timeUp = true;
+		if (!GameMgr.Inst.LevelEnd && CheckTriggered())
 			ObjectiveMgr.Inst.FailLevel(Defines.LevelResultEnum.NoTime);
-		}
 	}
 
 	public void Pulse()
 	{
 		if (_display) _display.Pulse();
-	}
-
-	public override void ResetParameters()
-	{
-		base.ResetParameters();
-		_timeUp = false;
 	}
 
 	public override int GetFinalBonusScore()

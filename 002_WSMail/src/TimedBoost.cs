@@ -226,7 +226,7 @@ public class TimedBoost
 	
 	public string GetExpiresAsString()
 	{
-		return Expires.ToString();
+		return Expires.ToString(new CultureInfo("en-US"));
 	}
 	
 	/// <summary>

@@ -74,6 +74,7 @@ public class WSAchievementsAndroid : WSAchievements {
         {
             UnlockAchievementSucceededEvent(achievementId, justUnlocked);
         }
+        CallSetAchievementProgressSucceededEvent(achievementId);
     }
 
     public void unlockAchievementFailedEvent(string achievementId, string error)
@@ -82,6 +83,7 @@ public class WSAchievementsAndroid : WSAchievements {
         {
             UnlockAchievementFailedEvent(achievementId, error);
         }
+        CallSetAchievementProgressFailedEvent(achievementId, error);
     }
 
     public void refreshAchievementMetaData()
@@ -146,9 +148,9 @@ public class WSAchievementsAndroid : WSAchievements {
         }
     }
 
-    public void UnlockAchievement(string achievementId, bool showsCompletionNotification = true)
+    public override void SetAchievementProgress(string achievementId, float percentageComplete, bool showsCompletionNotification = true)
     {
-        if (Authenticated)
+        if (Authenticated && percentageComplete >= 1f)
         {
             PlayGameServices.unlockAchievement(achievementId, showsCompletionNotification);
         }

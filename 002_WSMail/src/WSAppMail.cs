@@ -7,10 +7,6 @@ public class WSAppMail
 	public MailItem Item;
 	public DateTime Timestamp;
 	
-	public WSAppMail()
-	{
-	}
-	
 	public WSAppMail(string sender, MailItem item, DateTime timestamp)
 	{
 		Sender = sender;

@@ -1,5 +1,5 @@
 // Stand-in for the second store's billing plugin: item data from store.json in the data folder; every purchase
-// answers failed (cancelled) unless a test sets TestPaid. Answers come on a later frame.
+// answers failed (cancelled). Answers come on a later frame.
 using System;
 using System.Collections.Generic;
 using LitJson;
@@ -19,17 +19,11 @@ public class AmazonIAPManager : MonoBehaviour
 	public static event Action<List<string>, List<AmazonReceipt>> purchaseUpdatesRequestSuccessfulEvent;
 
 	internal static void ItemData(List<string> unavailable, List<AmazonItem> items) { StandIns.Later(() => itemDataRequestFinishedEvent?.Invoke(unavailable, items)); }
-	internal static void Purchased(AmazonReceipt r, string reason) { StandIns.Later(() => { if (r != null) purchaseSuccessfulEvent?.Invoke(r); else purchaseFailedEvent?.Invoke(reason); }); }
+	internal static void Failed(string reason) { StandIns.Later(() => purchaseFailedEvent?.Invoke(reason)); }
 }
 
 public static class AmazonIAP
 {
-	/// <summary>Test-only: while true, purchases are paid. Nothing in the game or its data sets it.</summary>
-	public static bool TestPaid;
-	static int receipts;
-
-	static AmazonIAP() { Host.Resetting += () => TestPaid = false; }
-
 	public static void initiateItemDataRequest(string[] items)
 	{
 		List<string> unavailable = new List<string>();
@@ -45,8 +39,6 @@ public static class AmazonIAP
 
 	public static void initiatePurchaseRequest(string sku)
 	{
-		if (GoogleIAB.Product(sku) == null) AmazonIAPManager.Purchased(null, "invalid sku");
-		else if (!TestPaid) AmazonIAPManager.Purchased(null, "cancelled");
-		else AmazonIAPManager.Purchased(new AmazonReceipt { sku = sku, token = "receipt." + ++receipts }, null);
+		AmazonIAPManager.Failed(GoogleIAB.Product(sku) == null ? "invalid sku" : "cancelled");
 	}
 }

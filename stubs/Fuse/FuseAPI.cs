@@ -9,7 +9,7 @@ using UnityEngine;
 
 public class FuseAPI : MonoBehaviour
 {
-	public enum AccountType { NONE, FACEBOOK, DEVICE_ID }
+	public enum AccountType { FACEBOOK = 1, DEVICE_ID }
 
 	public struct Friend { public string fuseId, accountId, alias; public bool pending; }
 

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class GoogleSkuInfo { public string productId, title, description, price; }
 
-public class GooglePurchase { public string productId, orderId, purchaseToken; }
+public class GooglePurchase { public string productId, orderId; }
 
 public static class GoogleIABManager
 {
@@ -52,7 +52,7 @@ public static class GoogleIAB
 	{
 		if (Product(sku) == null) { GoogleIABManager.Purchased(null, "Item unavailable (response: 4)", 4); return; }
 		if (!TestPaid) { GoogleIABManager.Purchased(null, "User canceled (response: 1)", 1); return; }
-		GooglePurchase p = new GooglePurchase { productId = sku, orderId = "order." + ++orders, purchaseToken = "token." + orders };
+		GooglePurchase p = new GooglePurchase { productId = sku, orderId = "order." + ++orders };
 		owned.Add(p);
 		GoogleIABManager.Purchased(p, null, 0);
 	}

@@ -10,7 +10,6 @@ namespace Holoville.HOTween.Core
 	public abstract class ABSTweenComponent
 	{
 		public bool isComplete { get; protected set; }
-		public abstract void Complete();
 	}
 }
 
@@ -76,7 +75,7 @@ namespace Holoville.HOTween
 			if (elapsed >= duration) isComplete = true;
 		}
 
-		public override void Complete() { Step(duration); }
+		public void Complete() { Step(duration); }
 	}
 
 	public static class HOTween

@@ -39,33 +39,29 @@ public class EventDelegate
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
+	public enum Style { Once, Loop }
 	public Style style = Style.Once;
 	public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 1f), new Keyframe(1f, 1f, 1f, 0f));
-	public bool ignoreTimeScale = true;
-	public float delay, duration = 1f;
+	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
 	public string callWhenFinished;
 
-	float mFactor, mDir = 1f, mWait, mLast;
-	bool mStarted;
+	float mFactor, mDir = 1f, mLast;
 
 	public float tweenFactor => mFactor;
 
 	void OnEnable() { mLast = Time.realtimeSinceStartup; }
 
+	// Tweens run on real time, whatever the time scale.
 	void Update()
 	{
-		float now = Time.realtimeSinceStartup, dt = ignoreTimeScale ? now - mLast : Time.deltaTime;
+		float now = Time.realtimeSinceStartup, dt = now - mLast;
 		mLast = now;
-		if (!mStarted) { mStarted = true; mWait = delay; }
-		if (mWait > 0f) { mWait -= dt; return; }
 		mFactor += (duration > 0f ? dt / duration : 1f) * mDir;
 		bool done = false;
 		if (style == Style.Loop) mFactor -= Mathf.FloorToInt(mFactor);
-		else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f)) { mFactor = mFactor > 1f ? 2f - mFactor : -mFactor; mDir = -mDir; }
-		else if (style == Style.Once && (mDir > 0f ? mFactor >= 1f : mFactor <= 0f)) { mFactor = Mathf.Clamp01(mFactor); done = true; }
+		else if (mDir > 0f ? mFactor >= 1f : mFactor <= 0f) { mFactor = Mathf.Clamp01(mFactor); done = true; }
 		Sample();
 		if (!done) return;
 		enabled = false;
@@ -80,10 +76,9 @@ public abstract class UITweener : MonoBehaviour
 	public void PlayForward() { Play(true); }
 	public void PlayReverse() { Play(false); }
 
-	// Back to the start of the current direction, delay included.
+	// Back to the start of the current direction.
 	public void Reset()
 	{
-		mStarted = false;
 		mFactor = mDir < 0f ? 1f : 0f;
 		Sample();
 	}

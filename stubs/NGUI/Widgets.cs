@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { Top = 1, Center = 4 } // row * 3 + column, from the top left
 	public Color color = Color.white;
 	public int depth, width = 100, height = 100;
 	public Pivot pivot = Pivot.Center;
@@ -14,8 +14,8 @@ public class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
-	public enum Effect { None, Shadow, Outline }
+	public enum Overflow { ShrinkContent, ResizeFreely, ResizeHeight }
+	public enum Effect { Outline = 2 }
 	public string text = "";
 	public Font trueTypeFont;
 	public int fontSize = 16, spacingY;

@@ -169,7 +169,7 @@ namespace Prime31
 			return new JsonObject {
 				{ "user", new JsonObject { { "id", StandIns.Str(user, "id") }, { "name", StandIns.Str(user, "name") } } },
 				{ "score", (int)StandIns.Num(user, "score") },
-				{ "application", new JsonObject { { "id", StandIns.Str(fb, "app_id") }, { "name", StandIns.Str(fb, "app_name") } } } };
+				{ "application", new JsonObject { { "id", StandIns.Str(fb, "app_id") } } } };
 		}
 
 		static JsonArray Scores(JsonData fb, JsonData user)

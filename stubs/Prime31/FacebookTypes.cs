@@ -12,7 +12,7 @@ namespace Prime31
 
 	public class FacebookPageInfo { public string next; }
 
-	public class FacebookApplication { public string id, name; }
+	public class FacebookApplication { public string id; }
 
 	public class FacebookScore
 	{

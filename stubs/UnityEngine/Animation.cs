@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's legacy animation: Animation, AnimationState, AnimationClip, AnimationEvent.
 // Clips are blank; a state's time runs by Time.deltaTime * speed, and clip events are sent as messages.
-// Layout form of the clips: `.clips = Name [length] [loop|clamp] [Function@time[:param]] ..., Name2 ...` (first is the default clip; length defaults to 1 s).
+// Layout form of the clips: `.clips = Name [length] [loop] [Function@time[:param]] ..., Name2 ...` (first is the default clip; length defaults to 1 s).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,8 +12,7 @@ namespace UnityEngine
 	internal interface IFrameTick { void FrameTick(); }
 
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 } // one layer here, so both stop every other state
-	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 } // only PlayNow is used: CrossFadeQueued starts at once
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2, ClampForever = 8 }
+	public enum QueueMode { PlayNow = 2 } // CrossFadeQueued starts at once
 
 	public sealed class AnimationEvent
 	{
@@ -24,7 +23,7 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		public float length = 1f;
-		public WrapMode wrapMode;
+		internal bool loop;
 		internal readonly List<AnimationEvent> evs = new List<AnimationEvent>();
 	}
 
@@ -44,8 +43,7 @@ namespace UnityEngine
 			if (to <= from || length <= 0) { time = to; return; }
 			if (to < length) { time = to; Fire(from, to); return; }
 			Fire(from, length);
-			if (clip.wrapMode == WrapMode.Loop) { time = to % length; Fire(-1f, time); }
-			else if (clip.wrapMode == WrapMode.ClampForever) time = length;
+			if (clip.loop) { time = to % length; Fire(-1f, time); }
 			else { time = 0; enabled = false; }
 		}
 		void Fire(float from, float to)
@@ -75,8 +73,7 @@ namespace UnityEngine
 					foreach (string tok in p.Skip(1))
 					{
 						int at = tok.IndexOf('@');
-						if (tok == "loop") c.wrapMode = WrapMode.Loop;
-						else if (tok == "clamp") c.wrapMode = WrapMode.ClampForever;
+						if (tok == "loop") c.loop = true;
 						else if (at < 0) c.length = F(tok);
 						else
 						{
@@ -94,7 +91,6 @@ namespace UnityEngine
 
 		public AnimationClip clip { get { _ = States; return _clip; } set { _ = States; _clip = value; } }
 		public AnimationState this[string name] => States.FirstOrDefault(s => s.name == name);
-		public bool isPlaying => States.Any(s => s.enabled);
 		public bool IsPlaying(string name) => this[name]?.enabled == true;
 
 		public void AddClip(AnimationClip clip, string newName)

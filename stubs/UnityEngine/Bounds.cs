@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
 		public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
@@ -16,18 +15,11 @@ namespace UnityEngine
 		}
 	}
 
-	public struct Ray
-	{
-		Vector3 _dir;
-		public Vector3 origin;
-		public Vector3 direction { get => _dir; set => _dir = value.normalized; }
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _dir = direction.normalized; }
-	}
+	// There is no physics world (see Physics), so a ray carries nothing and a hit never happens.
+	public struct Ray { }
 
 	public struct RaycastHit
 	{
-		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
+		public Collider collider { get; }
 	}
 }

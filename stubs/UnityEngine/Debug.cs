@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild { get; set; } // a development build: the Player's --development
 		public static void Log(object message) => Console.Out.WriteLine(message);
-		public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
 		public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
-		public static void LogException(Exception exception) => Console.Out.WriteLine("Exception: " + exception);
 	}
 }

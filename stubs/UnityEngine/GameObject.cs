@@ -26,8 +26,6 @@ namespace UnityEngine
 
 		public GameObject gameObject => this;
 		public Animation animation => GetComponent<Animation>();
-		public Camera camera => GetComponent<Camera>();
-		public Renderer renderer => GetComponent<Renderer>();
 		public Collider collider => GetComponent<Collider>();
 		public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 		public bool activeSelf => active;
@@ -44,8 +42,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			Layout.Init(c);
@@ -83,10 +80,6 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb && !c.destroyed) got |= Host.Call(mb, methodName, value, true);
 			if (!got && options == SendMessageOptions.RequireReceiver)
 				Console.WriteLine("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in Tree(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static GameObject Find(string name)

@@ -14,12 +14,10 @@ namespace UnityEngine
 		internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
 		internal static readonly List<Object> destroyQueue = new List<Object>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		internal static bool building, inFrame;
 		internal static string pendingLevel;
 		static int pass;
 		internal static event Action Resetting;
-		internal class Invocation { public MonoBehaviour owner; public string method; public float due, rate; }
 
 		public static string DataPath { get; private set; }
 		public static string ContentRoot { get; set; } = AppContext.BaseDirectory;
@@ -45,7 +43,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject r in roots.ToArray()) foreach (GameObject g in r.Tree()) { g.destroyed = true; g.comps.ForEach(c => c.destroyed = true); }
-			roots.Clear(); kept.Clear(); destroyQueue.Clear(); coroutines.Clear(); invokes.Clear(); Resources.cache.Clear();
+			roots.Clear(); kept.Clear(); destroyQueue.Clear(); coroutines.Clear(); Resources.cache.Clear();
 			Time.time = Time.deltaTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0; Time.timeScale = 1;
 			Application.loadedLevelName = ""; pendingLevel = null; QuitRequested = building = inFrame = false;
 			PlayerPrefs.Clear();
@@ -65,15 +63,6 @@ namespace UnityEngine
 			Time.realtimeSinceStartup += Time.Frame;
 			foreach (MonoBehaviour mb in Behaviours()) if (mb.enableCalled && !mb.started) { mb.started = true; Send(mb, "Start"); }
 			foreach (MonoBehaviour mb in Behaviours()) if (mb.enableCalled && mb.started) Send(mb, "Update");
-			foreach (Invocation i in invokes.ToArray())
-			{
-				if (!i.owner) invokes.Remove(i);
-				else if (Time.time >= i.due && invokes.Contains(i))
-				{
-					if (i.rate < 0) invokes.Remove(i); else i.due += Math.Max(i.rate, 1e-4f);
-					Call(i.owner, i.method, null, false);
-				}
-			}
 			RunCoroutines(false);
 			foreach (Component c in Components()) if (c is IFrameTick t && (c is not Behaviour b || b.enabled) && c.go.activeInHierarchy && !c.destroyed) t.FrameTick();
 			foreach (MonoBehaviour mb in Behaviours()) if (mb.enableCalled && mb.started) Send(mb, "LateUpdate");

@@ -6,7 +6,7 @@
 // space-separated numbers for vectors/colours (`r g b a`), `@Root/Child` references (comma list for arrays/lists),
 // `@Path#Method` for an event list/field (built by its (MonoBehaviour, string) constructor), and for assets a Resources
 // path (`Prefabs/X` gives that prefab; an art type not there gives a blank placeholder).
-// Animation clips (on Animation): `.clips = Name [length] [loop|clamp] [Function@time[:param]], Name2 ...` (1 s by default).
+// Animation clips (on Animation): `.clips = Name [length] [loop] [Function@time[:param]], Name2 ...` (1 s by default).
 // Serialized fields never stay null: strings "", arrays/lists empty, [Serializable] objects new. A game component's reference
 // field left unset is bound to the one component/object of its type in the layout, else to a blank child named after the field.
 using System;
@@ -211,7 +211,6 @@ namespace UnityEngine
 								GameObject child = new GameObject(f.Name);
 								child.transform._parent = c.transform;
 								c.transform.children.Add(child.transform);
-								all.Add(child);
 								v = ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : ft.IsAbstract ? null : child.AddComponent(ft);
 							}
 						}

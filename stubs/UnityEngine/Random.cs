@@ -5,9 +5,8 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static int _seed;
 		static System.Random rng = new System.Random(0);
-		public static int seed { get => _seed; set { _seed = value; rng = new System.Random(value); } }
+		public static int seed { set => rng = new System.Random(value); }
 		public static float value => (float)rng.NextDouble();
 		public static float Range(float min, float max) => min + (max - min) * value;
 		public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's rendering types: renderers, materials, meshes, textures, fonts and cameras.
-// Nothing is drawn; each keeps the values set on it. Cameras map points with their projection.
+// Nothing is drawn; materials keep the values set on them. Cameras map points with their projection.
 using System;
 using System.Collections.Generic;
 
@@ -11,22 +11,19 @@ namespace UnityEngine
 		[SerializeField] Material m_Material;
 		[NonSerialized] bool own;
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-		public Material sharedMaterial { get => m_Material; set { m_Material = value; own = false; } }
 		/// <summary>The renderer's own copy of its material, made on first read, as in the engine.</summary>
 		public Material material
 		{
 			get { if (!own) { m_Material = m_Material != null ? new Material(m_Material) : new Material(); own = true; } return m_Material; }
-			set => sharedMaterial = value;
+			set { m_Material = value; own = false; }
 		}
 	}
 	public class MeshRenderer : Renderer { }
 	public class TrailRenderer : Renderer { }
 	public class LineRenderer : Renderer
 	{
-		[NonSerialized] internal readonly Dictionary<int, Vector3> points = new Dictionary<int, Vector3>();
-		[NonSerialized] internal float startWidth = 1, endWidth = 1;
-		public void SetPosition(int index, Vector3 position) => points[index] = position;
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+		public void SetPosition(int index, Vector3 position) { }
+		public void SetWidth(float start, float end) { }
 	}
 
 	public class Material : Object
@@ -51,18 +48,12 @@ namespace UnityEngine
 		public Mesh mesh;
 	}
 
-	public class Texture : Object
-	{
-		[SerializeField] int m_Width = 1, m_Height = 1;
-		public int width => m_Width;
-		public int height => m_Height;
-		internal void Size(int w, int h) { m_Width = w; m_Height = h; }
-	}
+	public class Texture : Object { }
 	public class Texture2D : Texture
 	{
 		internal byte[] png;
 		internal Texture2D() { }
-		public Texture2D(int width, int height) { Size(width, height); }
+		public Texture2D(int width, int height) { }
 		/// <summary>The PNG bytes this texture was loaded from, or an empty array (no pixels are kept here).</summary>
 		public byte[] EncodeToPNG() => png ?? new byte[0];
 	}
@@ -71,32 +62,21 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public bool orthographic;
-		public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
-		public int cullingMask = -1;
-		public float aspect => (float)pixelWidth / pixelHeight;
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
-
-		float HalfHeight(float dist) => orthographic ? orthographicSize : dist * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+		// A 60-degree perspective camera over the whole screen.
+		static float HalfHeight(float dist) => dist * (float)Math.Tan(30f * Mathf.Deg2Rad);
+		static float Aspect => (float)Screen.width / Screen.height;
 
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
 			float h = HalfHeight(v.z);
-			return transform.TransformPoint(new Vector3((v.x * 2 - 1) * h * aspect, (v.y * 2 - 1) * h, v.z));
+			return transform.TransformPoint(new Vector3((v.x * 2 - 1) * h * Aspect, (v.y * 2 - 1) * h, v.z));
 		}
 		public Vector3 WorldToViewportPoint(Vector3 p)
 		{
 			Vector3 l = transform.InverseTransformPoint(p);
 			float h = HalfHeight(l.z);
-			return h == 0 ? new Vector3(0.5f, 0.5f, l.z) : new Vector3((l.x / (h * aspect) + 1) * 0.5f, (l.y / h + 1) * 0.5f, l.z);
+			return h == 0 ? new Vector3(0.5f, 0.5f, l.z) : new Vector3((l.x / (h * Aspect) + 1) * 0.5f, (l.y / h + 1) * 0.5f, l.z);
 		}
-		public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
-		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-		public Ray ScreenPointToRay(Vector3 s)
-		{
-			Vector3 a = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane)), b = ScreenToWorldPoint(new Vector3(s.x, s.y, farClipPlane));
-			return new Ray(a, b - a);
-		}
+		public Ray ScreenPointToRay(Vector3 s) => new Ray();
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		static readonly Type[] notArt = { typeof(GameObject), typeof(TextAsset), typeof(Component), typeof(ScriptableObject) };
 
 		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Type type = systemTypeInstance;

@@ -21,8 +21,8 @@ public class iTween : MonoBehaviour
 		t.args = args;
 		t.path = (Vector3[])args["path"];
 		for (int i = 1; i < t.path.Length; i++) t.length += Vector3.Distance(t.path[i - 1], t.path[i]);
-		float speed = args.ContainsKey("speed") ? System.Convert.ToSingle(args["speed"]) : 0f;
-		t.time = speed > 0f ? t.length / speed : args.ContainsKey("time") ? System.Convert.ToSingle(args["time"]) : 1f;
+		float speed = System.Convert.ToSingle(args["speed"]);
+		t.time = speed > 0f ? t.length / speed : 1f;
 	}
 
 	void Update()
@@ -41,7 +41,6 @@ public class iTween : MonoBehaviour
 		if (true.Equals(args["orienttopath"]) && dir.sqrMagnitude > 0f) transform.rotation = Quaternion.LookRotation(dir);
 		if (time > 0f && elapsed < time) return;
 		Destroy(this);
-		GameObject to = args["oncompletetarget"] as GameObject ?? gameObject;
-		if (args["oncomplete"] is string m) to.SendMessage(m, args["oncompleteparams"], SendMessageOptions.DontRequireReceiver);
+		if (args["oncomplete"] is string m) ((GameObject)args["oncompletetarget"]).SendMessage(m, null, SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -6,7 +6,7 @@ namespace LitJson
 	/// Leaves a field out of the saved profile. On a class, every field is left out except those
 	/// marked Include.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field)]
 	public class ExcludeAttribute : Attribute
 	{
 	}

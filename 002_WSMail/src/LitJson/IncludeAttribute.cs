@@ -5,7 +5,7 @@ namespace LitJson
 	/// <summary>
 	/// Saves a field of a class marked Exclude.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	[AttributeUsage(AttributeTargets.Field)]
 	public class IncludeAttribute : Attribute
 	{
 	}
