@@ -39,6 +39,8 @@ public class CameraRotate : MonoBehaviour
 			yield return null;
 		}
 		FocusCity(city);
+		// The map's city buttons follow the city that now faces the camera.
+		((WorldMap)FindObjectOfType(typeof(WorldMap))).UpdateButtonScaling();
 	}
 
 	// 1 for the city facing the camera, falling to 0 a quarter turn away.

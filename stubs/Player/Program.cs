@@ -38,17 +38,18 @@ public static class Program
 		{
 			string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (w.Length == 0 || w[0].StartsWith("#")) continue;
+			string rest = line.Trim().Substring(w[0].Length).Trim(); // one path may hold spaces
 			try
 			{
 				switch (w[0])
 				{
 					case "quit": return 0;
 					case "wait": Frames(Mathf.CeilToInt(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) * 30f)); break;
-					case "click": Click(Need(w[1])); break;
+					case "click": Click(Need(rest)); break;
 					case "drag": Drag(w.Skip(1).Select(Need).ToArray()); break;
 					case "back": Input.PressKey(KeyCode.Escape); Frames(1); break;
 					case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Frames(1); break;
-					case "show": Show(output, w.Length > 1 ? Need(w[1]) : null); break;
+					case "show": Show(output, w.Length > 1 ? Need(rest) : null); break;
 					default: output.WriteLine("? " + line); break;
 				}
 			}
