@@ -9,14 +9,6 @@ public class AuditTests
 {
 	static PlayerProfile P { get { return PlayerProfile.Inst; } }
 
-	static void Boot()
-	{
-		TestEngine.Reset();
-		Object.Instantiate(Resources.Load("Prefabs/Persistent"));
-		for (int i = 0; i < 300 && WSApp.Inst.WSQuabefen.GameConfig == null; i++) Host.Frame();
-		P.SetupOnGameStart("DefaultUser");
-	}
-
 	[Fact]
 	public void EnrageStartsOnlyBelowTheCriticalHealthFraction()
 	{
@@ -34,7 +26,7 @@ public class AuditTests
 	[Fact]
 	public void TimedBoostsSavedUnderAnyLocaleLoadBack()
 	{
-		Boot();
+		TestEngine.Boot();
 		CultureInfo was = CultureInfo.CurrentCulture;
 		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		try
@@ -49,7 +41,7 @@ public class AuditTests
 	[Fact]
 	public void OnlyCompletedAchievementsUnlockOnTheGamesService()
 	{
-		Boot();
+		TestEngine.Boot();
 		Host.Wait(0.2f);
 		AchievementMgr.Inst.SetAchievementProgress("LevelUp", 0.5f);
 		AchievementMgr.Inst.UnlockAchievement("IsThisTheEnd");

@@ -9,27 +9,26 @@ public class FlowTests
 {
 	static PlayerProfile P { get { return PlayerProfile.Inst; } }
 
-	static void Run(string commands) => Program.Run(new StringReader(commands), TextWriter.Null);
 
 	// A player with LEVEL001-008 on one star each and both gates open goes from the title screen to the world map.
 	static void Shell()
 	{
 		TestEngine.Reset();
 		Application.LoadLevel("Shell");
-		Run("wait 4");
+		TestEngine.Run("wait 4");
 		P.SetupOnGameStart("DefaultUser");
 		for (int i = 1; i <= 8; i++) P.MyData.Scores.LevelScores["LEVEL00" + i] = 300;
 		P.SetGateUnlocked("GATE01");
 		P.SetGateUnlocked("GATE02");
 		P.SaveLocalProfile();
-		Run("click UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
+		TestEngine.Run("click UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
 	}
 
 	// The next level, the timed LEVEL009, from San Francisco's city map, past its first-play tutorial.
 	static void PlayLevel9()
 	{
 		Shell();
-		Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2\n" +
+		TestEngine.Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2\n" +
 			"click Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/PlayBtn\nwait 10\nclick Persistent(Clone)/UI/Camera/Anchor/TutorialScreenGame(Clone)\nwait 1");
 		Assert.Equal("LEVEL009", GameMgr.Inst.CurrentLevel);
 		Assert.Equal(4, P.CurrentHealth);
@@ -49,13 +48,13 @@ public class FlowTests
 	public void OutOfTimeTheContinueAnswersUnpaidTheLevelStaysLostAndQuitGoesToTheCityMap()
 	{
 		PlayLevel9();
-		Run("wait 70");
+		TestEngine.Run("wait 70");
 		Assert.Equal(Defines.LevelResultEnum.NoTime, GameMgr.Inst.LevelResult);
 		Assert.True(GameSystem.Inst.ContinuePanel.IsActive);
 		List<WSApp.StatusCode> answers = new List<WSApp.StatusCode>();
 		WSApp.Inst.PurchaseEvent += (sku, status) => answers.Add(status);
 
-		Run("click GameUI/FailedScreen/Normal/ContinueBtn\nwait 1\nclick Persistent(Clone)/UI/Camera/Anchor/PurchaseScreen/Purchase/Btn0/PurchaseBtn_0\nwait 3");
+		TestEngine.Run("click GameUI/FailedScreen/Normal/ContinueBtn\nwait 1\nclick Persistent(Clone)/UI/Camera/Anchor/PurchaseScreen/Purchase/Btn0/PurchaseBtn_0\nwait 3");
 		Assert.Contains(WSApp.StatusCode.ERROR_PURCHASE_CANCELLED, answers);
 		Assert.DoesNotContain(WSApp.StatusCode.SUCCESS, answers);
 		Assert.True(GameSystem.Inst.ContinuePanel.IsActive);
@@ -63,7 +62,7 @@ public class FlowTests
 		Assert.Equal(0f, Time.timeScale);
 		Assert.False(P.MyData.Player.payingUser);
 
-		Run("click GameUI/FailedScreen/Normal/QuitBtn\nwait 1\nclick GameUI/RetryPopup/WarningOkayBtn\nwait 8");
+		TestEngine.Run("click GameUI/FailedScreen/Normal/QuitBtn\nwait 1\nclick GameUI/RetryPopup/WarningOkayBtn\nwait 8");
 		AssertBackOnTheCityMap();
 	}
 
@@ -71,14 +70,14 @@ public class FlowTests
 	public void PauseStopsTheClockAndItsQuitForfeitsToTheCityMap()
 	{
 		PlayLevel9();
-		Run("click GameUI/HUD/PauseObjects/PauseBtn\nwait 1");
+		TestEngine.Run("click GameUI/HUD/PauseObjects/PauseBtn\nwait 1");
 		Assert.True(GameSystem.Inst.PausePanel.IsActive);
 		Assert.Equal(0f, Time.timeScale);
 		float time = ObjectiveMgr.Inst.LevelTime;
-		Run("wait 5");
+		TestEngine.Run("wait 5");
 		Assert.Equal(time, ObjectiveMgr.Inst.LevelTime);
 
-		Run("click GameUI/PauseScreen/Normal/QuitBtn\nwait 1\nclick GameUI/RetryPopup/WarningOkayBtn\nwait 8");
+		TestEngine.Run("click GameUI/PauseScreen/Normal/QuitBtn\nwait 1\nclick GameUI/RetryPopup/WarningOkayBtn\nwait 8");
 		Assert.Equal(Defines.LevelResultEnum.Forfeit, GameMgr.Inst.LevelResult);
 		AssertBackOnTheCityMap();
 	}
@@ -89,7 +88,7 @@ public class FlowTests
 		Shell();
 		int perks = P.CurrentMonsterPerks;
 		Assert.True(perks > 0);
-		Run("click UI/Camera/Anchor/PlayerHeader/GDZSettingsAnchor/UpgradesBtn\nwait 1\nclick UI/Camera/Anchor/UpgradeScreen/UpgradeBtns/Attack/AttackUpBtn\nwait 1\n" +
+		TestEngine.Run("click UI/Camera/Anchor/PlayerHeader/GDZSettingsAnchor/UpgradesBtn\nwait 1\nclick UI/Camera/Anchor/UpgradeScreen/UpgradeBtns/Attack/AttackUpBtn\nwait 1\n" +
 			"click UI/Camera/Anchor/UpgradeScreen/UpgradeConfirmationBox/UpgradeAcceptBtn\nwait 1");
 		Assert.Equal(1, P.MonsterAttackLevel);
 		Assert.Equal(perks - 1, P.CurrentMonsterPerks);

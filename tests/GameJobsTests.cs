@@ -21,15 +21,7 @@ public class GameJobsTests
 	static PlayerProfile P { get { return PlayerProfile.Inst; } }
 
 	// The persistent objects on our levels; config holds JSON members of the server's game configuration.
-	static void Boot(string config = "")
-	{
-		TestEngine.Reset();
-		File.WriteAllText(Path.Combine(Application.persistentDataPath, "fuse.json"), "{\"config\":{" + config + "}}");
-		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
-		GameMgr.Inst.LevelDefXmlDoc.LoadXml(Levels);
-		for (int i = 0; i < 300 && WSApp.Inst.WSQuabefen.GameConfig == null; i++) Host.Frame();
-		P.SetupOnGameStart("DefaultUser");
-	}
+	static void Boot(string config = "") => TestEngine.Boot(config, Levels);
 
 	static void Shell() { Application.LoadLevel("Shell"); Host.Wait(0.5f); }
 

@@ -22,16 +22,7 @@ public class RulesTests
 		"<LevelDef><LevelID>LEVEL009</LevelID><LevelType>Timed</LevelType><ParTimeInSeconds>90</ParTimeInSeconds></LevelDef></Definitions>";
 
 	// The persistent managers on our own level list; fuseConfig (JSON members) is the server's game configuration.
-	static void Boot(string fuseConfig = null)
-	{
-		TestEngine.Reset();
-		if (fuseConfig != null)
-			File.WriteAllText(Path.Combine(Application.persistentDataPath, "fuse.json"), "{\"config\":{" + fuseConfig + "}}");
-		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
-		GameMgr.Inst.LevelDefXmlDoc.LoadXml(Levels);
-		for (int i = 0; i < 300 && WSApp.Inst.WSQuabefen.GameConfig == null; i++) Host.Frame();
-		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
-	}
+	static void Boot(string fuseConfig = null) => TestEngine.Boot(fuseConfig, Levels);
 
 	static void Play(string level) { GameMgr.Inst.SetupLevel(level, "tokyo", 0, true); }
 

@@ -8,7 +8,6 @@ using Xunit;
 [Collection("engine")]
 public class StartTests
 {
-	static void Run(string commands) => Program.Run(new StringReader(commands), TextWriter.Null);
 
 	[Fact]
 	public void ShellStartsThroughSetupControllerToTheTitleScreen()
@@ -26,7 +25,7 @@ public class StartTests
 	{
 		TestEngine.Reset();
 		Application.LoadLevel("Shell");
-		Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
+		TestEngine.Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
 		for (int turn = 0; turn < 10 && !GameMgr.Inst.LevelEnd; turn++)
 		{
 			// The longest chain of one tile type, grown greedily from each tile.
@@ -43,13 +42,13 @@ public class StartTests
 				}
 				if (!start.TutorialDeactivation && chain.Count > best.Count) best = chain;
 			}
-			Run("drag " + string.Join(" ", best.Select(t => "Board/" + t.name)) + "\nwait 4");
+			TestEngine.Run("drag " + string.Join(" ", best.Select(t => "Board/" + t.name)) + "\nwait 4");
 		}
-		Run("wait 8");
+		TestEngine.Run("wait 8");
 		Assert.Equal(Defines.LevelResultEnum.Win, GameMgr.Inst.LevelResult);
 		Assert.True(GameSystem.Inst.ResultsPanel.IsActive);
 
-		Run("click GameUI/ResultsScreen/ContinueBtn\nwait 8");
+		TestEngine.Run("click GameUI/ResultsScreen/ContinueBtn\nwait 8");
 		Assert.Equal("Shell", Application.loadedLevelName);
 		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
 		Assert.Contains("LEVEL001", PlayerPrefs.GetString("DefaultUser"));

@@ -14,4 +14,21 @@ public static class TestEngine
 		dir = Path.Combine(Path.GetTempPath(), "enginetest-" + Guid.NewGuid().ToString("N"));
 		Host.Start(dir, 1);
 	}
+
+	// The persistent objects and a signed-out player; fuseConfig (JSON members) replaces the server's game
+	// configuration and levels the game's level list, each when given.
+	public static void Boot(string fuseConfig = null, string levels = null)
+	{
+		Reset();
+		if (fuseConfig != null)
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "fuse.json"), "{\"config\":{" + fuseConfig + "}}");
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
+		if (levels != null)
+			GameMgr.Inst.LevelDefXmlDoc.LoadXml(levels);
+		for (int i = 0; i < 300 && WSApp.Inst.WSQuabefen.GameConfig == null; i++) Host.Frame();
+		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
+	}
+
+	// The Player's commands, one a line.
+	public static void Run(string commands) => Program.Run(new StringReader(commands), TextWriter.Null);
 }
