@@ -92,7 +92,7 @@ public class FlowTests
 			"click UI/Camera/Anchor/UpgradeScreen/UpgradeConfirmationBox/UpgradeAcceptBtn\nwait 1");
 		Assert.Equal(1, P.MonsterAttackLevel);
 		Assert.Equal(perks - 1, P.CurrentMonsterPerks);
-		Assert.False(Program.Find("UI/Camera/Anchor/UpgradeScreen/UpgradeConfirmationBox"));
+		Assert.False(GameObject.Find("/UI/Camera/Anchor/UpgradeScreen/UpgradeConfirmationBox"));
 		P.SetupOnGameStart("DefaultUser");
 		Assert.Equal(1, P.MonsterAttackLevel);
 	}

@@ -74,23 +74,9 @@ public static class Program
 
 	static GameObject Need(string path)
 	{
-		GameObject go = Find(path);
+		GameObject go = GameObject.Find("/" + path);
 		if (go == null) throw new ArgumentException("no active object at " + path);
 		return go;
-	}
-
-	public static GameObject Find(string path)
-	{
-		string[] parts = path.Split('/');
-		Transform t = Host.Roots.Where(r => r && r.activeSelf && r.name == parts[0]).Select(r => r.transform).FirstOrDefault();
-		for (int i = 1; t != null && i < parts.Length; i++)
-		{
-			Transform next = null;
-			foreach (Transform c in t)
-				if (c.name == parts[i] && c.gameObject.activeSelf) { next = c; break; }
-			t = next;
-		}
-		return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
 	}
 
 	static void Click(GameObject go)
