@@ -83,6 +83,21 @@ public class FlowTests
 	}
 
 	[Fact]
+	public void DraggingTheGlobeBackToTokyoLetsTokyosButtonOpenItsCityMap()
+	{
+		Shell();
+		TestEngine.Run("click UI/Camera/Anchor/WorldMap/Tokyo/Info/TokyoBtn\nwait 2");
+		Assert.True(ShellManager.Inst.getPanel("WorldMap").IsActive);
+		float scale = GameObject.Find("/UI/Camera/Anchor/WorldMap/Tokyo").transform.localScale.x;
+
+		TestEngine.Run("drag UI/Camera/Anchor/WorldMap/Tokyo UI/Camera/Anchor/WorldMap/SanFrancisco\nwait 2");
+		Assert.True(GameObject.Find("/UI/Camera/Anchor/WorldMap/Tokyo").transform.localScale.x > scale);
+		TestEngine.Run("click UI/Camera/Anchor/WorldMap/Tokyo/Info/TokyoBtn\nwait 2");
+		Assert.Equal("tokyo", ((NewCityMapPanel)ShellManager.Inst.getPanel("CityMapScreen")).CityName);
+		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
+	}
+
+	[Fact]
 	public void UpgradeScreenSpendsAPointOnTheChosenTrackAndSavesIt()
 	{
 		Shell();

@@ -12,6 +12,8 @@ public class CameraRotate : MonoBehaviour
 	public bool AllowInput = true;
 	[SerializeField] private float CityAngle = 60.0f;
 	[SerializeField] private float TweenTime = 1.0f;
+	[SerializeField] private float DragSpeed = 0.1f;
+	[SerializeField] private WorldMap Map;
 
 	private float _angle;
 
@@ -40,7 +42,23 @@ public class CameraRotate : MonoBehaviour
 		}
 		FocusCity(city);
 		// The map's city buttons follow the city that now faces the camera.
-		((WorldMap)FindObjectOfType(typeof(WorldMap))).UpdateButtonScaling();
+		Map.UpdateButtonScaling();
+	}
+
+	// The player's horizontal drag turns the globe, between the first city and the last.
+	public void OnDrag(Vector2 delta)
+	{
+		if (!AllowInput) return;
+		SetAngle(Mathf.Clamp(_angle - delta.x * DragSpeed, 0, CityAngle * (WorldMapButtonAnchors.Length - 1)));
+		Map.UpdateButtonScaling();
+	}
+
+	// On release the globe settles on the nearest city.
+	public void OnPress(bool isDown)
+	{
+		int city = Mathf.RoundToInt(_angle / CityAngle);
+		if (!isDown && AllowInput && _angle != city * CityAngle)
+			StartCoroutine(TweenToCity(city));
 	}
 
 	// 1 for the city facing the camera, falling to 0 a quarter turn away.

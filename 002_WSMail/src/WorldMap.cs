@@ -512,6 +512,22 @@ public class WorldMap : GUIPanel
         if (nextPanel) nextPanel.TransitionIn();
     }
 
+    // A drag on the map turns the globe: from a city button, or through UICamera.fallThrough.
+    public override void OnDrag(Vector2 delta)
+    {
+        MainCameraObject.OnDrag(delta);
+    }
+
+    public override void ButtonPressed(GUIButton button, bool isDown)
+    {
+        MainCameraObject.OnPress(isDown);
+    }
+
+    void OnPress(bool isDown)
+    {
+        MainCameraObject.OnPress(isDown);
+    }
+
 	public override void ButtonClicked(GUIButton button)
 	{
         if (!MainCameraObject.AllowInput) return;

@@ -91,7 +91,8 @@ public static class Program
 
 	static void Drag(GameObject[] path)
 	{
-		GameObject first = path[0];
+		// As in NGUI, a press where no collider is goes to UICamera.fallThrough.
+		GameObject first = path[0].collider || !UICamera.fallThrough ? path[0] : UICamera.fallThrough;
 		UICamera.hoveredObject = first;
 		UICamera.Notify(first, "OnPress", true);
 		Frames(1);
