@@ -1,6 +1,7 @@
 // The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -80,6 +81,20 @@ public class FlowTests
 		TestEngine.Run("click GameUI/PauseScreen/Normal/QuitBtn\nwait 1\nclick GameUI/RetryPopup/WarningOkayBtn\nwait 8");
 		Assert.Equal(Defines.LevelResultEnum.Forfeit, GameMgr.Inst.LevelResult);
 		AssertBackOnTheCityMap();
+	}
+
+	[Fact]
+	public void PreGameBoostsAddMovesTimeAndPowerNodesAsTheLevelStarts()
+	{
+		Shell();
+		GameMgr.Inst.SetupLevel("LEVEL013", "sanfrancisco", 0, false, new List<Defines.InventoryItem> { Defines.InventoryItem.ExtraMatches, Defines.InventoryItem.BlastTiles });
+		TestEngine.Run("wait 10");
+		Assert.Equal(8 + P.MatchesBoostQuantity, ObjectiveMgr.Inst.GetRemainingMoves());
+		Assert.Equal(P.BlastBoostQuantity, GameBoard.Inst.tiles.Count(t => t.IsPowerNode));
+
+		GameMgr.Inst.SetupLevel("LEVEL009", "sanfrancisco", 0, false, new List<Defines.InventoryItem> { Defines.InventoryItem.ExtraTime });
+		TestEngine.Run("wait 10");
+		Assert.InRange(ObjectiveMgr.Inst.LevelTime, -P.TimeBoostQuantity, -1);
 	}
 
 	[Fact]

@@ -148,6 +148,35 @@ public class GameBoardTests
 	}
 
 	[Fact]
+	public void ExplosiveCountdownTurnsItselfAndItsNeighboursToRubble()
+	{
+		MatchItem bomb = Tile(4, 3, TT.AttackTwo);
+		bomb.SetupAdvancedTile(new LevelDef.AdvancedTileDef { myType = Defines.AdvancedTileTypes.Explosive, advEffectCountdown = 1, chanceForRubble = 1 });
+		MatchItem a = Tile(0, 0, TT.AttackOne);
+		Drag(a, Tile(1, 0, TT.AttackOne), Tile(2, 1, TT.AttackOne));
+		Release(a);
+
+		for (int x = 3; x <= 5; x++)
+			for (int y = 2; y <= 4; y++)
+				Assert.Equal(Defines.AdvancedTileTypes.Rubble, board.FindTile(new TilePoint(x, y)).advancedEffect);
+	}
+
+	[Fact]
+	public void StunRoarPushesBackEveryEnemysAttack()
+	{
+		PlayerProfile.Inst.AddInventory(Defines.InventoryItem.StunRoar, 1);
+		NpcControl[] enemies = GameSystem.Inst.ClosestEnemyGroup.GetComponentsInChildren<NpcControl>().Where(e => e.PerformAttacks).ToArray();
+		int[] countdowns = enemies.Select(e => e.AttackCountdown).ToArray();
+		PlayerProfile.Inst.MyData.Scores.LevelScores["LEVEL019"] = 1;
+		GameSystem.Inst.Hud.UpdateBoostButtons();
+		TestEngine.Run("click GameUI/HUD/StunRoar/StunRoarBtn\nclick GameUI/HUD/_stunRoarAnchor/Fader/Skreeonk/SkreeonkBtn\nwait 2");
+
+		Assert.NotEmpty(enemies);
+		Assert.Equal(countdowns.Select(c => c + PlayerProfile.Inst.StunRoarBoostDuration), enemies.Select(e => e.AttackCountdown));
+		Assert.Equal(0, PlayerProfile.Inst.GetInventoryQuantity(Defines.InventoryItem.StunRoar));
+	}
+
+	[Fact]
 	public void RefillFollowsTheLevelsTileDistribution()
 	{
 		int[] counts = new int[8];

@@ -93,6 +93,10 @@ public class GameBoard : MonoBehaviour
 				SpawnAdvancedTile(def);
 		}
 		_spawnCountdown = GameMgr.Inst.AdvancedTileSpawnDelay;
+		// The Blast Tiles boost starts the level with power nodes.
+		if (GameMgr.Inst.IsPowerupActive(Defines.InventoryItem.BlastTiles))
+			foreach (MatchItem t in GetAllCleanTiles().OrderBy(t => Random.value).Take(PlayerProfile.Inst.BlastBoostQuantity))
+				t.SetPowerNode();
 	}
 
 	void Place(MatchItem t, int x, int y)

@@ -9,6 +9,14 @@ public class MovesObjective : Objective
 		myType = ObjectiveType.MaxMoves;
 	}
 
+	// The Extra Matches boost adds its moves as the level starts.
+	public override void Initialize()
+	{
+		base.Initialize();
+		if (GameMgr.Inst.IsPowerupActive(Defines.InventoryItem.ExtraMatches))
+			ObjectiveMgr.Inst.AddMoveBonus(PlayerProfile.Inst.MatchesBoostQuantity);
+	}
+
 	public override string IconName { get { return "icon_extramoves"; } }
 	public override string ProgressText { get { return ObjectiveMgr.Inst.GetMovesString(); } }
 

@@ -9,6 +9,14 @@ public class TimeObjective : Objective
 		myType = ObjectiveType.MaxTime;
 	}
 
+	// The Extra Time boost adds its seconds as the level starts.
+	public override void Initialize()
+	{
+		base.Initialize();
+		if (GameMgr.Inst.IsPowerupActive(Defines.InventoryItem.ExtraTime))
+			ObjectiveMgr.Inst.AddTimeBonus(PlayerProfile.Inst.TimeBoostQuantity);
+	}
+
 	public override string IconName { get { return "icon_time_flat"; } }
 	public override string ProgressText { get { return ObjectiveMgr.Inst.GetTimeString(); } }
 
