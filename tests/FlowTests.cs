@@ -35,6 +35,21 @@ public class FlowTests
 		Assert.Equal(4, P.CurrentHealth);
 	}
 
+	[Fact]
+	public void TheGoalPopupClosesFromItsButtonAndTheBackKeyAndThePreGameScreenStays()
+	{
+		Shell();
+		const string PreGame = "Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/GoalsBtn\nwait 1\n";
+		TestEngine.Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2\nclick " + PreGame);
+		Assert.True(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
+		TestEngine.Run("back\nwait 1");
+		Assert.False(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
+		Assert.True(CommonScreensMgr.Inst.IsPanelActive("PreGameScreen"));
+		TestEngine.Run("click " + PreGame + "click Persistent(Clone)/UI/Camera/Anchor/GoalPopup/CloseBtn\nwait 1");
+		Assert.False(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
+		Assert.True(CommonScreensMgr.Inst.IsPanelActive("PreGameScreen"));
+	}
+
 	static void AssertBackOnTheCityMap()
 	{
 		Assert.Equal("Shell", Application.loadedLevelName);

@@ -21,6 +21,20 @@ public class StartTests
 	}
 
 	[Fact]
+	public void AFailedSignInOnTheTitleScreenPlaysOnAndSavesTheGuestProfile()
+	{
+		TestEngine.Reset();
+		string accounts = Path.Combine(Application.persistentDataPath, "facebook.json");
+		File.WriteAllText(accounts, File.ReadAllText(accounts).Replace("\"me\"", "\"nobody\""));
+		Application.LoadLevel("Shell");
+		TestEngine.Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/FacebookBtn\nwait 8");
+		Assert.False(WSApp.Inst.SignedIn);
+		Assert.Equal("DefaultUser", PlayerProfile.Inst.PlayerName);
+		Assert.Equal("LEVEL001", GameMgr.Inst.CurrentLevel);
+		Assert.True(PlayerPrefs.HasKey("DefaultUser"));
+	}
+
+	[Fact]
 	public void FirstLevelIsPlayedToItsResultAndSaved()
 	{
 		TestEngine.Reset();

@@ -267,6 +267,7 @@ public class GameSystem : MonoBehaviour
         {
             // One health bar is pooled per enemy slot in a group.
             GameObject newHud = Instantiate(_npcHudPrefab, _npcHudRoot.transform.position, _npcHudRoot.transform.rotation) as GameObject;
+            newHud.name = "NPCHealthBar" + i;
 
             newHud.transform.parent = _npcHudRoot;
             // Setting the parent keeps the world transform, so local scale and position are reset

@@ -4,8 +4,8 @@ using System;
 /// <summary>
 /// The common busy dialog shown while the game signs in to or out of the social network or makes
 /// a purchase. It starts the request on WSApp, waits for its final status and then closes: a
-/// sign-in remembers the player (PlayerProfile.SetRecentUser) and a paid purchase is handed to
-/// PurchaseScreen.ActivatePurchase.
+/// sign-in remembers the player (PlayerProfile.SetRecentUser), a failed one plays on the guest
+/// profile, and a paid purchase is handed to PurchaseScreen.ActivatePurchase.
 /// </summary>
 public class NotificationDialog : GUIPanel
 {
@@ -62,6 +62,8 @@ public class NotificationDialog : GUIPanel
 		WSApp.Inst.StartupTasksEvent -= OnStartupTasks;
 		if (WSApp.Inst.SignedIn)
 			PlayerProfile.Inst.SetRecentUser(WSApp.Inst.Me.Id);
+		else
+			PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
 		TransitionOut();
 		if (_signInCallback != null)
 			_signInCallback(status == WSApp.StatusCode.ALL_STARTUP_TASKS_COMPLETED ? WSApp.StatusCode.SUCCESS : status);

@@ -338,7 +338,8 @@ public class PreGameScreen : GUIPanel
 	{
 		// If a sub-panel is open, we are being asked to close it, do not close the main panel
 		if(CommonScreensMgr.Inst.IsPanelActive("PurchaseScreen") 
-		|| CommonScreensMgr.Inst.IsPanelActive("UnlockGateScreen"))
+		|| CommonScreensMgr.Inst.IsPanelActive("UnlockGateScreen")
+		|| CommonScreensMgr.Inst.IsPanelActive("GoalPopup"))
 		{
 			return;
 		}

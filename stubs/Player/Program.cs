@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class Program
@@ -47,6 +48,8 @@ public static class Program
 					case "wait": Frames(Mathf.CeilToInt(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) * 30f)); break;
 					case "click": Click(Need(rest)); break;
 					case "drag": Drag(w.Skip(1).Select(Need).ToArray()); break;
+					// as a drag of the slider's thumb to that value (0 to 1): its onChange runs
+					case "slide": Need(rest.Substring(0, rest.LastIndexOf(' '))).GetComponent<UISlider>().value = float.Parse(w[w.Length - 1], System.Globalization.CultureInfo.InvariantCulture); Frames(1); break;
 					case "back": Input.PressKey(KeyCode.Escape); Frames(1); break;
 					case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Frames(1); break;
 					case "show": Show(output, w.Length > 1 ? Need(rest) : null); break;
@@ -72,11 +75,19 @@ public static class Program
 		}
 	}
 
+	// A path's part "Name[n]" picks the n-th (from 0) of the active siblings of that name.
 	static GameObject Need(string path)
 	{
-		GameObject go = GameObject.Find("/" + path);
-		if (go == null) throw new ArgumentException("no active object at " + path);
-		return go;
+		Transform at = null;
+		foreach (string part in path.Split('/'))
+		{
+			Match m = Regex.Match(part, @"^(.*)\[(\d+)\]$");
+			string name = m.Success ? m.Groups[1].Value : part;
+			var level = at == null ? Host.Roots.Where(r => r).Select(r => r.transform) : at.Cast<Transform>();
+			at = level.Where(t => t.name == name && t.gameObject.activeSelf).Skip(m.Success ? int.Parse(m.Groups[2].Value) : 0).FirstOrDefault();
+			if (at == null) throw new ArgumentException("no active object at " + path);
+		}
+		return at.gameObject;
 	}
 
 	static void Click(GameObject go)
