@@ -1,4 +1,5 @@
 // Faults found by following the jobs through the first commit's code, each mended in place.
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -42,12 +43,16 @@ public class AuditTests
 	public void OnlyCompletedAchievementsUnlockOnTheGamesService()
 	{
 		TestEngine.Boot();
-		Host.Wait(0.2f);
+		TestEngine.Wait(0.2f);
+		List<string> done = new List<string>();
+		WSApp.Inst.SetAchievementProgressSucceededEvent += done.Add;
 		AchievementMgr.Inst.SetAchievementProgress("LevelUp", 0.5f);
 		AchievementMgr.Inst.UnlockAchievement("IsThisTheEnd");
-		Host.Wait(0.2f);
+		TestEngine.Wait(0.2f);
 		string unlocked = File.ReadAllText(Path.Combine(Application.persistentDataPath, "achievements.json"));
 		Assert.Contains("IsThisTheEnd", unlocked);
 		Assert.DoesNotContain("LevelUp", unlocked);
+		Assert.Equal(new[] { "IsThisTheEnd" }, done);
+		Assert.IsType<WSAchievementsAndroid>(WSApp.Inst.WSAchievements);
 	}
 }

@@ -61,7 +61,7 @@ public class EngineTests
 	[Fact]
 	public void CurveIsPastItsLastKeyOnlyAfterIt()
 	{
-		AnimationCurve curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(2, 1));
+		AnimationCurve curve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(2f, 1f, 0f, 0f));
 		Assert.False(curve.IsPastLastKey(2f));
 		Assert.True(curve.IsPastLastKey(2.01f));
 	}

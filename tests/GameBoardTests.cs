@@ -185,7 +185,7 @@ public class GameBoardTests
 			foreach (MatchItem t in board.tiles)
 				t.SetTileEmpty();
 			board.StartCoroutine(board.FillEmpty(0f, false));
-			Host.Wait(1f);
+			TestEngine.Wait(1f);
 			foreach (MatchItem t in board.tiles)
 				counts[(int)t.cell.cellType]++;
 		}

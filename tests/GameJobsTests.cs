@@ -23,7 +23,7 @@ public class GameJobsTests
 	// The persistent objects on our levels; config holds JSON members of the server's game configuration.
 	static void Boot(string config = "") => TestEngine.Boot(config, Levels);
 
-	static void Shell() { Application.LoadLevel("Shell"); Host.Wait(0.5f); }
+	static void Shell() { Application.LoadLevel("Shell"); TestEngine.Wait(0.5f); }
 
 	// Scheduled local notifications: title and seconds from now.
 	static (string title, double secs)[] Reminders()
@@ -93,7 +93,7 @@ public class GameJobsTests
 		GameMgr.Inst.LoadLevelDef("LEVEL020");
 		ChallengeMgr c = ChallengeMgr.Inst;
 		c.UpdateChallenges();
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		ChallengeData ch = c.GetActiveChallenge();
 		Assert.Equal("LEVEL020," + start, ch.LeaderboardName);
 		Assert.Equal(new[] { "Damage_med", "WildCard", "InfLives_lrg" }, ch.Rewards);
@@ -113,7 +113,7 @@ public class GameJobsTests
 		Assert.NotEqual(0, updates);
 		Assert.True(c.IsChallengeAvailable());
 		ch.EndDateTime = DateTime.UtcNow.AddSeconds(-1);
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		Assert.False(c.IsChallengeAvailable());
 		Assert.Equal(-1, P.GetLevelScore("LEVEL020"));
 	}
@@ -156,14 +156,14 @@ public class GameJobsTests
 		Shell();
 		GUIPanel screen = ShellManager.Inst.getPanel("MessagesScreen");
 		screen.TransitionIn();
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		UICamera.Notify(screen.transform.Find("ReceiveBtn").gameObject, "OnClick", null);
 		Assert.Equal(5, P.CurrentHealth);
 		Assert.Single(P.UnreadMail);
 		MailMessage[] shown = ShellManager.Inst.getPanel("MessageList").GetComponentsInChildren<MailMessage>();
 		Assert.Equal(new[] { true, true, false }, shown.Select(m => m.GiftUsed));
 		Input.PressKey(KeyCode.Escape);
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		Assert.False(screen.IsActive);
 	}
 
@@ -176,14 +176,14 @@ public class GameJobsTests
 		Assert.Equal(new[] { "Credits", "Game", "Made by", "The team" }, Enumerable.Range(0, scroller.childCount).Select(i => scroller.GetChild(i).GetComponent<UILabel>().text));
 		Transform last = scroller.GetChild(3);
 		screen.TransitionIn();
-		Host.Wait(3.9f);
+		TestEngine.Wait(3.9f);
 		Assert.Equal(Vector3.zero, scroller.position);
 		float top = UICamera.mainCamera.ViewportToWorldPoint(new Vector3(0.5f, 1, 0)).y;
 		for (int i = 0; i < 600 && !screen.transform.Find("ExitLabel").gameObject.activeSelf; i++) Host.Frame();
 		Assert.InRange(last.position.y - last.GetComponent<UILabel>().height - top, 0, 200 / 30f);
 		Assert.Equal(1f, P.MyData.Achievements.AchievementProgress["InEachOfUs"]);
 		Vector3 stopped = scroller.position;
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Equal(stopped, scroller.position);
 	}
 
@@ -203,10 +203,10 @@ public class GameJobsTests
 		Assert.False(s.enabled);
 		int done = 0;
 		c.ResetAndPlayAll(true, () => done++);
-		Host.Wait(0.8f);
+		TestEngine.Wait(0.8f);
 		Assert.Equal(0, done);
 		Assert.True(go.transform.localScale.x > 1.5f);
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		Assert.Equal(1, done);
 		Assert.Equal(Vector3.one, go.transform.localScale);
 	}
@@ -241,11 +241,11 @@ public class GameJobsTests
 		IEnumerator Run() { yield return bar.StartCoroutine(bar.PlayLevelUp(3)); back = true; }
 		bar.StartCoroutine(Run());
 		Assert.Equal("title_level 3", level.text);
-		Host.Wait(0.3f);
+		TestEngine.Wait(0.3f);
 		Assert.True(fx.gameObject.activeSelf);
 		Assert.False(back);
 		Assert.Equal(1f, slider.value);
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		Assert.True(back);
 		Assert.Equal(0f, slider.value);
 	}
@@ -268,7 +268,7 @@ public class GameJobsTests
 		Assert.Equal(0.6f, tween.duration, 4);
 		flash.OnValueChanged(0.025f, 0.25f);
 		Assert.Equal(0.28f, tween.duration, 4);
-		Host.Wait(0.1f);
+		TestEngine.Wait(0.1f);
 		Assert.NotEqual(Color.green, bar.color);
 		flash.OnValueChanged(-0.1f, 0.25f);
 		Assert.False(tween.enabled);

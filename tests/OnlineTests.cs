@@ -42,7 +42,7 @@ public class OnlineTests
 	public void StartupStartsTheServicesThenWaitsForConnectToRunTheRest()
 	{
 		Start();
-		Host.Wait(3);
+		TestEngine.Wait(3);
 		Assert.Equal(new[] { WSApp.StatusCode.STARTING_SERVICE }, startup);
 		Assert.False(App.SignedIn);
 		Assert.Equal(WSApp.StatusCode.SUCCESS, Connect());
@@ -57,9 +57,10 @@ public class OnlineTests
 		Connect();
 		Assert.Equal("100001", App.Me.FacebookId);
 		Assert.Equal(App.Me.Id, PlayerProfile.Inst.PlayerName);
+		Assert.Equal(PlayerProfile.Inst.PlayerName, PlayerPrefs.GetString("MostRecentUser"));
 		Dialog.LogOut(false);
 		Until(() => !App.SignedIn);
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Null(App.Me);
 		Assert.Equal(WSApp.StatusCode.SUCCESS, App.GetLastStatus("SignOutEvent"));
 		Assert.Equal("DefaultUser", PlayerProfile.Inst.PlayerName);
@@ -87,7 +88,7 @@ public class OnlineTests
 		Assert.Contains("GATE01", PlayerProfile.Inst.MyData.Scores.UnlockedGates);
 		Assert.True(PlayerProfile.Inst.MyData.Player.payingUser);
 		App.UpdateScore("LEVEL001", 6000);
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Contains("\"LEVEL001\":6000", Read("fuse.json")["users"]["3"]["data"][""]["scores"].ToString());
 	}
 
@@ -100,21 +101,21 @@ public class OnlineTests
 		int arrived = -1;
 		App.NewMailArrivedEvent += n => arrived = n;
 		App.ReceiveMail();
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Equal(2, arrived);
 		Assert.Equal(1, App.GetMessageCount());
 		PlayerProfile.Inst.ResolveIncomingMail();
 		WSAppMail mail = PlayerProfile.Inst.UnreadMail.Single();
 		Assert.Equal(MailItem.LifeGift, mail.Item);
 		Assert.Equal("Ann Friend", App.GetKnownFriend(mail.Sender).Name);
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Equal(0, Read("facebook.json")["apprequests"].Count);
 
 		WSAppUser ann = App.Friends[0];
 		Assert.NotNull(App.SendGift(ann, MailItem.LifeGift));
 		Assert.Null(App.SendGift(ann, MailItem.LifeGift));
 		App.SendRequest("Help", "A life please", MailItem.LifeRequest, ann.FacebookId);
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Empty(App.MailBox.Outbox);
 		JsonData gifts = Read("fuse.json")["users"]["1"]["mail"], gift = gifts[0];
 		Assert.Equal(1, gifts.Count);
@@ -152,18 +153,6 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void AchievementProgressReachesTheAchievementsService()
-	{
-		Start();
-		List<string> done = new List<string>();
-		App.SetAchievementProgressSucceededEvent += done.Add;
-		AchievementMgr.Inst.SetAchievementProgress("LevelUp", 1f);
-		Host.Wait(0.2f);
-		Assert.Equal(new[] { "LevelUp" }, done);
-		Assert.IsType<WSAchievementsAndroid>(App.WSAchievements);
-	}
-
-	[Fact]
 	public void NoAdIsShownAndNoneIsTriedBeforeTheConfiguredStage()
 	{
 		Start("fuse.json", "\"mod_en\"", "\"ad_spot\": \"2\", \"mod_en\"");
@@ -173,7 +162,7 @@ public class OnlineTests
 		Assert.Equal(new[] { WSApp.StatusCode.FAILURE }, shown);
 		PlayerProfile.Inst.SetLevelMaxScore("LEVEL003", 100);
 		App.ShowAd("ad_spot", 2);
-		Host.Wait(2);
+		TestEngine.Wait(2);
 		Assert.Equal(new[] { WSApp.StatusCode.FAILURE, WSApp.StatusCode.ERROR_AD_UNAVAILABLE }, shown);
 		Assert.Equal(1f, Time.timeScale);
 	}

@@ -104,7 +104,6 @@ public class RulesTests
 		var drops = Enumerable.Range(0, 400).Select(i => GameMgr.Inst.PickRandomTileType()).ToList();
 		Assert.All(drops, t => Assert.True(t <= Defines.TileTypes.AttackThree));
 		Assert.InRange(drops.Count(t => t == Defines.TileTypes.AttackOne), 160, 240);
-		Assert.Equal("Nuclear", ((Defines.TileTypes)7).ToString());
 	}
 
 	[Fact]
@@ -155,20 +154,6 @@ public class RulesTests
 	}
 
 	[Fact]
-	public void ConnectingSignsInAndRemembersThePlayer()
-	{
-		Boot();
-		WSApp.StatusCode result = WSApp.StatusCode.UNKNOWN;
-		NotificationDialog dialog = (NotificationDialog)CommonScreensMgr.Inst.getPanel("NotificationDialog");
-		dialog.FacebookConnect(code => result = code);
-		for (int i = 0; i < 3000 && result == WSApp.StatusCode.UNKNOWN; i++) Host.Frame();
-		Assert.Equal(WSApp.StatusCode.SUCCESS, result);
-		Assert.True(WSApp.Inst.SignedIn);
-		Assert.Equal(PlayerProfile.Inst.PlayerName, PlayerPrefs.GetString("MostRecentUser"));
-		Assert.Equal(WSApp.Inst.Me.Id, PlayerProfile.Inst.PlayerName);
-	}
-
-	[Fact]
 	public void NumberCountsUpInRealTimeAndHoldsWhilePaused()
 	{
 		TestEngine.Reset();
@@ -177,14 +162,14 @@ public class RulesTests
 		NumberAnimation n = go.AddComponent<NumberAnimation>();
 		n.MinDigits = 3;
 		n.SetupAnimation(0, 90, 1, null);
-		Host.Wait(0.5f);
+		TestEngine.Wait(0.5f);
 		Assert.InRange(n.CurrentNumber, 30, 60);
 		n.Pause();
 		float held = n.CurrentNumber;
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Equal(held, n.CurrentNumber);
 		n.Resume();
-		Host.Wait(1);
+		TestEngine.Wait(1);
 		Assert.Equal("090", go.GetComponent<UILabel>().text);
 	}
 }

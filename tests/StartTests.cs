@@ -14,7 +14,7 @@ public class StartTests
 	{
 		TestEngine.Reset();
 		Application.LoadLevel("Shell");
-		Host.Wait(4);
+		TestEngine.Wait(4);
 		Assert.False(SetupController.Inst.SkippedShell);
 		Assert.True(ShellManager.Inst.getPanel("TitleScreen").IsActive);
 		Assert.False(LoadingScreen.Inst.IsLoading);

@@ -29,6 +29,9 @@ public static class TestEngine
 		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
 	}
 
+	// Runs frames (1/30 s each) for that long.
+	public static void Wait(float seconds) { for (int n = (int)Math.Ceiling(seconds * 30 - 1e-3); n > 0; n--) Host.Frame(); }
+
 	// The Player's commands, one a line.
 	public static void Run(string commands) => Program.Run(new StringReader(commands), TextWriter.Null);
 }

@@ -52,7 +52,6 @@ namespace UnityEngine
 			Resetting?.Invoke();
 		}
 
-		public static void Wait(float seconds) { for (int n = (int)Math.Ceiling(seconds * 30 - 1e-3); n > 0; n--) Frame(); }
 
 		public static void Frame()
 		{

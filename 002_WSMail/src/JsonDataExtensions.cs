@@ -1,11 +1,9 @@
-using UnityEngine;
-using System.Collections.Generic;
 using LitJson;
 
 /// <summary>
-/// Helpers for reading saved JSON (a missing or null key gives the default) and for score sets.
+/// Helpers for reading saved JSON: a missing or null key gives the default.
 /// </summary>
-public static class MissingExtensions
+public static class JsonDataExtensions
 {
 	public static JsonData GetData(this JsonData data, string key)
 	{
@@ -45,21 +43,5 @@ public static class MissingExtensions
 		d = new JsonData();
 		d.SetJsonType(JsonType.Array);
 		return d;
-	}
-
-	public static int GetScore(this Dictionary<string, int> scores, string key)
-	{
-		int score;
-		return scores.TryGetValue(key, out score) ? score : 0;
-	}
-
-	public static void SetScore(this Dictionary<string, int> scores, string key, int score)
-	{
-		scores[key] = score;
-	}
-
-	public static T PickRandom<T>(this List<T> list)
-	{
-		return list[Random.Range(0, list.Count)];
 	}
 }
