@@ -25,12 +25,18 @@ public class FlowTests
 		TestEngine.Run("click UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
 	}
 
-	// The next level, the timed LEVEL009, from San Francisco's city map, past its first-play tutorial.
-	static void PlayLevel9()
+	// The pre-game screen of the next level, the timed LEVEL009, from San Francisco's city map.
+	static void PreGame()
 	{
 		Shell();
-		TestEngine.Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2\n" +
-			"click Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/PlayBtn\nwait 10\nclick Persistent(Clone)/UI/Camera/Anchor/TutorialScreenGame(Clone)\nwait 1");
+		TestEngine.Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2");
+	}
+
+	// LEVEL009 played from its pre-game screen, past its first-play tutorial.
+	static void PlayLevel9()
+	{
+		PreGame();
+		TestEngine.Run("click Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/PlayBtn\nwait 10\nclick Persistent(Clone)/UI/Camera/Anchor/TutorialScreenGame(Clone)\nwait 1");
 		Assert.Equal("LEVEL009", GameMgr.Inst.CurrentLevel);
 		Assert.Equal(4, P.CurrentHealth);
 	}
@@ -38,14 +44,14 @@ public class FlowTests
 	[Fact]
 	public void TheGoalPopupClosesFromItsButtonAndTheBackKeyAndThePreGameScreenStays()
 	{
-		Shell();
-		const string PreGame = "Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/GoalsBtn\nwait 1\n";
-		TestEngine.Run("click UI/Camera/Anchor/WorldMap/SanFrancisco/Info/SanFranBtn\nwait 2\nclick UI/Camera/Anchor/CityMapScreen/CurrentLevel/CurrentLevelBtn\nwait 2\nclick " + PreGame);
+		PreGame();
+		const string Goals = "click Persistent(Clone)/UI/Camera/Anchor/PreGameScreen/GoalsBtn\nwait 1\n";
+		TestEngine.Run(Goals);
 		Assert.True(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
 		TestEngine.Run("back\nwait 1");
 		Assert.False(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
 		Assert.True(CommonScreensMgr.Inst.IsPanelActive("PreGameScreen"));
-		TestEngine.Run("click " + PreGame + "click Persistent(Clone)/UI/Camera/Anchor/GoalPopup/CloseBtn\nwait 1");
+		TestEngine.Run(Goals + "click Persistent(Clone)/UI/Camera/Anchor/GoalPopup/CloseBtn\nwait 1");
 		Assert.False(CommonScreensMgr.Inst.IsPanelActive("GoalPopup"));
 		Assert.True(CommonScreensMgr.Inst.IsPanelActive("PreGameScreen"));
 	}

@@ -52,7 +52,6 @@ namespace UnityEngine
 			Resetting?.Invoke();
 		}
 
-
 		public static void Frame()
 		{
 			inFrame = true;
