@@ -174,6 +174,8 @@ public class GameJobsTests
 		CreditsScreen screen = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Game/CreditsScreen"))).GetComponent<CreditsScreen>();
 		Transform scroller = screen.transform.Find("Scroller");
 		Assert.Equal(new[] { "Credits", "Game", "Made by", "The team" }, Enumerable.Range(0, scroller.childCount).Select(i => scroller.GetChild(i).GetComponent<UILabel>().text));
+		for (int i = 1; i < scroller.childCount; i++)
+			Assert.True(scroller.GetChild(i).localPosition.y <= scroller.GetChild(i - 1).localPosition.y - scroller.GetChild(i - 1).GetComponent<UILabel>().height);
 		Transform last = scroller.GetChild(3);
 		screen.TransitionIn();
 		TestEngine.Wait(3.9f);

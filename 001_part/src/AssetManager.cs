@@ -59,7 +59,7 @@ public class AssetManager : MonoBehaviour {
 
 	public bool AssetExists(string asset_ref) {
 		foreach (Bundle bundle in _bundles) {
-			if (bundle.assetRefs.Contains(asset_ref)) {
+			if (bundle.assetRefs.Contains(asset_ref.ToLower())) {
 				return true;
 			}
 		}

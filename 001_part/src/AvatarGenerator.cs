@@ -102,7 +102,7 @@ public class AvatarGenerator : MonoBehaviour
 				{
 					res = false;
 				}
-				else 
+				else if (pair.Value.material != null)
 				{
 					if (pair.Value.diffuse_ref != null && 
 						pair.Value.material.GetTexture("_MainTex") == null) 
@@ -132,6 +132,7 @@ public class AvatarGenerator : MonoBehaviour
 	{
 		if (obj == null)
 		{
+			IsError = true;
 			return;
 		}
 		
@@ -201,12 +202,17 @@ public class AvatarGenerator : MonoBehaviour
 		
 		foreach (var pair in _pieceAssets)
 		{
-			if (pair.Value.material_ref == asset)
+			if (pair.Value.material_ref == asset && pair.Value.material == null)
 			{
 				// Each piece gets its own copy of the material, so SetTexture in onTextureLoaded
 				// never changes the shared asset or another piece that uses the same material
-				// name.
+				// name. A second delivery of the same name keeps the copies already made.
 				pair.Value.material = Instantiate(obj) as Material;
+				// Textures that arrived before this copy are asked for again, to be set on it.
+				foreach (var texture_ref in new[] { pair.Value.diffuse_ref, pair.Value.specular_ref, pair.Value.normal_ref })
+				{
+					if (texture_ref != null) AssetManager.Inst.LoadAsset(texture_ref, onTextureLoaded);
+				}
 			}
 		}
 	}
@@ -224,7 +230,11 @@ public class AvatarGenerator : MonoBehaviour
 		foreach (var pair in _pieceAssets)
 		{
 			// One texture asset can serve several pieces, and each piece whose ref matches gets it
-			// on its own material copy.
+			// on its own material copy. A piece whose material has not arrived gets it again then.
+			if (pair.Value.material == null)
+			{
+				continue;
+			}
 			if (pair.Value.diffuse_ref == asset) 
 			{
 				pair.Value.material.SetTexture("_MainTex", t);  
@@ -335,6 +345,13 @@ public class AvatarGenerator : MonoBehaviour
 			
 			if (def_piece == null) 
 			{
+				IsError = true;
+				return;
+			}
+			
+			if (def_instance.useLod)
+			{
+				// LOD meshes are not loaded, so the build ends as with a missing piece.
 				IsError = true;
 				return;
 			}
@@ -552,17 +569,16 @@ public class AvatarGenerator : MonoBehaviour
 			var r = go.GetComponent<SkinnedMeshRenderer>();
 			
 			// Every submesh becomes its own CombineInstance. With mergeSubMeshes false they stay
-			// separate submeshes, in _pieceAssets order, which is also the order the materials are
-			// added.
+			// separate submeshes, in _pieceAssets order, and each gets the piece's material, so the
+			// materials line up with them.
 			for (int sub = 0; sub < r.sharedMesh.subMeshCount; sub++)
 			{
 				CombineInstance ci = new CombineInstance();
 				ci.mesh = r.sharedMesh;
 				ci.subMeshIndex = sub;
 				combine.Add(ci);
+				materials.Add(asset.Value.material);
 			}
-			
-			materials.Add(asset.Value.material);
 			
 			// Add bones
 			var asset_bones = Instantiate(asset.Value.bones_so) as StringHolder;

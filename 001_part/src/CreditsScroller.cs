@@ -174,9 +174,9 @@ public class CreditsScroller : MonoBehaviour
         
         label.CalculateBounds();
         
-        // Only the growth from ResizeHeight moves the offset. For example, a label growing from 20
-        // to 60 high pushes the next item down 40 more.
-        AddSpacing(label.height - height_before);
+        // The label's height after ResizeHeight moves the offset, so the next item starts below it.
+        // For example, a label 60 high pushes the next item down 60.
+        AddSpacing(label.height);
         
         return label;
     }

@@ -14,6 +14,7 @@ public class CreditsScreen : GUIPanel
     public override void TransitionIn()
     {
         ExitLabel.SetActive(false);
+        Scroller.FinishedScrolling -= OnFinishedScrolling;
         Scroller.FinishedScrolling += OnFinishedScrolling;
         StartCoroutine(StartScrolling());
         base.TransitionIn();
