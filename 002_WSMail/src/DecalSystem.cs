@@ -29,6 +29,7 @@ public class DecalSystem : MonoBehaviour
 	{
         if(_decals[_curDecal] == null)
         {
+            _curDecal = (_curDecal + 1) % _decals.Length;
             return;
         }
 

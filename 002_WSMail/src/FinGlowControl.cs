@@ -34,6 +34,7 @@ public class FinGlowControl : MonoBehaviour
     private void OnDestroy()
     {
         GameMgr.Inst.NuclearPowerChanged -= OnNuclearPowerChanged;
+        GameSystem.Inst.Hud.NuclearBreathActivated -= OnNuclearBreathActivated;
     }
     
     // Should be initialized after GameSystem.Hud.

@@ -82,7 +82,7 @@ public class LevelNode : MonoBehaviour
     private int myNodeIndex;
 
     private static Color LockedColor = new Color(0.328f, 0.514f, 0.557f);
-    private static Color NameUnlockedColor = new Color(221f, 230f, 242f);
+    private static Color NameUnlockedColor = new Color(221f / 255f, 230f / 255f, 242f / 255f);
 
     private NewCityMapPanel _cityMapPanel;
 

@@ -840,9 +840,9 @@ public class MatchItem : MonoBehaviour
 					});
 				
 				StartCoroutine(StaggerExplosionRubble(affectedTiles));
-				// Rubble placement runs 1.0 s plus 0.1 s per target, so rubble for a seventh or
-				// eighth target lands after this wait ends.
-				return EXP_WAIT_DUR;
+				// Rubble placement runs 1.0 s plus 0.1 s per target, so the wait grows past 1.5 s
+				// with six or more targets.
+				return Mathf.Max(EXP_WAIT_DUR, 2 * EXP_HIGHLIGHT_WAIT_DUR + STAGGER_WAIT_DUR * affectedTiles.Count);
 			
 			case Defines.AdvancedTileTypes.FireSpread:
 				affectedTiles.Add(GameBoard.Inst.FindTile(new TilePoint(point.x - 1, point.y - 1)));

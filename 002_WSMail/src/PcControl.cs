@@ -68,7 +68,10 @@ public class PcControl : MonoBehaviour
 		for (int i = 1; i < _hitTransforms.Length; ++i)
 		{
 			if (Vector3.Distance(source.position, _hitTransforms[i].position) < dist)
+			{
 				result = _hitTransforms[i];
+				dist = Vector3.Distance(source.position, result.position);
+			}
 		}
 		return result;
 	}
@@ -313,7 +316,7 @@ public class PcControl : MonoBehaviour
 			// The stun lands 0.87 s after the roar starts.
 			yield return new WaitForSeconds(.87f);
 			GameSystem.Inst.ClosestEnemyGroup.StunAllEnemies(PlayerProfile.Inst.StunRoarBoostDuration);
-			yield return new WaitForSeconds(animation[skreeonk_anim.Name].length - skreeonk_anim.WaitTimeReduction);
+			yield return new WaitForSeconds(animation[skreeonk_anim.Name].length - skreeonk_anim.WaitTimeReduction - .87f);
 		}
 		StartCoroutine(DoIdleDelayed(skreeonk_anim.WaitTimeReduction, anim_id));
 	}
@@ -461,11 +464,12 @@ public class PcControl : MonoBehaviour
 
 		if (target)
 		{
-			// Turn animations play only past 5 degrees. Direction comes from comparing the raw
-			// Euler yaw values.
-			if (Mathf.Abs(this.transform.eulerAngles.y - _facingTargetRotation.eulerAngles.y) > _facingMinAngle)
+			// Turn animations play only past 5 degrees. Direction comes from the yaw change taken
+			// the short way round, in -180 to 180.
+			float yaw = (_facingTargetRotation.eulerAngles.y - this.transform.eulerAngles.y + 540f) % 360f - 180f;
+			if (Mathf.Abs(yaw) > _facingMinAngle)
 			{
-				StartCoroutine(DoTurn(this.transform.eulerAngles.y < _facingTargetRotation.eulerAngles.y));
+				StartCoroutine(DoTurn(yaw > 0));
 			}
 		}
 

@@ -129,8 +129,13 @@ public class PredictiveSlider : MonoBehaviour
 			if(FillTime > 0)
 			{
 				// From 0.2 to 0.7 with FillTime 0.25 gives a speed of 2 per second. With no
-				// duration and FillTime 0 or less, the previous speed is kept.
+				// duration and FillTime 0 or less, the previous speed is kept, turned toward the
+				// destination.
 				updateSpeed = (DestinationValue - CurrentValue) / FillTime;
+			}
+			else
+			{
+				updateSpeed = Mathf.Sign(DestinationValue - CurrentValue) * Mathf.Abs(updateSpeed);
 			}
 		}
 		else

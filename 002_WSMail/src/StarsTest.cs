@@ -40,8 +40,12 @@ public class StarsTest : MonoBehaviour
 		}
 	}
 
+	// Each sequence takes a new id; an older one stops once the id has moved on.
+	private int starRun;
+
 	IEnumerator StarStart(int num)
 	{
+		int run = ++starRun;
 		// Resets every star so a new key press restarts the sequence.
 		for (int i = 0; i < stars.Length; i++)
 		{
@@ -51,7 +55,7 @@ public class StarsTest : MonoBehaviour
 		yield return new WaitForSeconds(initialDelay);		
 
 		// num must not exceed the length of stars or effects.
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < num && run == starRun; i++)
 		{
 			if (stars[i] != null)
 			{
@@ -60,17 +64,17 @@ public class StarsTest : MonoBehaviour
 
 			// Star i starts after initialDelay + i*starDelay; star 1's effect fires at
 			// 0.25+0.25+0.5 = 1.0s.
-			StartCoroutine(StartEffect(i));
+			StartCoroutine(StartEffect(i, run));
 
 			yield return new WaitForSeconds(starDelay);
 		}
 	}
 
-	IEnumerator StartEffect(int num)
+	IEnumerator StartEffect(int num, int run)
 	{
 		yield return new WaitForSeconds(effectDelay);
 
-		if (effects[num] != null)
+		if (run == starRun && effects[num] != null)
 		{
 			effects[num].SetActive(true);
 			effects[num].GetComponent<ParticleSystem>().Play();			
