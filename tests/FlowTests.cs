@@ -1,4 +1,5 @@
-// The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen.
+// The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen;
+// and the shell's: the lives dialog's login, the world map's star counts, the header's boost tile.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -131,6 +132,52 @@ public class FlowTests
 		TestEngine.Run("click UI/Camera/Anchor/WorldMap/Tokyo/Info/TokyoBtn\nwait 2");
 		Assert.Equal("tokyo", ((NewCityMapPanel)ShellManager.Inst.getPanel("CityMapScreen")).CityName);
 		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
+	}
+
+	static void Edit(string file, string text, string by)
+	{
+		string path = Path.Combine(Application.persistentDataPath, file);
+		File.WriteAllText(path, File.ReadAllText(path).Replace(text, by));
+	}
+
+	[Fact]
+	public void TheLivesDialogsLoginOffersAskingFriendsOnlyOnceSignedIn()
+	{
+		Shell();
+		const string Lives = "Persistent(Clone)/UI/Camera/Anchor/UnlockGateScreen/Lives/";
+		Edit("facebook.json", "\"me\"", "\"nobody\"");
+		TestEngine.Run("click UI/Camera/Anchor/PlayerHeader/Energy/PlusBtn\nwait 1\nclick " + Lives + "LoginBtn\nwait 3");
+		Assert.False(WSApp.Inst.SignedIn);
+		Assert.True(GameObject.Find(Lives + "LoginBtn"));
+		Assert.False(GameObject.Find(Lives + "SocialBtn"));
+		Edit("facebook.json", "\"nobody\"", "\"me\"");
+		TestEngine.Run("click " + Lives + "LoginBtn\nwait 5");
+		Assert.True(WSApp.Inst.SignedIn);
+		Assert.True(GameObject.Find(Lives + "SocialBtn"));
+	}
+
+	// The sample's account keeps LEVEL001 online on three stars, where the guest has eight.
+	[Fact]
+	public void TheWorldMapCountsTheStarsOfAnAccountSignedInThereAndOfACityWithoutAGate()
+	{
+		Shell();
+		CityMapButton tokyo = GameObject.Find("/UI/Camera/Anchor/WorldMap/Tokyo").GetComponent<CityMapButton>();
+		Assert.Equal(1f / 3, tokyo.UpdateStarLabel(LitJson.JsonMapper.ToObject<CityMapDef>("{\"LevelList\":[\"LEVEL001\"]}"), "tokyo"), 4);
+		Edit("fuse.json", "\"users\": {", "\"users\": {\"3\": {\"type\": \"FACEBOOK\", \"account\": \"100001\", \"data\": {\"\": {\"scores\": \"{\\\"LEVEL001\\\":5000}\"}}},");
+		((NotificationDialog)CommonScreensMgr.Inst.getPanel("NotificationDialog")).FacebookConnect(null);
+		TestEngine.Run("wait 5");
+		Assert.Equal(3, P.CurrentExperience);
+		Assert.Equal("3", GameObject.Find("/UI/Camera/Anchor/NavBar/StarCountLabel").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void TheHeadersBoostTileCountsAWholeDayAsHours()
+	{
+		Shell();
+		P.AwardBoost("Damage_med");
+		P.GetTimedBoosts().Single().Expires = System.DateTime.UtcNow.AddHours(26.5);
+		TestEngine.Run("wait 1.1");
+		Assert.Equal("26:29", GameObject.Find("/UI/Camera/Anchor/PlayerHeader/TimedBoosts/Boost/Duration").GetComponent<UILabel>().text);
 	}
 
 	[Fact]

@@ -71,6 +71,10 @@ public class OnlineTests
 	public void FriendsComeWithTheirScoresForTheLeaderboard()
 	{
 		Start();
+		PlayerProfile.Inst.SetLevelMaxScore("LEVEL003", 100);
+		FriendLeaderData guest = App.GetLeaderboardData("LEVEL003").Single();
+		guest.UpdateImage();
+		Assert.Null(guest.Image);
 		Connect();
 		Assert.True(App.WasSuccessful("GetFriendDataEvent"));
 		Assert.Equal(new[] { "Ann Friend", "Bob Friend" }, App.Friends.Select(f => f.Name));
@@ -173,6 +177,18 @@ public class OnlineTests
 		Start("facebook.json", "\"me\"", "\"nobody\"");
 		Assert.Equal(WSApp.StatusCode.STARTING_SIGNIN_FAILED, Connect());
 		Assert.Single(startup, WSApp.StatusCode.STARTING_SIGNIN);
+	}
+
+	[Fact]
+	public void AFirstLoginThatFailsIsTriedOnceMoreWithoutSingleSignOn()
+	{
+		Start("facebook.json", "\"me\"", "\"nobody\"");
+		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
+		App.StartCoroutine(App.WSFacebook.SignIn(state => result = state));
+		Until(() => App.WSFacebook.SignInMethodLevel == 1);
+		File.WriteAllText(DataFile("facebook.json"), File.ReadAllText(DataFile("facebook.json")).Replace("\"nobody\"", "\"me\""));
+		Until(() => result != WebService.CompletionState.COMP_FALSE);
+		Assert.Equal(WebService.CompletionState.COMP_TRUE, result);
 	}
 
 	[Fact]

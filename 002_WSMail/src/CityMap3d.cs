@@ -472,14 +472,14 @@ public class CityMap3d : MonoBehaviour
             ChallengeUIBind = (new GameObject()).transform;
             pos = Vector3.zero;
             pos.y = UINodeOffset;
-            ChallengeUIBind.localPosition = pos;
             ChallengeUIBind.parent = ChallengeNode;
+            ChallengeUIBind.localPosition = pos;
 
             ChallengeCollisionBind = (new GameObject()).transform;
             pos = Vector3.zero;
             pos.y = UICollisionOffset;
-            ChallengeCollisionBind.localPosition = pos;
             ChallengeCollisionBind.parent = ChallengeNode;
+            ChallengeCollisionBind.localPosition = pos;
         }
         // Reuses the existing transforms and only adds more when a level needs them
         else
@@ -760,6 +760,7 @@ public class CityMap3d : MonoBehaviour
             TransRoot.localPosition = centralPos + Random.insideUnitSphere * updatedFactor;
             yield return new WaitForEndOfFrame();
         }
+        TransRoot.localPosition = centralPos;
     }
     #region Interactive Scroll-In
     public IEnumerator DoMutoAnimation(int prevLevel, int nextBossLevel, int bossMesh = -1)

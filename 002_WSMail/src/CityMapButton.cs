@@ -165,7 +165,7 @@ public class CityMapButton : MonoBehaviour
 	/// </summary>
 	public float UpdateStarLabel( CityMapDef MyCity, string cityName )
 	{
-		if( LockedStarLabel != null && MyCity.CityGate != null ) {
+		if( LockedStarLabel != null && MyCity.CityGate != string.Empty ) {
 			LockedStarLabel.text = MyCity.GateLevelReqs[MyCity.CityGate].ToString();
 		}
 

@@ -95,6 +95,8 @@ public class NavBar : GUIPanel
 		// Reached for status codes of zero or below. Update turns the spinner back on if the
 		// request is still UPDATING.
 		_loadingSpinner.SetActive(false);
+		if (result == WSApp.StatusCode.SUCCESS)
+			UpdateDisplay();
 	}
  
 	public void UpdateDisplay()

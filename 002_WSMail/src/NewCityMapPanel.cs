@@ -438,7 +438,7 @@ public class NewCityMapPanel : GUIPanel
             return;
         }
 
-		if (currentLevelIndex > 0 && currentLevelIndex < CurrentCity.LevelList.Length)
+		if (currentLevelIndex >= 0 && currentLevelIndex < CurrentCity.LevelList.Length)
 		{
 			StartCoroutine(CenterOnCurrentLevel());
 		}

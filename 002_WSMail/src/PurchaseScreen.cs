@@ -352,8 +352,8 @@ public class PurchaseScreen : GUIPanel
                 {
                     go.SetActive(false);
                 }
-                // The handler is removed only here and in the failure branch. Later store updates
-                // will not overwrite the labels once all prices are shown.
+                // The handler is removed here, in the failure branch and when the dialog is reset.
+                // Later store updates will not overwrite the labels once all prices are shown.
                 WSApp.Inst.UpdateSkuEvent -= UpdateSkuCallback;
                 _purchaseGroup.SetActive(true);
                 for (int i = 0; i < _expectedSkuIds.Count; ++i)
@@ -703,6 +703,7 @@ public class PurchaseScreen : GUIPanel
             _purchaseCompleteCallback(false, 0);
         }
         _purchaseCompleteCallback = null;
+        WSApp.Inst.UpdateSkuEvent -= UpdateSkuCallback;
         TransitionOut();
     }
 	#endregion

@@ -71,7 +71,7 @@ public class FriendLeaderData : LeaderData
 	}
 	
 	/// <summary>
-	/// Copies the friend's current image reference.
+	/// Copies the friend's current image reference; the local player's own entry has none to copy.
 	/// </summary>
-	public override void UpdateImage() { Image = Friend.image; }
+	public override void UpdateImage() { if( Friend != null ) Image = Friend.image; }
 }

@@ -97,10 +97,10 @@ public class TimedBoostShellUI : MonoBehaviour {
 			DurationAlphaTween.PlayForward();
 		}
 
-		// Hours and minutes while a minute or more remains, so 1h05m reads "1:05"; TimeSpan.Hours
-		// excludes whole days, so a span of a day or more shows only the leftover hours.
-		if ( span.Hours > 0 || span.Minutes > 0 ) {
-			DurationLabel.text = span.Hours.ToString() + ":" + span.Minutes.ToString("D2");
+		// Hours and minutes while a minute or more remains, so 1h05m reads "1:05"; whole days count
+		// as hours, so a day and two hours reads "26:00".
+		if ( (int)span.TotalHours > 0 || span.Minutes > 0 ) {
+			DurationLabel.text = ((int)span.TotalHours).ToString() + ":" + span.Minutes.ToString("D2");
 		} else {
 			// Seconds are truncated, so adding 1 makes 9.4 seconds left read ":10".
 			DurationLabel.text = ":" + (span.Seconds+1).ToString("D2");		// always round up		

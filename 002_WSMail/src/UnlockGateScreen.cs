@@ -234,9 +234,9 @@ public class UnlockGateScreen : GUIPanel
     private void OnSignIn(WSApp.StatusCode error_code)
     {
         NewCityMapPanel CityMapPanel = (NewCityMapPanel)ShellManager.Inst.getPanel("CityMapScreen");
-        // Navigation and the button swap happen only if the city map panel exists. The status code
-        // is not read.
-        if(CityMapPanel)
+        // Navigation and the button swap happen only if the city map panel exists and the player is
+        // now signed in; after a failed or cancelled sign-in the dialog stays as it was.
+        if(CityMapPanel && WSApp.Inst.SignedIn)
         {
             CityMapPanel.TransitionOut();            
             CommonScreensMgr.Inst.getPanel("PreGameScreen").TransitionOut();

@@ -137,15 +137,14 @@ public class WSAchievementsAndroid : WSAchievements {
 
     public override void EndServices()
     {
-        // Sign-out and the state reset happen only after a successful sign-in; after a failed or
-        // pending one, ServicesState stays COMP_TRUE and StartServices will not authenticate
-        // again.
+        // Sign-out happens only after a successful sign-in; the state is reset either way, so
+        // StartServices authenticates again after a failed sign-in.
         if (AuthenticatedState == CompletionState.COMP_TRUE)
         {
             PlayGameServices.signOut();
-            AuthenticatedState = CompletionState.COMP_FALSE;
-            ServicesState = CompletionState.COMP_FALSE;
         }
+        AuthenticatedState = CompletionState.COMP_FALSE;
+        ServicesState = CompletionState.COMP_FALSE;
     }
 
     public override void SetAchievementProgress(string achievementId, float percentageComplete, bool showsCompletionNotification = true)

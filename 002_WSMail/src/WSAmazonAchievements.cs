@@ -58,6 +58,8 @@ public class WSAmazonAchievements : WSAchievements
 
     void InitGameCircle()
     {
+        // A call while an earlier init is still pending keeps one subscription, not two.
+        UnsubscribeInitEvents();
         SubscribeInitEvents();
         AmazonGameCircle.Inst.Init();
     }

@@ -1355,8 +1355,9 @@ public partial class WSApp : WebService
 		foreach(WSMail.Message msg in MailBox.Inbox)
 		{
 			WSMail.Request Request = !(msg is WSMail.Request) ? null : msg as WSMail.Request;
+			int requestItem;
 			
-			if(Request == null || Convert.ToInt32(Request.Data) != -2) // filter out invite requests
+			if(Request == null || (int.TryParse(Request.Data, out requestItem) && requestItem != -2)) // filter out invite requests
 			{
 				count++;
 			}

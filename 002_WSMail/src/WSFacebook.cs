@@ -314,8 +314,8 @@ public class WSFacebook : WebService {
 			code = code.Replace("com.facebook.sdk:", string.Empty);
 		}
 		SignInMethodLevel = 1;
-		if (old_level >= SignInMethodLevel) {
-			updatedSignInMethod = false;
+		if (old_level < SignInMethodLevel) {
+			updatedSignInMethod = true;
 		}
 		return updatedSignInMethod;
 	}

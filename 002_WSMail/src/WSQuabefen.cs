@@ -110,6 +110,10 @@ public class WSQuabefen : WebService
 		FuseAPI.AdClicked -= AdClicked;
 		FuseAPI.TimeUpdated -= ServerTimeUpdated;
 	}
+	void OnDestroy()
+	{
+		FuseAPI.NotificationAction -= NotificationAction;
+	}
 
 	void SessionOpenedEvent()
 	{
@@ -455,7 +459,8 @@ public class WSQuabefen : WebService
 		if (gcmProjectID != null) {
 			FuseAPI.SetupPushNotifications(gcmProjectID);
 		}
-		// Each call adds another subscription to the static event.
+		// A repeated call keeps one subscription to the static event; OnDestroy removes it.
+		FuseAPI.NotificationAction -= NotificationAction;
 		FuseAPI.NotificationAction += NotificationAction;
 	}
 	
