@@ -1,4 +1,4 @@
-// The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen.
+// The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen, a challenge's results.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -146,5 +146,21 @@ public class FlowTests
 		Assert.False(GameObject.Find("/UI/Camera/Anchor/UpgradeScreen/UpgradeConfirmationBox"));
 		P.SetupOnGameStart("DefaultUser");
 		Assert.Equal(1, P.MonsterAttackLevel);
+	}
+
+	[Fact]
+	public void ATapDuringTheChallengeRewardCountUnlocksOnlyTheRewardsTheScoreReached()
+	{
+		GameBoardTests.Load("CHALLENGE01");
+		ChallengeMgr.Inst.UpdateChallenges();
+		TestEngine.Wait(1);
+		GameMgr.Inst.LevelScore = 7;
+		GameMgr.Inst.SetGameResult(Defines.LevelResultEnum.Win);
+		GameMgr.Inst.CalculateWinLevelRewards();
+		GameSystem.Inst.ResultsPanel.TransitionIn();
+		TestEngine.Run("wait 0.2\nclick GameUI/ResultsScreen/ContinueBtn");
+		for (int i = 0; i < 3; i++)
+			TestEngine.Run("wait 1\nclick Persistent(Clone)/UI/Camera/Anchor/BoostUnlockScreen/TimedBoost/ClaimBtn");
+		Assert.Equal(new[] { true, false, false }, new[] { 0, 1, 2 }.Select(i => GameObject.Find("GameUI/ResultsScreen/Rewards/Reward" + i).GetComponent<UISprite>().color.Equals(Color.white)));
 	}
 }

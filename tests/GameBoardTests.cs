@@ -1,5 +1,6 @@
-// Tests of GameBoard: chains dragged over the Game scene's board (LEVEL010), scoring, refill, power nodes, hand-off to combat.
+// Tests of GameBoard: chains dragged over the Game scene's board (LEVEL010), scoring, refill, power nodes, hand-off to combat, enemy attacks, boost tutorials.
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using TT = Defines.TileTypes;
@@ -11,16 +12,22 @@ public class GameBoardTests
 
 	public GameBoardTests()
 	{
+		Load("LEVEL010");
+		board = GameBoard.Inst;
+	}
+
+	// The Game scene started directly on the level, until the player's turn.
+	public static void Load(string level)
+	{
 		TestEngine.Reset();
 		Application.LoadLevel("Game");
 		// The game's start loads the scene again; the level is named before the new scene sets up.
 		GameSystem first = GameSystem.Inst;
 		for (int i = 0; i < 300 && GameSystem.Inst == first; i++)
 			Host.Frame();
-		GameSystem.Inst._loadLevelName = "LEVEL010";
+		GameSystem.Inst._loadLevelName = level;
 		for (int i = 0; i < 3000 && !(GameBoard.Inst.CanMatch && CombatFSM.Inst.CurrentState == StateID.PlayerTurn); i++)
 			Host.Frame();
-		board = GameBoard.Inst;
 	}
 
 	MatchItem Tile(int x, int y, TT type)
@@ -193,5 +200,43 @@ public class GameBoardTests
 		float[] cumulative = GameMgr.Inst.GetTileDistribution();
 		for (int i = 1; i <= 7; i++)
 			Assert.InRange(counts[i] / 840f, cumulative[i - 1] - (i > 1 ? cumulative[i - 2] : 0f) - 0.05f, cumulative[i - 1] - (i > 1 ? cumulative[i - 2] : 0f) + 0.05f);
+	}
+
+	[Fact]
+	public void AnEnemysLaterAttackFiresItsWeaponThoughTheFirstHasNone()
+	{
+		NpcControl enemy = GameSystem.Inst.TargetEnemy;
+		Weapon shell = new GameObject("shell").AddComponent<Weapon>();
+		typeof(NpcControl).GetField("_attackPatterns", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(enemy, new[] { new AttackPattern { AttackInfo = new[] {
+			new AttackInformation { AttackDamage = 1, AttackAnim = new Defines.AnimationInfo() },
+			new AttackInformation { AttackDamage = 9, AttackAnim = new Defines.AnimationInfo(), WeaponPrefab = shell, LaunchTransform = enemy.transform } } } });
+		enemy.ResetObject();
+		PcControl monster = GameSystem.Inst.pcControl;
+		enemy.StartCoroutine(enemy.TakeTurn());
+		TestEngine.Wait(1);
+		int health = monster.CurrentHealth;
+		enemy.StartCoroutine(enemy.TakeTurn());
+		TestEngine.Wait(1);
+		Assert.True(monster.CurrentHealth < health);
+		Assert.Equal(1f, enemy.NextAttackDamage);
+	}
+
+	[Fact]
+	public void GameDataPulledFromTheGameSystemTakesTheMonstersPowerNodeUpgradeOnce()
+	{
+		GameSystem.Inst.nuclearLevel = 7;
+		PlayerProfile.Inst.UpdateGameData(true);
+		PlayerProfile.Inst.UpdateGameData(true);
+		Assert.Equal(PlayerProfile.Inst.AttackOnePowerNode - 1, PlayerProfile.Inst.GetPowerNodeLength());
+	}
+
+	[Fact]
+	public void TheStunRoarTutorialDeletedMidwayLeavesTheRoarPaidForAgain()
+	{
+		TutorialScreen.ActivateBoostTutorial(Defines.InventoryItem.StunRoar);
+		TestEngine.Wait(1);
+		Assert.True(TutorialScreen.TutOverrideAtomicRoar);
+		TutorialScreen.DeleteGameTutorials();
+		Assert.False(TutorialScreen.TutOverrideAtomicRoar);
 	}
 }

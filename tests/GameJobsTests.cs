@@ -1,5 +1,5 @@
 // The game's smaller jobs through its own objects: lives and their reminders, boosts and awards, challenges,
-// the monster's levels and upgrades, gift mail, the credits roll, tween groups and the low-health flash.
+// the monster's levels and upgrades, gift mail, the credits roll, tween groups, the low-health flash and the hint sparkle.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -273,5 +273,36 @@ public class GameJobsTests
 		flash.OnValueChanged(-0.1f, 0.25f);
 		Assert.False(tween.enabled);
 		Assert.Equal(Color.green, bar.color);
+	}
+
+	[Fact]
+	public void StarsPastTheLastThresholdKeepTheTopLevelAndItsPerks()
+	{
+		TestEngine.Boot(null, "<Definitions>" + string.Concat(Enumerable.Range(0, 125).Select(i => "<LevelDef><LevelID>L" + i + "</LevelID></LevelDef>")) + "</Definitions>");
+		for (int i = 0; i < 125; i++) P.MyData.Scores.LevelScores["L" + i] = 20000;
+		Assert.Equal(375, P.CurrentExperience);
+		Assert.Equal(P.MyData.Player.currentMonster.StarLevels.Length + 1, P.CurrentMonsterLevel);
+		Assert.Equal(P.CurrentMonsterLevel - 1, P.CurrentMonsterPerks);
+	}
+
+	[Fact]
+	public void HintSparkleTurnedBackOnBeforeItsDelayLoopsOnceWithTheNewCallback()
+	{
+		Boot();
+		GameObject go = new GameObject("boost");
+		go.SetActive(false);
+		PowerupHudDisplay hud = go.AddComponent<PowerupHudDisplay>();
+		TweenController sparkle = go.AddComponent<TweenController>();
+		typeof(TweenController).GetField("tweens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sparkle, new UITweener[0]);
+		typeof(PowerupHudDisplay).GetField("SparkleControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hud, sparkle);
+		typeof(PowerupHudDisplay).GetField("SparkleDelay", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hud, 1f);
+		go.SetActive(true);
+		int first = 0, second = 0;
+		hud.ActivateHintSparkleEffects(true, () => first++);
+		hud.ActivateHintSparkleEffects(false);
+		hud.ActivateHintSparkleEffects(true, () => second++);
+		TestEngine.Wait(2.5f);
+		Assert.Equal(1, first);
+		Assert.Equal(3, second);
 	}
 }

@@ -183,4 +183,17 @@ public class OnlineTests
 		Assert.True(App.SignedIn);
 		Assert.False(App.WasSuccessful("GetFriendDataEvent"));
 	}
+
+	[Fact]
+	public void NewMailIsKeptOverTheOldestWhenTwentyAreStored()
+	{
+		Start();
+		Connect();
+		for (int i = 0; i < 20; i++) PlayerProfile.Inst.UnreadMail.Add(new WSAppMail("2000" + i, MailItem.LifeRequest, new DateTime(2013, 1, 1 + i)));
+		App.ReceiveMail();
+		TestEngine.Wait(1);
+		PlayerProfile.Inst.ResolveIncomingMail();
+		Assert.Equal(20, PlayerProfile.Inst.UnreadMail.Count);
+		Assert.Equal(MailItem.LifeGift, PlayerProfile.Inst.UnreadMail.Last().Item);
+	}
 }

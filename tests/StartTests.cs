@@ -34,12 +34,10 @@ public class StartTests
 		Assert.True(PlayerPrefs.HasKey("DefaultUser"));
 	}
 
-	[Fact]
-	public void FirstLevelIsPlayedToItsResultAndSaved()
+	// From the title screen, the first level played by the longest chains; shown gets the tutorial's message title before each turn.
+	static void PlayFirstLevel(List<string> shown = null)
 	{
-		TestEngine.Reset();
-		Application.LoadLevel("Shell");
-		TestEngine.Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
+		TestEngine.Run("click UI/Camera/Anchor/TitleScreen/PlayBtn\nwait 8");
 		for (int turn = 0; turn < 10 && !GameMgr.Inst.LevelEnd; turn++)
 		{
 			// The longest chain of one tile type, grown greedily from each tile.
@@ -56,9 +54,20 @@ public class StartTests
 				}
 				if (!start.TutorialDeactivation && chain.Count > best.Count) best = chain;
 			}
+			GameObject title = GameObject.Find("Persistent(Clone)/UI/Camera/Anchor/TutorialScreenGame(Clone)/Message/Header");
+			if (title && shown != null) shown.Add(title.GetComponent<UILabel>().text);
 			TestEngine.Run("drag " + string.Join(" ", best.Select(t => "Board/" + t.name)) + "\nwait 4");
 		}
 		TestEngine.Run("wait 8");
+	}
+
+	[Fact]
+	public void FirstLevelIsPlayedToItsResultAndSaved()
+	{
+		TestEngine.Reset();
+		Application.LoadLevel("Shell");
+		TestEngine.Run("wait 4");
+		PlayFirstLevel();
 		Assert.Equal(Defines.LevelResultEnum.Win, GameMgr.Inst.LevelResult);
 		Assert.True(GameSystem.Inst.ResultsPanel.IsActive);
 
@@ -66,5 +75,17 @@ public class StartTests
 		Assert.Equal("Shell", Application.loadedLevelName);
 		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
 		Assert.Contains("LEVEL001", PlayerPrefs.GetString("DefaultUser"));
+	}
+
+	[Fact]
+	public void TheFirstLevelsTutorialShowsTheEnemyAttackMessageWhenOneEnemyIsLeft()
+	{
+		TestEngine.Reset();
+		Application.LoadLevel("Shell");
+		TestEngine.Run("wait 4");
+		GameMgr.Inst.LoadLevelDef("LEVEL001").NumObjectives = 2;
+		List<string> shown = new List<string>();
+		PlayFirstLevel(shown);
+		Assert.Contains("tutorial_title_enemyattacks", shown);
 	}
 }

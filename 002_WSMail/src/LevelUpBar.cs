@@ -43,8 +43,10 @@ public class LevelUpBar : MonoBehaviour {
 	}
 	
 	public IEnumerator PlayLevelUp(int newLvl){
-		// Sets the starting offset before the first animated frame.
+		// Sets the starting offset before the first animated frame, and each level-up plays its
+		// effects again.
 		xOffset = 0.9f;
+		playedEvent = new bool[4];
 		mat.SetTextureOffset("_MainTex", new Vector2(xOffset, 0));
 		
 		if(slider){
@@ -89,8 +91,8 @@ public class LevelUpBar : MonoBehaviour {
         anim.normalizedTime = totalTime / anim.length;
         lastTime = Time.realtimeSinceStartup;
 		
-		// playedEvent is never reset, so each effect plays once per component. Effects 2 and 0
-		// fire on the first tick and effect 1 after 0.4 s; index 3 only marks 1 s and plays
+		// playedEvent is reset by PlayLevelUp, so each effect plays once per level-up. Effects 2
+		// and 0 fire on the first tick and effect 1 after 0.4 s; index 3 only marks 1 s and plays
 		// nothing.
 		if(!playedEvent[2]){
 			startEffect(2);

@@ -71,9 +71,9 @@ public class MonsterData {
 	}
 
 	/// <summary>
-	/// Returns one plus the index of the first StarLevels threshold still above the experience.
-	/// With the table set in ApplyGodzillaStats, 0 stars gives 1, 4 gives 2, and 12 gives 3 (12
-	/// &lt; 18).
+	/// Returns one plus the index of the first StarLevels threshold still above the experience, or
+	/// the top level, one past the table, when none is. With the table set in ApplyGodzillaStats, 0
+	/// stars gives 1, 4 gives 2, and 12 gives 3 (12 &lt; 18).
 	/// </summary>
 	public int Level {
 		get {
@@ -83,7 +83,7 @@ public class MonsterData {
 					return i + 1;
 				}
 			}
-			return 1;
+			return StarLevels.Length + 1;
 		}
 	}
 	
@@ -365,7 +365,7 @@ public class MonsterData {
 		StunChance = 0;
 		NukeBlockerRemoval = 0;
 		// StarLevels[i] is the star total that reaches level i + 2, so 4 stars reach level 2.
-		StarLevels = new int[] { 4,10,18,27,36,48,60,75,90,105,120,135,150,165,180,195,210,225,240,255,240,255,270,285,300,315,330,345,360,375 };
+		StarLevels = new int[] { 4,10,18,27,36,48,60,75,90,105,120,135,150,165,180,195,210,225,240,255,270,285,300,315,330,345,360,375 };
 
 		// Slot i is taken at attack level i + 1. Percent fields such as CascadeSplashAdd and
 		// EnrageBonusAdd are divided by 100 when applied.

@@ -121,12 +121,12 @@ public class NpcControl : DestructibleObject
 		healthPoint = maxHealth;
 		gameObject.SetActive(true);
 
-		// The weapon is built once, from the attack current at reset, then parked inactive under
-		// this object and reused by later attacks.
+		// The weapon is built once, from the first attack of the pattern that has one, then parked
+		// inactive under this object and reused by later attacks.
 		if (_weapon == null && _attackPatterns.Length > 0)
 		{
-			AttackInformation attack_info = _attackPatterns[_attackPattern].AttackInfo[_attackInfoIdx];
-			if (attack_info.WeaponPrefab != null)
+			AttackInformation attack_info = Array.Find(_attackPatterns[_attackPattern].AttackInfo, a => a.WeaponPrefab != null);
+			if (attack_info != null)
 			{
 				_weapon = (Weapon)Instantiate(attack_info.WeaponPrefab, attack_info.LaunchTransform.position, Quaternion.identity);
 				_weapon.transform.parent = transform;

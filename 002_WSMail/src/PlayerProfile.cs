@@ -67,8 +67,9 @@ public partial class PlayerProfile : MonoBehaviour
 	public void UpdateGameData( bool pullFromGameSystem ) {
 		// Update pull all the data from the GameSystem just in case it has changed
 		if ( pullFromGameSystem ) {
-			// These GameSystem values replace the Inspector defaults for the base value and drop
-			// rate of all seven tile types.
+			// ResetAll restores the Inspector defaults, power node lengths included. These
+			// GameSystem values then replace the base value and drop rate of all seven tile types.
+			gameData.ResetAll();
 			CascadeValueFactor = GameSystem.Inst.cascadeValueFactor;
 			MonsterAttackLevel = GameSystem.Inst.attackLevel;
 			MonsterDefenseLevel = GameSystem.Inst.defenseLevel;

@@ -77,8 +77,8 @@ public partial class PlayerProfile : MonoBehaviour {
 		
 		// Keep the list at no more than 20 entries
 		if ( UnreadMail.Count > 20 ) {
-			// The list is sorted oldest first, so this drops the newest entries beyond 20.
-			UnreadMail.RemoveRange( 20, ( UnreadMail.Count - 20 ) );
+			// The list is sorted oldest first, so this drops the oldest entries and keeps the newest 20.
+			UnreadMail.RemoveRange( 0, ( UnreadMail.Count - 20 ) );
 		}
 		
 		// Save the player profile

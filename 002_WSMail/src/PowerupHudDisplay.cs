@@ -11,6 +11,7 @@ public class PowerupHudDisplay : MonoBehaviour
     [SerializeField] private float SparkleDelay;
 
     private bool DoingSparkle = false;
+    private int SparkleLoop = 0;
     private Action AdditionalHintSparkleCallBack;
 
     public void UpdateAppearance(Defines.InventoryItem boost)
@@ -47,18 +48,20 @@ public class PowerupHudDisplay : MonoBehaviour
 
     public void ActivateHintSparkleEffects(bool active, Action AdditionalFeaturesCallBack = null)
     {
-        // Starts only when no loop is running, so repeated calls never stack loops. The callback
-        // is replaced on every call, including when turning off.
+        // Starts only when no loop is running, so repeated calls never stack loops. A new loop
+        // number retires a loop turned off whose wait has not run out yet. The callback is
+        // replaced on every call, including when turning off, before the first sparkle uses it.
+        AdditionalHintSparkleCallBack = AdditionalFeaturesCallBack;
         if (active && !DoingSparkle)
         {
+            SparkleLoop++;
             PerformHintSparkleEffects();
         }
 
-        AdditionalHintSparkleCallBack = AdditionalFeaturesCallBack;
         DoingSparkle = active;
     }
 
-    private IEnumerator WaitAndDoHintSparkleEffects()
+    private IEnumerator WaitAndDoHintSparkleEffects(int loop)
     {
         float endTime = Time.fixedTime + SparkleDelay;
         while (Time.fixedTime < endTime)
@@ -66,8 +69,9 @@ public class PowerupHudDisplay : MonoBehaviour
             yield return null;
         }
 
-        // Clearing DoingSparkle ends the loop after the current wait runs out.
-        if (DoingSparkle)
+        // Clearing DoingSparkle, or starting a newer loop, ends this loop after the current wait
+        // runs out.
+        if (DoingSparkle && loop == SparkleLoop)
         {
             PerformHintSparkleEffects();
         }
@@ -83,6 +87,6 @@ public class PowerupHudDisplay : MonoBehaviour
         }
 
         // Runs on CoroutineMgr, so deactivating this object does not stop the loop.
-        CoroutineMgr.Inst.StartCoroutine(WaitAndDoHintSparkleEffects());
+        CoroutineMgr.Inst.StartCoroutine(WaitAndDoHintSparkleEffects(SparkleLoop));
     }
 }

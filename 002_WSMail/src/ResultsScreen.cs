@@ -303,7 +303,7 @@ public class ResultsScreen : GUIPanel
     public override void ButtonClicked(GUIButton button)
     {
         // While the buttons are disabled, any tap sets the skip flag instead. AnimateScore then
-        // awards the remaining goals at once.
+        // awards the remaining goals the score reaches at once.
         if (!ButtonsActive)
         {
             SkipVictoryAnimations = true;
@@ -347,8 +347,9 @@ public class ResultsScreen : GUIPanel
         {
             yield return null;
 
-            // only animate our new stars if we've hit the appropriate goal
-            if (ScoreAnim.CurrentNumber >= starGoal || SkipVictoryAnimations)
+            // only animate our new stars if we've hit the appropriate goal; a skip awards at once
+            // only the goals the level score reaches
+            if (ScoreAnim.CurrentNumber >= starGoal || (SkipVictoryAnimations && GameMgr.Inst.LevelScore >= starGoal))
             {
                 ScoreAnim.Pause();
                 ScoreAnim.CurrentNumber = starGoal;

@@ -1057,6 +1057,7 @@ public class TutorialScreen : GUIPanel
 		TutOverrideMakeMatch = false;
 		TutOverrideFreeBlast = false;
 		TutOverrideFullAtomic = false;
+		TutOverrideAtomicRoar = false;
 		ExpectedMatchLength = 0;
 
 		Destroy(gameObject);
@@ -1193,11 +1194,10 @@ public class TutorialScreen : GUIPanel
 					}
 					else
 					{
-						// Jumping from 5 straight to 8 skips the Progress bodies of steps 6, 7 and
-						// 8: no target-switch message and no health-bar message. Update then waits
-						// at step 8 for a match, and step 9 fades out a message that was never
-						// shown.
-						sequence += 3;
+						// Jumping from 5 to 7 skips the target-switch steps 6 and 7. Update then
+						// waits at step 7 until no message shows, and step 8 shows the health-bar
+						// message.
+						sequence += 2;
 					}
 				}
 				break;
@@ -1668,10 +1668,11 @@ public class TutorialScreen : GUIPanel
 				}
 				break;
 			case 1:
-				// Opening the upgrade screen ends the tutorial. Flags, fader, arrow and highlight
-				// are cleared here before the object is destroyed.
+				// Opening the upgrade screen ends the tutorial. Flags, fader, arrow, highlight and
+				// the shared camera are cleared here before the object is destroyed.
 				if (ShellManager.Inst.getPanel("UpgradeScreen").gameObject.activeSelf)
 				{
+					CommonScreensMgr.Inst.SetCommonCamera("tutorial", false);
 					TutOverrideBoardDisable = false;
 					TutOverrideMakeMatch = false;
 					ExpectedMatchLength = 0;
