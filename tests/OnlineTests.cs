@@ -208,7 +208,9 @@ public class OnlineTests
 		for (int i = 0; i < 20; i++) PlayerProfile.Inst.UnreadMail.Add(new WSAppMail("2000" + i, MailItem.LifeRequest, new DateTime(2013, 1, 1 + i)));
 		App.ReceiveMail();
 		TestEngine.Wait(1);
+		PlayerProfile.Inst.NewMail = false;
 		PlayerProfile.Inst.ResolveIncomingMail();
+		Assert.True(PlayerProfile.Inst.NewMail);
 		Assert.Equal(20, PlayerProfile.Inst.UnreadMail.Count);
 		Assert.Equal(MailItem.LifeGift, PlayerProfile.Inst.UnreadMail.Last().Item);
 	}

@@ -86,9 +86,9 @@ public partial class PlayerProfile : MonoBehaviour {
 		
 		// Update even if we already had new mail
 		if ( !_newMail ) {
-			// Once set, the flag stays true here until cleared elsewhere. A count left unchanged
-			// by trimming leaves it false: 20 old plus 3 new, trimmed to 20, reports no new mail.
-			_newMail = !( oldLength == UnreadMail.Count );
+			// Once set, the flag stays true here until cleared elsewhere. It is set when an incoming
+			// mail is kept: 20 old plus 3 new, trimmed to the newest 20, reports new mail.
+			_newMail = unreadMail != null && unreadMail.Exists( UnreadMail.Contains );
 		}
 	}
 	
