@@ -1,7 +1,6 @@
 // The flows around a level through the Player's commands: losing to the continue screen, the pause menu, the upgrade screen,
 // a challenge's results; and the shell's: the lives dialog's login, the world map's star counts, the header's boost tile.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -134,23 +133,17 @@ public class FlowTests
 		Assert.True(ShellManager.Inst.getPanel("CityMapScreen").IsActive);
 	}
 
-	static void Edit(string file, string text, string by)
-	{
-		string path = Path.Combine(Application.persistentDataPath, file);
-		File.WriteAllText(path, File.ReadAllText(path).Replace(text, by));
-	}
-
 	[Fact]
 	public void TheLivesDialogsLoginOffersAskingFriendsOnlyOnceSignedIn()
 	{
 		Shell();
 		const string Lives = "Persistent(Clone)/UI/Camera/Anchor/UnlockGateScreen/Lives/";
-		Edit("facebook.json", "\"me\"", "\"nobody\"");
+		TestEngine.Edit("facebook.json", "\"me\"", "\"nobody\"");
 		TestEngine.Run("click UI/Camera/Anchor/PlayerHeader/Energy/PlusBtn\nwait 1\nclick " + Lives + "LoginBtn\nwait 3");
 		Assert.False(WSApp.Inst.SignedIn);
 		Assert.True(GameObject.Find(Lives + "LoginBtn"));
 		Assert.False(GameObject.Find(Lives + "SocialBtn"));
-		Edit("facebook.json", "\"nobody\"", "\"me\"");
+		TestEngine.Edit("facebook.json", "\"nobody\"", "\"me\"");
 		TestEngine.Run("click " + Lives + "LoginBtn\nwait 5");
 		Assert.True(WSApp.Inst.SignedIn);
 		Assert.True(GameObject.Find(Lives + "SocialBtn"));
@@ -163,7 +156,7 @@ public class FlowTests
 		Shell();
 		CityMapButton tokyo = GameObject.Find("/UI/Camera/Anchor/WorldMap/Tokyo").GetComponent<CityMapButton>();
 		Assert.Equal(1f / 3, tokyo.UpdateStarLabel(LitJson.JsonMapper.ToObject<CityMapDef>("{\"LevelList\":[\"LEVEL001\"]}"), "tokyo"), 4);
-		Edit("fuse.json", "\"users\": {", "\"users\": {\"3\": {\"type\": \"FACEBOOK\", \"account\": \"100001\", \"data\": {\"\": {\"scores\": \"{\\\"LEVEL001\\\":5000}\"}}},");
+		TestEngine.Edit("fuse.json", "\"users\": {", "\"users\": {\"3\": {\"type\": \"FACEBOOK\", \"account\": \"100001\", \"data\": {\"\": {\"scores\": \"{\\\"LEVEL001\\\":5000}\"}}},");
 		((NotificationDialog)CommonScreensMgr.Inst.getPanel("NotificationDialog")).FacebookConnect(null);
 		TestEngine.Run("wait 5");
 		Assert.Equal(3, P.CurrentExperience);

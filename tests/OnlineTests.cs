@@ -23,7 +23,7 @@ public class OnlineTests
 	void Start(params string[] edits)
 	{
 		TestEngine.Reset();
-		for (int i = 0; i < edits.Length; i += 3) File.WriteAllText(DataFile(edits[i]), File.ReadAllText(DataFile(edits[i])).Replace(edits[i + 1], edits[i + 2]));
+		for (int i = 0; i < edits.Length; i += 3) TestEngine.Edit(edits[i], edits[i + 1], edits[i + 2]);
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
 		App.StartupTasksEvent += startup.Add;
 		Until(() => startup.Count > 0 && App.WSQuabefen.GameConfig != null);
@@ -186,7 +186,7 @@ public class OnlineTests
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
 		App.StartCoroutine(App.WSFacebook.SignIn(state => result = state));
 		Until(() => App.WSFacebook.SignInMethodLevel == 1);
-		File.WriteAllText(DataFile("facebook.json"), File.ReadAllText(DataFile("facebook.json")).Replace("\"nobody\"", "\"me\""));
+		TestEngine.Edit("facebook.json", "\"nobody\"", "\"me\"");
 		Until(() => result != WebService.CompletionState.COMP_FALSE);
 		Assert.Equal(WebService.CompletionState.COMP_TRUE, result);
 	}

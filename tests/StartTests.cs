@@ -1,6 +1,5 @@
 // The program's start through SetupController, and a level played with the Player's commands.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -24,8 +23,7 @@ public class StartTests
 	public void AFailedSignInOnTheTitleScreenPlaysOnAndSavesTheGuestProfile()
 	{
 		TestEngine.Reset();
-		string accounts = Path.Combine(Application.persistentDataPath, "facebook.json");
-		File.WriteAllText(accounts, File.ReadAllText(accounts).Replace("\"me\"", "\"nobody\""));
+		TestEngine.Edit("facebook.json", "\"me\"", "\"nobody\"");
 		Application.LoadLevel("Shell");
 		TestEngine.Run("wait 4\nclick UI/Camera/Anchor/TitleScreen/FacebookBtn\nwait 8");
 		Assert.False(WSApp.Inst.SignedIn);

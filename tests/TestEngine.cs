@@ -29,6 +29,13 @@ public static class TestEngine
 		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
 	}
 
+	// Replaces text in one of the data folder's files.
+	public static void Edit(string file, string text, string by)
+	{
+		string path = Path.Combine(Application.persistentDataPath, file);
+		File.WriteAllText(path, File.ReadAllText(path).Replace(text, by));
+	}
+
 	// Runs frames (1/30 s each) for that long.
 	public static void Wait(float seconds) { for (int n = (int)Math.Ceiling(seconds * 30 - 1e-3); n > 0; n--) Host.Frame(); }
 

@@ -170,8 +170,6 @@ public class CreditsScroller : MonoBehaviour
         
         label.transform.localScale = Vector3.one;
         
-        var height_before = label.height;
-        
         label.CalculateBounds();
         
         // The label's height after ResizeHeight moves the offset, so the next item starts below it.

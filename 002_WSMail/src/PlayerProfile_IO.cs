@@ -47,9 +47,6 @@ public partial class PlayerProfile : MonoBehaviour {
 	///	new one, merging the two lists
 	///</summary>
 	public void ResolveIncomingMail() {
-		// Record size of unread mail
-		int oldLength = UnreadMail.Count;
-		
 		// Append the incoming mail to the queue
 		List<WSAppMail> unreadMail = WSApp.Inst.ReceiveAllMail();
 		// When ReceiveAllMail returns null, the existing mail is still deduplicated, sorted and
