@@ -26,7 +26,7 @@ public class OnlineTests
 		for (int i = 0; i < edits.Length; i += 3) TestEngine.Edit(edits[i], edits[i + 1], edits[i + 2]);
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
 		App.StartupTasksEvent += startup.Add;
-		Until(() => startup.Count > 0 && App.WSQuabefen.GameConfig != null);
+		Until(() => startup.Count > 0 && App.WSFuse.GameConfig != null);
 		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
 	}
 

@@ -25,7 +25,7 @@ public static class TestEngine
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Persistent"));
 		if (levels != null)
 			GameMgr.Inst.LevelDefXmlDoc.LoadXml(levels);
-		for (int i = 0; i < 300 && WSApp.Inst.WSQuabefen.GameConfig == null; i++) Host.Frame();
+		for (int i = 0; i < 300 && WSApp.Inst.WSFuse.GameConfig == null; i++) Host.Frame();
 		PlayerProfile.Inst.SetupOnGameStart("DefaultUser");
 	}
 

@@ -179,13 +179,13 @@ public class ChallengeMgr : MonoBehaviour
 		{
 				WSApp.Inst.ServerTimeUpdatedEvent -= UpdateChallengesCallback;
 
-				if (WSApp.Inst.WSQuabefen.GameConfig == null)
+				if (WSApp.Inst.WSFuse.GameConfig == null)
 				{
 						return;
 				}
 
 				List<string> challengeKeys = new List<string>();
-				foreach(string key in WSApp.Inst.WSQuabefen.GameConfig.Keys)
+				foreach(string key in WSApp.Inst.WSFuse.GameConfig.Keys)
 				{
 						// Only keys prefixed "le_" describe challenges.
 						if(key.StartsWith("le_"))
@@ -197,12 +197,12 @@ public class ChallengeMgr : MonoBehaviour
 				List<ChallengeData> challenges = new List<ChallengeData>();
 				foreach(string key in challengeKeys)
 				{
-						if(!WSApp.Inst.WSQuabefen.GameConfig.ContainsKey(key))
+						if(!WSApp.Inst.WSFuse.GameConfig.ContainsKey(key))
 						{
 								continue;
 						}
 
-						ChallengeData cData = StringToChallengeData(WSApp.Inst.WSQuabefen.GameConfig[key], cur_time);
+						ChallengeData cData = StringToChallengeData(WSApp.Inst.WSFuse.GameConfig[key], cur_time);
 						if(cData != null)
 						{
 								challenges.Add(cData);

@@ -100,18 +100,18 @@ public class ContinueScreen : GUIPanel
 	{
 		Defines.ContinueBonuses bonus = Defines.ContinueBonuses.MoreMoves;
 
-		if (WSApp.Inst.WSQuabefen.GameConfig != null)
+		if (WSApp.Inst.WSFuse.GameConfig != null)
 		{
 			switch(GameMgr.Inst.LevelResult)
 			{
 				case Defines.LevelResultEnum.NoMoves:
 				{
-					bonus = GetBonusTypeFromKey( WSApp.Inst.WSQuabefen.GameConfig[FUSE_MOVES_LVL_NOMOVES] );
+					bonus = GetBonusTypeFromKey( WSApp.Inst.WSFuse.GameConfig[FUSE_MOVES_LVL_NOMOVES] );
 					break;
 				}
 				case Defines.LevelResultEnum.NoHealth:
 				{
-					bonus = GetBonusTypeFromKey( WSApp.Inst.WSQuabefen.GameConfig[FUSE_MOVES_LVL_DIED] );
+					bonus = GetBonusTypeFromKey( WSApp.Inst.WSFuse.GameConfig[FUSE_MOVES_LVL_DIED] );
 					break;
 				}
 			}
@@ -132,18 +132,18 @@ public class ContinueScreen : GUIPanel
 	{
 		Defines.ContinueBonuses bonus = Defines.ContinueBonuses.MoreTime;
 
-		if (WSApp.Inst.WSQuabefen.GameConfig != null)
+		if (WSApp.Inst.WSFuse.GameConfig != null)
 		{
 			switch(GameMgr.Inst.LevelResult)
 			{
 				case Defines.LevelResultEnum.NoTime:
 				{
-					bonus = GetBonusTypeFromKey( WSApp.Inst.WSQuabefen.GameConfig[FUSE_TIMED_LVL_NOTIME] );
+					bonus = GetBonusTypeFromKey( WSApp.Inst.WSFuse.GameConfig[FUSE_TIMED_LVL_NOTIME] );
 					break;
 				}
 				case Defines.LevelResultEnum.NoHealth:
 				{
-					bonus = GetBonusTypeFromKey( WSApp.Inst.WSQuabefen.GameConfig[FUSE_TIMED_LVL_DIED] );
+					bonus = GetBonusTypeFromKey( WSApp.Inst.WSFuse.GameConfig[FUSE_TIMED_LVL_DIED] );
 					break;
 				}
 			}
@@ -165,13 +165,13 @@ public class ContinueScreen : GUIPanel
 	{
 		Defines.ContinueBonuses bonus = Defines.ContinueBonuses.AtomicPower;
 
-		if (WSApp.Inst.WSQuabefen.GameConfig != null)
+		if (WSApp.Inst.WSFuse.GameConfig != null)
 		{
 			switch(GameMgr.Inst.LevelResult)
 			{
 				case Defines.LevelResultEnum.NoHealth:
 				{
-					bonus = GetBonusTypeFromKey( WSApp.Inst.WSQuabefen.GameConfig[FUSE_NORMAL_LVL_DIED] );
+					bonus = GetBonusTypeFromKey( WSApp.Inst.WSFuse.GameConfig[FUSE_NORMAL_LVL_DIED] );
 					break;
 				}
 			}

@@ -54,7 +54,7 @@ public class GameMgr : MonoBehaviour
 
 		/// <summary>
 		/// Pairs of tags: indices 0/1 wrap the score goal, 2/3 the matches goal.
-		/// UpdateLevelDefFromQuabefen selects a pair by index 0 or 2.
+		/// UpdateLevelDefFromFuse selects a pair by index 0 or 2.
 		/// </summary>
 		private static readonly string[] _objectiveSeparators = new string[] {
 						"<GoalScore>", "</GoalScore>",
@@ -692,7 +692,7 @@ public class GameMgr : MonoBehaviour
 						{
 								string id = node.SelectSingleNode("LevelID").InnerText;
 								LevelDef loaded_level = LevelDef.Deserialize(node.OuterXml);
-								loaded_level = UpdateLevelDefFromQuabefen(id, loaded_level);
+								loaded_level = UpdateLevelDefFromFuse(id, loaded_level);
 								_levelDefs.Add(id, loaded_level);
 						}
 				}
@@ -701,15 +701,15 @@ public class GameMgr : MonoBehaviour
 				return _levelDefs.ContainsKey(levelName) ? _levelDefs[levelName] : null;
 		}
 
-		private LevelDef UpdateLevelDefFromQuabefen(string level_id, LevelDef level)
+		private LevelDef UpdateLevelDefFromFuse(string level_id, LevelDef level)
 		{
-				if (WSApp.Inst.WSQuabefen.GameConfig != null &&
-				    WSApp.Inst.WSQuabefen.GameConfig.ContainsKey("st_" + level_id))
+				if (WSApp.Inst.WSFuse.GameConfig != null &&
+				    WSApp.Inst.WSFuse.GameConfig.ContainsKey("st_" + level_id))
 				{
 						// The value is comma-separated "key_value" pairs, such as
 						// "time_90,moves_20,obj2_5000". Entries without exactly one underscore or
 						// with a non-integer value are skipped.
-						string[] configComps = WSApp.Inst.WSQuabefen.GameConfig["st_" + level_id].Split(',');
+						string[] configComps = WSApp.Inst.WSFuse.GameConfig["st_" + level_id].Split(',');
 
 						foreach(string config in configComps)
 						{

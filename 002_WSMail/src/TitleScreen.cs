@@ -48,7 +48,7 @@ public class TitleScreen : GUIPanel
 		// Footstep loop starts after FootstepWaitTime unless it is already playing.
 		StartCoroutine(WaitAndPlayFootsteps());
 		WSApp.Inst.ClearBadgeNotification(-1);
-		WSApp.Inst.DisplayQuabefenNotifications();
+		WSApp.Inst.DisplayFuseNotifications();
 		
 	}
 	

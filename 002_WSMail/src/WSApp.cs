@@ -98,7 +98,7 @@ public partial class WSApp : WebService
 	public bool SignedOut { get; private set; }	
 			
 	public WSFacebook WSFacebook { get; private set; }
-	public WSQuabefen WSQuabefen { get; private set; }
+	public WSFuse WSFuse { get; private set; }
 	public WSMail.MailBox MailBox { get; private set; }
 	
 	public WSAsync.RequestManager AsyncRequestManager { get; private set; }
@@ -265,8 +265,8 @@ public partial class WSApp : WebService
 		WSFacebook = this.gameObject.AddComponent<WSFacebook>();
 		DontDestroyOnLoad(WSFacebook);
 
-		WSQuabefen = this.gameObject.AddComponent<WSQuabefen>();
-		DontDestroyOnLoad(WSQuabefen);
+		WSFuse = this.gameObject.AddComponent<WSFuse>();
+		DontDestroyOnLoad(WSFuse);
 		
 		MailBox = this.gameObject.AddComponent<WSMail.MailBox>();
 		DontDestroyOnLoad(MailBox);
@@ -363,13 +363,13 @@ public partial class WSApp : WebService
 			StartCoroutine(WSFacebook.StartServices(Unobfuscate.GetKey(WSUnobfuscate.KeyName.FB)));
 		}
 						
-		if(WSQuabefen.SessionOpened == false)
+		if(WSFuse.SessionOpened == false)
 		{
-			batch.AddRequest("Quabefen", WSQuabefen.SessionWaitHandler);
+			batch.AddRequest("Fuse", WSFuse.SessionWaitHandler);
 			if (InstalledThroughAmazonStore()) {
-				StartCoroutine(WSQuabefen.StartServices(Unobfuscate.GetKey(WSUnobfuscate.KeyName.FZ)));
+				StartCoroutine(WSFuse.StartServices(Unobfuscate.GetKey(WSUnobfuscate.KeyName.FZ)));
 			} else {
-				StartCoroutine(WSQuabefen.StartServices(Unobfuscate.GetKey(WSUnobfuscate.KeyName.FA)));
+				StartCoroutine(WSFuse.StartServices(Unobfuscate.GetKey(WSUnobfuscate.KeyName.FA)));
 			}
 		}
 		
@@ -394,7 +394,7 @@ public partial class WSApp : WebService
 		servicesStarted = (result == WebService.CompletionState.COMP_TRUE);
 		
 		if (servicesStarted) {
-			WSQuabefen.RegisterForPushNotifications("YOUR_PUSH_SENDER_ID");
+			WSFuse.RegisterForPushNotifications("YOUR_PUSH_SENDER_ID");
 		}
 
 		PopulateAdServices();
@@ -408,7 +408,7 @@ public partial class WSApp : WebService
 	public void EndServices()
 	{
 		WSFacebook.EndServices();
-		WSQuabefen.EndServices();
+		WSFuse.EndServices();
 		WSAchievements.EndServices();
 		
 		Initialized = false;
@@ -501,7 +501,7 @@ public partial class WSApp : WebService
 			Kochava.FireEvent("Facebook", "Sign Out");			
 			
 			WSFacebook.SignOut();
-			WSQuabefen.SignOut();
+			WSFuse.SignOut();
 			
 			SignedIn = false;
 			SignedOut = true;
@@ -545,12 +545,12 @@ public partial class WSApp : WebService
 		
 		BatchedRequest batch = new BatchedRequest(true);
 				
-		if(WSQuabefen.SignedIn == false)
+		if(WSFuse.SignedIn == false)
 		{			
 			string token = WSFacebook.GetAccessToken();			
-			yield return StartCoroutine(WSQuabefen.SignIn(WSFacebook.Me.id, WSFacebook.Me.name, token));
+			yield return StartCoroutine(WSFuse.SignIn(WSFacebook.Me.id, WSFacebook.Me.name, token));
 			
-			if(WSQuabefen.SignedIn == false)
+			if(WSFuse.SignedIn == false)
 			{
 				TaskCompleted("GetUserData", WebService.CompletionState.COMP_FAIL);
 				RemoveRoutine("_GetUserData");
@@ -659,7 +659,7 @@ public partial class WSApp : WebService
 		
 	private void PopulateMe()
 	{
-		Me = new WSAppUser(WSQuabefen.Me);
+		Me = new WSAppUser(WSFuse.Me);
 	}
 	
 	private IEnumerator PopulateFriends(bool forceRefresh = false)
@@ -675,9 +675,9 @@ public partial class WSApp : WebService
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
 		friendsUpdated = result;
 		
-		if(forceRefresh == true || WSQuabefen.FriendsKnown == false)
+		if(forceRefresh == true || WSFuse.FriendsKnown == false)
 		{
-			yield return StartCoroutine(WSQuabefen.GetFriends(delegate(WebService.CompletionState value) { result = value; }));
+			yield return StartCoroutine(WSFuse.GetFriends(delegate(WebService.CompletionState value) { result = value; }));
 			
 			if(result != WebService.CompletionState.COMP_TRUE)
 			{	
@@ -699,15 +699,15 @@ public partial class WSApp : WebService
 			}
 		}
 		
-		int friendsCount = WSQuabefen.Friends.Count();
+		int friendsCount = WSFuse.Friends.Count();
 		
 		Friends = new List<WSAppUser>();		
 				
 		for(int i = 0; i < friendsCount; i++)
 		{
-			if(WSQuabefen.Friends[i].FuseUser.fuseId == WSQuabefen.Me.FuseUser.fuseId) continue;
+			if(WSFuse.Friends[i].Friend.fuseId == WSFuse.Me.Friend.fuseId) continue;
 			
-			Friends.Add(new WSAppUser(WSQuabefen.Friends[i]));
+			Friends.Add(new WSAppUser(WSFuse.Friends[i]));
 		}
 		
 		friendsUpdated = WebService.CompletionState.COMP_TRUE;
@@ -798,7 +798,7 @@ public partial class WSApp : WebService
 			postNewScores = true;
 		}
 
-		//  store to Quabefen if there is new score data to post
+		//  store to Fuse if there is new score data to post
 		if(postNewScores == true)
 		{
 			StartCoroutine(_PostScores());
@@ -835,7 +835,7 @@ public partial class WSApp : WebService
 			PlayerProfile.Inst.MyData.Player.payingUser = true;
 		}		
 		
-		// store to Quabefen if there is new info data to post
+		// store to Fuse if there is new info data to post
 		if(postNewInfo == true)
 		{
 			StartCoroutine(_PostInfo());
@@ -869,7 +869,7 @@ public partial class WSApp : WebService
 		PostScoresEvent -= ResetProfileCallback;
 	}
 	
-	// Add score to current user's high score, and then posts to Quabefen:
+	// Add score to current user's high score, and then posts to Fuse:
 	public void UpdateScore(string levelName, int newScore, bool forceUpdate = false)
 	{
 		if(SignedIn == false) return;
@@ -903,7 +903,7 @@ public partial class WSApp : WebService
 		string json = JsonMapper.ToJson(Me.scores);
 		data.Add("scores", json);
 		
-		yield return StartCoroutine(WSQuabefen.SetGameData(data: data, state: delegate(WebService.CompletionState value) { result = value; }));
+		yield return StartCoroutine(WSFuse.SetGameData(data: data, state: delegate(WebService.CompletionState value) { result = value; }));
 		
 		switch (result)
 		{
@@ -943,7 +943,7 @@ public partial class WSApp : WebService
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
 		user.scoresUpdated = result;
 		
-		yield return StartCoroutine(WSQuabefen.GetGameData(user, delegate(Hashtable value) { data = value; }, labelList, state: delegate(WebService.CompletionState value) { result = value; }));
+		yield return StartCoroutine(WSFuse.GetGameData(user, delegate(Hashtable value) { data = value; }, labelList, state: delegate(WebService.CompletionState value) { result = value; }));
 		
 		user.scoresUpdated = result;
 		if(result == WebService.CompletionState.COMP_TRUE && data.ContainsKey(label)) // WebService caller handles result state
@@ -972,7 +972,7 @@ public partial class WSApp : WebService
 		string json = JsonMapper.ToJson(Me.info);
 		data.Add("info", json);
 		
-		yield return StartCoroutine(WSQuabefen.SetGameData(data: data, state: delegate(WebService.CompletionState value) { result = value; }));
+		yield return StartCoroutine(WSFuse.SetGameData(data: data, state: delegate(WebService.CompletionState value) { result = value; }));
 
 		if (state != null) {
 			state(result);
@@ -997,7 +997,7 @@ public partial class WSApp : WebService
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
 		user.infoUpdated = WebService.CompletionState.COMP_FALSE;
 		
-		yield return StartCoroutine(WSQuabefen.GetGameData(user, delegate(Hashtable value) { data = value; }, labelList, state: delegate(WebService.CompletionState value) { result = value; }));
+		yield return StartCoroutine(WSFuse.GetGameData(user, delegate(Hashtable value) { data = value; }, labelList, state: delegate(WebService.CompletionState value) { result = value; }));
 
 		if(state != null) {
 			state(result);
@@ -1050,22 +1050,22 @@ public partial class WSApp : WebService
 	private IEnumerator _GetServerTime(bool forceUpdate = false)
 	{
 		int minutesUntilRefresh = 5;
-		DateTime serverTime = DateTime.UtcNow.Add(WSQuabefen.serverTimeDiscrepency);
+		DateTime serverTime = DateTime.UtcNow.Add(WSFuse.serverTimeDiscrepency);
 		if(forceUpdate == true || serverTime >= serverTimeLastUpdated.AddMinutes(minutesUntilRefresh))
 		{			
-			serverTimeLastUpdated = DateTime.UtcNow.Add(WSQuabefen.serverTimeDiscrepency);
+			serverTimeLastUpdated = DateTime.UtcNow.Add(WSFuse.serverTimeDiscrepency);
 			
 			WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;			
 			StatusCode status = StatusCode.FAILURE;
 			
-			yield return StartCoroutine(WSQuabefen.TimeFromServer(delegate(WebService.CompletionState x) { result = x; }));
+			yield return StartCoroutine(WSFuse.TimeFromServer(delegate(WebService.CompletionState x) { result = x; }));
 			
 			if(result == WebService.CompletionState.COMP_TRUE)
 			{	
 				status = StatusCode.SUCCESS;
 			}	
 			
-			serverTimeLastUpdated = DateTime.UtcNow.Add(WSQuabefen.serverTimeDiscrepency);
+			serverTimeLastUpdated = DateTime.UtcNow.Add(WSFuse.serverTimeDiscrepency);
 			
 			ServerTimeUpdatedEvent(serverTimeLastUpdated, status);
 		}		
@@ -1133,7 +1133,7 @@ public partial class WSApp : WebService
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
 		user.imageUpdated = result;
 		
-		FacebookUser fbUser = WSFacebook.GetKnownUser(user.FuseUser.accountId);
+		FacebookUser fbUser = WSFacebook.GetKnownUser(user.Friend.accountId);
 		
 		if(fbUser == null)
 		{
@@ -1401,9 +1401,9 @@ public partial class WSApp : WebService
 		
 		int data;
 		if(sku != null &&
-			WSQuabefen.GameConfig != null && 
-			WSQuabefen.GameConfig.Keys.Contains("iap_" + sku.PurchaseName + "_qty") &&
-			int.TryParse(WSQuabefen.GameConfig["iap_" + sku.PurchaseName + "_qty"], out data))
+			WSFuse.GameConfig != null && 
+			WSFuse.GameConfig.Keys.Contains("iap_" + sku.PurchaseName + "_qty") &&
+			int.TryParse(WSFuse.GameConfig["iap_" + sku.PurchaseName + "_qty"], out data))
 		{
 			sku.Quantity = data;
 		}
@@ -1417,9 +1417,9 @@ public partial class WSApp : WebService
 
 		int data;
 		if(sku != null &&
-			WSQuabefen.GameConfig != null && 
-			WSQuabefen.GameConfig.Keys.Contains("iap_" + sku.PurchaseName + "_qty") &&
-			int.TryParse(WSQuabefen.GameConfig["iap_" + sku.PurchaseName + "_qty"], out data))
+			WSFuse.GameConfig != null && 
+			WSFuse.GameConfig.Keys.Contains("iap_" + sku.PurchaseName + "_qty") &&
+			int.TryParse(WSFuse.GameConfig["iap_" + sku.PurchaseName + "_qty"], out data))
 		{
 			sku.Quantity = data;
 		}
@@ -1683,9 +1683,9 @@ public partial class WSApp : WebService
 		RunningRoutines.Add("_Purchase");
 		
 		int retryDelay = 0;
-		if(WSQuabefen.GameConfig != null && WSQuabefen.GameConfig.ContainsKey("iap_retry_delay"))
+		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey("iap_retry_delay"))
 		{
-			int.TryParse(WSQuabefen.GameConfig["iap_retry_delay"], out retryDelay);
+			int.TryParse(WSFuse.GameConfig["iap_retry_delay"], out retryDelay);
 		}
 		retryDelay = Mathf.Clamp(retryDelay, 0, 60);
 		TimeSpan ts = new TimeSpan(DateTime.UtcNow.Ticks - sku.LastPurchaseAttempt.Ticks);
@@ -1977,7 +1977,7 @@ public partial class WSApp : WebService
 	
 	public void ShowAd(string adSpot, int occurrence)
 	{
-		if(WSQuabefen.SessionOpened == false)
+		if(WSFuse.SessionOpened == false)
 		{
 			ShowAdEvent(StatusCode.FAILURE);
 			return;
@@ -1985,9 +1985,9 @@ public partial class WSApp : WebService
 		
 		// don't show ads on the first level
 		string levelName = "";
-		if(WSQuabefen.GameConfig.ContainsKey("ad_start_on_stage"))
+		if(WSFuse.GameConfig.ContainsKey("ad_start_on_stage"))
 		{
-			levelName = "LEVEL" + WSQuabefen.GameConfig["ad_start_on_stage"].PadLeft(3, '0');
+			levelName = "LEVEL" + WSFuse.GameConfig["ad_start_on_stage"].PadLeft(3, '0');
 		}
 		if(PlayerProfile.Inst.GetLevelScore(levelName) <= 0)
 		{
@@ -1995,17 +1995,17 @@ public partial class WSApp : WebService
 			return;
 		}
 		
-		if(WSQuabefen.GameConfig.ContainsKey(adSpot))
+		if(WSFuse.GameConfig.ContainsKey(adSpot))
 		{
 			int occurrenceMod;
-			if(int.TryParse(WSQuabefen.GameConfig[adSpot], out occurrenceMod))
+			if(int.TryParse(WSFuse.GameConfig[adSpot], out occurrenceMod))
 			{
 				if(occurrenceMod > 0 && occurrence % occurrenceMod == 0)
 				{	
 					maxAdServiceRetries = 0;
-					if(WSQuabefen.GameConfig.ContainsKey("ad_service_order"))
+					if(WSFuse.GameConfig.ContainsKey("ad_service_order"))
 					{
-						string[] serviceOrder = WSQuabefen.GameConfig["ad_service_order"].Split(',');						
+						string[] serviceOrder = WSFuse.GameConfig["ad_service_order"].Split(',');						
 						maxAdServiceRetries = serviceOrder.Length;
 					}
 					
@@ -2100,9 +2100,9 @@ public partial class WSApp : WebService
 			adServiceOrder.Clear();
 		}
 		
-		if(WSQuabefen.GameConfig != null && WSQuabefen.GameConfig.ContainsKey("ad_service_order"))
+		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey("ad_service_order"))
 		{
-			string[] config = WSQuabefen.GameConfig["ad_service_order"].Split(',');				
+			string[] config = WSFuse.GameConfig["ad_service_order"].Split(',');				
 			bool cachChartboostAd = false;
 			
 			foreach(string conf in config)
@@ -2160,7 +2160,7 @@ public partial class WSApp : WebService
 	private IEnumerator ShowFuseAd()
 	{		
 		WebService.CompletionState result = WebService.CompletionState.COMP_FALSE;
-		yield return StartCoroutine(WSQuabefen.CheckAdAvailable(delegate(WebService.CompletionState x) { result = x; }));
+		yield return StartCoroutine(WSFuse.CheckAdAvailable(delegate(WebService.CompletionState x) { result = x; }));
 		
 		if(result != WebService.CompletionState.COMP_TRUE)
 		{
@@ -2170,8 +2170,8 @@ public partial class WSApp : WebService
 		PauseForAd(true);
 		
 		result = WebService.CompletionState.COMP_FALSE;
-		WSQuabefen.ShowAd();
-		yield return StartCoroutine(WaitForCompletionIndefinitely(WSQuabefen.AdDisplayedWaitHandler, delegate(WebService.CompletionState x) { result = x; }));	
+		WSFuse.ShowAd();
+		yield return StartCoroutine(WaitForCompletionIndefinitely(WSFuse.AdDisplayedWaitHandler, delegate(WebService.CompletionState x) { result = x; }));	
 		
 		PauseForAd(false);
 		
@@ -2201,27 +2201,27 @@ public partial class WSApp : WebService
 		}
 	}
 
-	// Register an analytics event with Quabefen
+	// Register an analytics event with Fuse
 	public void BI(string message, System.Collections.Hashtable values)
 	{
-		if(WSQuabefen.SessionOpened)
+		if(WSFuse.SessionOpened)
 		{
-			WSQuabefen.RegisterEvent(message, values);
+			WSFuse.RegisterEvent(message, values);
 		}
 	}
 	
 	public void BI(string message, string paramName, string paramValue, System.Collections.Hashtable values)
 	{
-		if(WSQuabefen.SessionOpened)
+		if(WSFuse.SessionOpened)
 		{
-			WSQuabefen.RegisterEvent(message, paramName, paramValue, values);
+			WSFuse.RegisterEvent(message, paramName, paramValue, values);
 		}
 	}
 	
 	// total number of stars
 	public void RegisterTotalStars(int stars)
 	{
-		WSQuabefen.RegisterCurrency(1, stars);
+		WSFuse.RegisterCurrency(1, stars);
 	}
 	
 	public void RegisterNewStageCompleted(string stage)
@@ -2234,13 +2234,13 @@ public partial class WSApp : WebService
 		int stageLvl;
 		if(int.TryParse(stage.Remove(0,5), out stageLvl))
 		{
-			WSQuabefen.RegisterLevel(stageLvl);
+			WSFuse.RegisterLevel(stageLvl);
 		}
 	}
 
 	public string GetMessageOfDay(SystemLanguage language)
 	{
-		if(WSQuabefen.SessionOpened)
+		if(WSFuse.SessionOpened)
 		{
 			string key;
 			switch (language)
@@ -2268,9 +2268,9 @@ public partial class WSApp : WebService
 					break;
 			}
 			
-			if(WSQuabefen.GameConfig.ContainsKey(key))
+			if(WSFuse.GameConfig.ContainsKey(key))
 			{
-				return WSQuabefen.GameConfig[key];
+				return WSFuse.GameConfig[key];
 			}
 		}
 
@@ -2297,8 +2297,8 @@ public partial class WSApp : WebService
 		WSAchievements.ShowAchievements();
 	}
 
-	public void DisplayQuabefenNotifications() {
-		WSQuabefen.DisplayNotifications();
+	public void DisplayFuseNotifications() {
+		WSFuse.DisplayNotifications();
 	}
 
 	public void AndroidNotificationReceived(string extraData) {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// An app user: a Quabefen user with the game data the app keeps for it
-public class WSAppUser : QuabefenUser
+// An app user: a Fuse user with the game data the app keeps for it
+public class WSAppUser : FuseUser
 {
 	public static int dataVersion = 1;
 	
@@ -11,11 +11,11 @@ public class WSAppUser : QuabefenUser
 	public Texture2D image;
 	public WebService.CompletionState scoresUpdated, infoUpdated, imageUpdated;
 	
-	public string Id { get { return FuseUser.fuseId; } }
-	public string FacebookId { get { return FuseUser.accountId; } }
-	public string Name { get { return FuseUser.alias; } }
+	public string Id { get { return Friend.fuseId; } }
+	public string FacebookId { get { return Friend.accountId; } }
+	public string Name { get { return Friend.alias; } }
 	
-	public WSAppUser(QuabefenUser user) : base(user.FuseUser)
+	public WSAppUser(FuseUser user) : base(user.Friend)
 	{
 		facebookAuthorized = user.facebookAuthorized;
 	}

@@ -3,16 +3,16 @@ using UnityEngine;
 /// <summary>
 /// Pairs a Fuse friend with a Facebook authorization flag; both start unset.
 /// </summary>
-public class QuabefenUser {
+public class FuseUser {
 	#region WebService state and data
 
-	public FuseAPI.Friend FuseUser;
+	public FuseAPI.Friend Friend;
 	#endregion
 
 	public bool facebookAuthorized;
 
 	#region Life cycle
-	public QuabefenUser() { }
-	public QuabefenUser(FuseAPI.Friend user) { FuseUser = user; }
+	public FuseUser() { }
+	public FuseUser(FuseAPI.Friend user) { Friend = user; }
 	#endregion
 }

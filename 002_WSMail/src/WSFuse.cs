@@ -10,7 +10,7 @@ using UnityEngine;
 /// Each public IEnumerator resets its flag, makes the SDK call, then waits until a handler sets
 /// TRUE or FAIL.
 /// </summary>
-public class WSQuabefen : WebService
+public class WSFuse : WebService
 {
 	string LastError;
 
@@ -39,8 +39,8 @@ public class WSQuabefen : WebService
 	public bool FriendsKnown { get { return friendsKnown == CompletionState.COMP_TRUE; } }
 
 	public string SessionId { get; private set; }
-	public QuabefenUser Me { get; private set; }
-	public QuabefenUser[] Friends { get; private set; }
+	public FuseUser Me { get; private set; }
+	public FuseUser[] Friends { get; private set; }
 	public Dictionary<string,string> GameConfig { get; private set; }
 
 	public string GetLastError()
@@ -68,7 +68,7 @@ public class WSQuabefen : WebService
 
 	void Start()
 	{
-		Friends = new QuabefenUser[0];
+		Friends = new FuseUser[0];
 		pendingRequests = new List<RequestTracker>();
 	}
 
@@ -146,7 +146,7 @@ public class WSQuabefen : WebService
 		sessionOpened = result;
 		FuseAPI.StartSession(fuseAPIKey);
 
-		yield return StartCoroutine(WaitForCompletion(this.SessionWaitHandler, "QuabefenStartServices", null,
+		yield return StartCoroutine(WaitForCompletion(this.SessionWaitHandler, "FuseStartServices", null,
 			(value)=>{ result = value; } ));
 
 		if (state != null) state(result);
@@ -173,7 +173,7 @@ public class WSQuabefen : WebService
 		signedIn = result;
 		FuseAPI.FacebookLogin(facebookId, facebookName, facebookAuthToken);
 
-		yield return StartCoroutine(WaitForCompletion(this.SigninWaitHandler, "QuabefenSignIn", null,
+		yield return StartCoroutine(WaitForCompletion(this.SigninWaitHandler, "FuseSignIn", null,
 			(value)=>{ result = value; } ));
 		
 		if (state!=null) state(result);
@@ -182,7 +182,7 @@ public class WSQuabefen : WebService
 		}
 
 		// Runs whatever the result, so Me is set even after a failed attempt. GetGameData reads
-		// Me.FuseUser without a null check.
+		// Me.Friend without a null check.
 		InitMe(facebookId, facebookName, true);
 	}
 
@@ -199,7 +199,7 @@ public class WSQuabefen : WebService
 		signedIn = result;
 		FuseAPI.DeviceLogin(username);
 
-		yield return StartCoroutine(WaitForCompletion(this.SigninWaitHandler, "QuabefenSignIn", null,
+		yield return StartCoroutine(WaitForCompletion(this.SigninWaitHandler, "FuseSignIn", null,
 			(value)=>{ result = value; } ));
 		
 		if (state!=null) state(result);
@@ -215,7 +215,7 @@ public class WSQuabefen : WebService
 	{
 		signedIn = friendsKnown = CompletionState.COMP_FALSE;
 		Me = null;
-		Friends = new QuabefenUser[0];
+		Friends = new FuseUser[0];
 		// Coroutines still waiting on a tracked request lose their tracker here. They then get
 		// COMP_FAIL from GetTrackedRequestCompletionState.
 		pendingRequests = new List<RequestTracker>();
@@ -224,14 +224,14 @@ public class WSQuabefen : WebService
 
 	void InitMe(string id, string name, bool facebookAuthorized = false)
 	{
-		Me = new QuabefenUser();
-		Me.FuseUser.fuseId = FuseAPI.GetFuseId();
-		Me.FuseUser.accountId = id;
-		Me.FuseUser.alias = name;
+		Me = new FuseUser();
+		Me.Friend.fuseId = FuseAPI.GetFuseId();
+		Me.Friend.accountId = id;
+		Me.Friend.alias = name;
 		Me.facebookAuthorized = facebookAuthorized;
-		Me.FuseUser.pending = false;
+		Me.Friend.pending = false;
 	}
-	public QuabefenUser GetMe()
+	public FuseUser GetMe()
 	{
 		return Me;
 	}
@@ -244,7 +244,7 @@ public class WSQuabefen : WebService
 		friendsKnown = result;
 		FuseAPI.UpdateFriendsListFromServer();
 
-		yield return StartCoroutine(WaitForCompletion(this.GetFriendsWaitHandler, "QuabefenGetFriends", null,
+		yield return StartCoroutine(WaitForCompletion(this.GetFriendsWaitHandler, "FuseGetFriends", null,
 			(value)=>{ result = value; } ));
 
 		if (state != null) state(result);
@@ -252,9 +252,9 @@ public class WSQuabefen : WebService
 	void GetFriendsCompletionHandler(List<FuseAPI.Friend> _friends)
 	{
 		// The whole array is replaced, so any earlier Friends reference keeps the old list.
-		Friends = new QuabefenUser[_friends.Count];
+		Friends = new FuseUser[_friends.Count];
 		for (int i=0; i<_friends.Count; ++i) {
-			Friends[i] = new QuabefenUser(_friends[i]);
+			Friends[i] = new FuseUser(_friends[i]);
 		}
 		friendsKnown = CompletionState.COMP_TRUE;
 	}
@@ -276,7 +276,7 @@ public class WSQuabefen : WebService
 		// as failed.
 		pendingRequests.Add(request);
 
-		yield return StartCoroutine(WaitForCompletion(this.TrackedRequestWaitHandler, "QuabefenSetGameData", request.requestId,
+		yield return StartCoroutine(WaitForCompletion(this.TrackedRequestWaitHandler, "FuseSetGameData", request.requestId,
 			(value)=>{ result = value; } ));
 		
 		if (state != null) state(result);
@@ -303,11 +303,11 @@ public class WSQuabefen : WebService
 		return CompletionState.COMP_FAIL;
 	}
 
-	public IEnumerator GetGameData (QuabefenUser user, Action< Hashtable > data, string[] keys, string category = null, Action< WebService.CompletionState > state = null)
+	public IEnumerator GetGameData (FuseUser user, Action< Hashtable > data, string[] keys, string category = null, Action< WebService.CompletionState > state = null)
 	{
 		// Asking for your own data sends a null userId, which uses GetGameData rather than
 		// GetFriendGameData. Users are matched by fuseId.
-		var userId = (user.FuseUser.fuseId == Me.FuseUser.fuseId) ? null : user.FuseUser.fuseId;
+		var userId = (user.Friend.fuseId == Me.Friend.fuseId) ? null : user.Friend.fuseId;
 
 		var result = CompletionState.COMP_FALSE;
 		LastError = string.Empty;
@@ -324,7 +324,7 @@ public class WSQuabefen : WebService
 		
 		pendingRequests.Add(request);
 
-		yield return StartCoroutine(WaitForCompletion(this.TrackedRequestWaitHandler, "QuabefenGetGameData", request.requestId,
+		yield return StartCoroutine(WaitForCompletion(this.TrackedRequestWaitHandler, "FuseGetGameData", request.requestId,
 			(value)=>{ result = value; } , 0f, 30));
 
 		if (state != null) state(result);
@@ -395,7 +395,7 @@ public class WSQuabefen : WebService
 
 		FuseAPI.CheckAdAvailable();
 		
-		yield return StartCoroutine(WaitForCompletion(this.AdAvailableWaitHandler, "QuabefenAdAvailable", null,
+		yield return StartCoroutine(WaitForCompletion(this.AdAvailableWaitHandler, "FuseAdAvailable", null,
 			(value)=>{ result = value; } ));
 		
 		if (state!=null) state(result);

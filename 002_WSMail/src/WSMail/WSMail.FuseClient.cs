@@ -2,10 +2,10 @@ using System.Collections.Generic;
 
 namespace WSMail {
 	/// <summary>
-	/// Gifts between players through the Quabefen mail service. A gift goes to the receiver's
+	/// Gifts between players through the Fuse mail service. A gift goes to the receiver's
 	/// fuse id; Body carries the sender's Facebook id.
 	/// </summary>
-	public class QuabefenClient : Client {
+	public class FuseClient : Client {
 		ReceiveMailCallback receiveCallback;
 		Dictionary<int, KeyValuePair<Message, SendMailCallback>> sending = new Dictionary<int, KeyValuePair<Message, SendMailCallback>>();
 
