@@ -96,8 +96,8 @@ public static class MouseInput
         {
             return nCenterYPixel;
         }
-        // Sign is flipped against the Y axis reading: positive axis maps above... below centre in
-        // pixel terms, giving top-down coordinates. Example: centre 540, axis 0.5 gives 270.
+        // Sign is flipped against the Y axis reading: a positive axis (above centre) gives a pixel
+        // row less than centre, counted top-down. Example: centre 540, axis 0.5 gives 270.
         if (axis > 0)
         {
             return Mathf.Round(nCenterYPixel - Mathf.Abs(nCenterYPixel * axis));
