@@ -28,7 +28,7 @@ public class ABAvatarSlotDef
 		this.name = def.name;
 		// An empty source array gives an empty copy.
 		this.pieces = new ABAvatarPieceDef[def.pieces.Length];
-		foreach (var i in System.Linq.Enumerable.Range(0, def.pieces.Length))
+		for (int i = 0; i < def.pieces.Length; i++)
 		{
 			this.pieces[i] = new ABAvatarPieceDef();
 			this.pieces[i].name = def.pieces[i].name;
