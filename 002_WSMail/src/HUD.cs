@@ -143,7 +143,7 @@ public class HUD : GUIPanel
 		{
 			// Each copy takes the prefab's parent, position and scale, so all three start stacked.
 			// PlaceProgressStars then spreads them along x.
-			Transform copy = ((GameObject)Instantiate(_starPrefab.gameObject)).transform;
+			Transform copy = Instantiate(_starPrefab.gameObject).transform;
 			
 			copy.parent = _starPrefab.parent;
 			copy.localPosition = _starPrefab.localPosition;
@@ -709,7 +709,7 @@ public class HUD : GUIPanel
 		_usingObjectives = true;
 		
 		_objectivePrefab.gameObject.SetActive( true );
-		ObjectiveDisplayHUD newGoal = Instantiate( _objectivePrefab ) as ObjectiveDisplayHUD;
+		ObjectiveDisplayHUD newGoal = Instantiate( _objectivePrefab );
 		newGoal.gameObject.SetActive( true );
 		newGoal.transform.parent = _objectivePrefab.transform.parent;
 		newGoal.transform.localScale = _objectivePrefab.transform.localScale;
