@@ -741,17 +741,17 @@ public class HUD : GUIPanel
 	/// <summary>
 	/// Set the nuclear power level in the HUD element
 	/// </summary>
-	/// <param name="dist">0 - 100</param>
+	/// <param name="nuclear">0 - 100</param>
 	/// <param name="doAnimation">if SetNuclear is called from Status popup, it should immediately as the popup will animate the change</param>
-	public void SetNuclear( float dist, bool doAnimation = true )
+	public void SetNuclear( float nuclear, bool doAnimation = true )
 	{
 		// Range is 0 to 100 × (1 + bonus charges). With one bonus charge, 200 maps to slider
 		// position 2.0.
-		dist = Mathf.Clamp( dist, 0, 100*(1+PlayerProfile.Inst.MonsterBonusNukeCharges) );
+		nuclear = Mathf.Clamp( nuclear, 0, 100*(1+PlayerProfile.Inst.MonsterBonusNukeCharges) );
 		
 		//if our current nuclear level is less than our final nuclear level then
 		//	animate the breath text so the player know they made progress
-		if ( _nuclearPercentAnim.CurrentNumber < dist )
+		if ( _nuclearPercentAnim.CurrentNumber < nuclear )
 		{
 			TweenScale tween = _nuclearPercentAnim.GetComponent<TweenScale>();
 			
@@ -759,20 +759,20 @@ public class HUD : GUIPanel
 			tween.PlayForward();
 		}
 		
-		_nuclearPercentAnim.UpdateDestinationDynamically( Mathf.FloorToInt(dist), true );
+		_nuclearPercentAnim.UpdateDestinationDynamically( Mathf.FloorToInt(nuclear), true );
 		
-		float relativeNucXPos = dist/100f;
+		float relativeNucXPos = nuclear/100f;
 		
 		_nuclearSlider.SetDestinationPos( relativeNucXPos );
 		_nuclearSlider.TweenToDestination();
 		
 		// if we wish to wait until later to update the nuclear icon
 		if( !doAnimation )
-			UpdateNuclearDisplay( dist >= 100 );
+			UpdateNuclearDisplay( nuclear >= 100 );
 		else
 		{
 			// Delay the update of the nuclear state until after the scoring is done
-			StartCoroutine( WaitAndUpdateNuclearDisplay(dist, 1) ); // increased because of long powerup sequence
+			StartCoroutine( WaitAndUpdateNuclearDisplay(nuclear, 1) ); // increased because of long powerup sequence
 			
 			_nuclearFillParts.gameObject.SetActive( true );
 			_nuclearFillParts.Play();
