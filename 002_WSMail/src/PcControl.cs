@@ -337,29 +337,29 @@ public class PcControl : MonoBehaviour
 	{
 		// Positive damage becomes a negative change and negative damage becomes a heal.
 		// actualDamage keeps that sign for HealthChanged.
-		int hcp = -damage;
-		int actualDamage = hcp;
+		int health_change = -damage;
+		int actualDamage = health_change;
 
 		// Taking damage
-		if (hcp < 0)
+		if (health_change < 0)
 		{
 			// FloorToInt on a negative value rounds away from zero: 10 damage at a 0.55 modifier
 			// costs 6.
 			actualDamage = Mathf.FloorToInt(actualDamage * PlayerProfile.Inst.GetMonsterDefenseModifier());
-			hcp = actualDamage;
+			health_change = actualDamage;
 
 			// Bonus health absorbs damage first. 15 bonus against 10 damage leaves 5 bonus; 5
 			// bonus against 10 damage leaves 5 to come off health.
 			if (_currentBonusHealth > 0)
 			{
-				if (_currentBonusHealth > -hcp)
+				if (_currentBonusHealth > -health_change)
 				{
-					_currentBonusHealth += hcp;
-					hcp = 0;
+					_currentBonusHealth += health_change;
+					health_change = 0;
 				}
 				else
 				{
-					hcp += _currentBonusHealth;
+					health_change += _currentBonusHealth;
 					_currentBonusHealth = 0;
 				}
 			}
@@ -372,15 +372,15 @@ public class PcControl : MonoBehaviour
 			// max becomes bonus in whole defense-tile units: 25 spare at a tile value of 10 gives
 			// 2 times MonsterOverHealPerTile.
 			if (PlayerProfile.Inst.MonsterOverHealPerTile > 0
-				&& (_currentHealth + hcp) >= (_maxHealth + PlayerProfile.Inst.HealthValue))
+				&& (_currentHealth + health_change) >= (_maxHealth + PlayerProfile.Inst.HealthValue))
 			{
 				if (_currentHealth < _maxHealth)
 				{
-					heal_waste = (_currentHealth + hcp) - _maxHealth;
+					heal_waste = (_currentHealth + health_change) - _maxHealth;
 				}
 				else
 				{
-					heal_waste = hcp;
+					heal_waste = health_change;
 				}
 			}
 			_currentBonusHealth += Mathf.FloorToInt(heal_waste / PlayerProfile.Inst.GetTileValue(Defines.TileTypes.Defense))
@@ -389,7 +389,7 @@ public class PcControl : MonoBehaviour
 
 
 		// Health above max is dropped here, and bonus is capped at max as well.
-		_currentHealth = Mathf.Clamp(_currentHealth + hcp, 0, _maxHealth);
+		_currentHealth = Mathf.Clamp(_currentHealth + health_change, 0, _maxHealth);
 		_currentBonusHealth = Mathf.Clamp(_currentBonusHealth, 0, _maxHealth);
 
 		HealthChanged(actualDamage, NormalizedHealth);
