@@ -559,8 +559,7 @@ public class EnemyGroup : MonoBehaviour
     {
         // The count comes from the closest group, while the hit points come from this group's
         // first occupied slot. Equal hit points give false.
-        var groupEnemiesRemaining = GameSystem.Inst.ClosestEnemyGroup.GetEnemiesRemaining();
-        if (groupEnemiesRemaining != 1)
+        if (GameSystem.Inst.ClosestEnemyGroup.GetEnemiesRemaining() != 1)
         {
             return false;
         }

@@ -140,8 +140,7 @@ public class LevelUpBar : MonoBehaviour {
 				}
 			}
 
-			ForceParticleAnimator foxFX = par[i].GetComponent<ForceParticleAnimator>();
-			StartCoroutine(foxFX.PlayFX());
+			StartCoroutine(par[i].GetComponent<ForceParticleAnimator>().PlayFX());
 		}
 	}
 }
