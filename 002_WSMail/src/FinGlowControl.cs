@@ -79,9 +79,9 @@ public class FinGlowControl : MonoBehaviour
     }
 
     // Returns a value in [-PulseAmplitude, PulseAmplitude] oscillating at PulseSpeed.
-    private float Pulse(float secondsAppHasRun)
+    private float Pulse(float pulseTime)
     {
-        return (float)Math.Sin(secondsAppHasRun * PulseSpeed) * PulseAmplitude;
+        return (float)Math.Sin(pulseTime * PulseSpeed) * PulseAmplitude;
     }
 
     private void SetState(State state)

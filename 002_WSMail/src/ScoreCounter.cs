@@ -109,14 +109,14 @@ public class ScoreCounter : MonoBehaviour
     {
         // Sums local x up the parents until an object named "HUD", or the root if there is none.
         // Scale and rotation are ignored.
-        float width = ScoreValueAnim.transform.localPosition.x;
+        float rightBound = ScoreValueAnim.transform.localPosition.x;
         Transform next = ScoreValueAnim.transform.parent;
         while (next != null && next.name != "HUD")
         {
-            width += next.localPosition.x;
+            rightBound += next.localPosition.x;
             next = next.parent;
         }
 
-        return width;
+        return rightBound;
     }
 }

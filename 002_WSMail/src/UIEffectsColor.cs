@@ -34,26 +34,26 @@ public class UIEffectsColor : MonoBehaviour
     /// <summary>
     /// Start the effect.
     /// </summary>
-    /// <param name="type"> The color index. </param>
-    public void StartEffect(int type = -1)
+    /// <param name="colorIndex"> The color index. </param>
+    public void StartEffect(int colorIndex = -1)
     {
         // An out-of-range index, including the default -1, leaves the colours unchanged but still
         // plays.
-        if (type < Colors.Length && type >= 0)
+        if (colorIndex < Colors.Length && colorIndex >= 0)
         {
             foreach(ParticleSystem ps in Particles)
             {
                 if(ps != null)
-                    ps.startColor = Colors[type];
+                    ps.startColor = Colors[colorIndex];
             }
         }
 
         this.particleSystem.Play();
     }
 
-    public IEnumerator StartAndWaitEffect(int type = -1)
+    public IEnumerator StartAndWaitEffect(int colorIndex = -1)
     {
-        StartEffect(type);
+        StartEffect(colorIndex);
         // Waits for the configured duration only, not for live particles to fade.
         yield return new WaitForSeconds(this.particleSystem.duration);
     }
