@@ -40,7 +40,7 @@ public class NPCHud : MonoBehaviour
 		OriginalSliderColor = BackgroundSlider.color;
 	}
 
-	public void Init( Transform followTarget, int turnsPerAttack, Defines.NPCRank rank )
+	public void Init( Transform followTarget, int attackCountdown, Defines.NPCRank rank )
 	{
 		FollowTarget.target = followTarget;
 		FollowTarget.manageChildObjectVisibility = false;
@@ -50,7 +50,7 @@ public class NPCHud : MonoBehaviour
 		HPBar.Initialize(1f);
 		ShowRankSprite( rank );
 		Show();
-		UpdateAttackCountdown( turnsPerAttack );
+		UpdateAttackCountdown( attackCountdown );
 	}
 
 	void ShowRankSprite( Defines.NPCRank rank )
