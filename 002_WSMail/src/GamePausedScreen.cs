@@ -168,8 +168,7 @@ public class GamePausedScreen : GUIPanel
         if (_transitionDir != 0)
             return;
 
-        string btnName = button.name;
-        switch (btnName)
+        switch (button.name)
         {            
             case "BackBtn":
             case "ResumeBtn":

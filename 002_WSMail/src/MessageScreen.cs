@@ -48,7 +48,7 @@ public class MessageScreen : GUIPanel
 
 		for (int i = 0; i < PlayerProfile.Inst.UnreadMail.Count; ++i)
 		{
-			MailMessage message = (MailMessage)Instantiate(_messagePrefab);
+			MailMessage message = Instantiate(_messagePrefab);
 			message.transform.parent = ShellManager.Inst.getPanel("MessageList").transform;
 			message.transform.localPosition = new Vector3(0.0f, _heightStart - (_heightDiff * i), 0.0f);
 			message.transform.localScale = Vector3.one;

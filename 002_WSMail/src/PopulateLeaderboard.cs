@@ -41,7 +41,7 @@ public class PopulateLeaderboard : MonoBehaviour
         // Six entries in a row at x = -460 + 275*i, i.e. -460, -185, 90, 365, 640, 915.
         for (int i = 0; i < _numEntries; i ++)
         {
-            LeaderboardEntry tempEntry = (LeaderboardEntry)Instantiate(_entryPrefab);
+            LeaderboardEntry tempEntry = Instantiate(_entryPrefab);
             tempEntry.transform.parent = Leaderboard.transform;
             tempEntry.transform.localPosition = new Vector3(_xStart + _xDiff * i, _yPos, 0f);
             tempEntry.transform.localScale = Vector3.one;
