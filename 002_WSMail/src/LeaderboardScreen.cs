@@ -42,7 +42,7 @@ public class LeaderboardScreen : GUIPanel
 		
         PopulateLeaderboard.Inst.PopulateForLevel(leaderboardName);
 
-        int ppCount = WSApp.Inst.GetLeaderboardData(leaderboardName).Count;
+        int leaderCount = WSApp.Inst.GetLeaderboardData(leaderboardName).Count;
 
         if (!WSApp.Inst.SignedIn)
         {
@@ -54,7 +54,7 @@ public class LeaderboardScreen : GUIPanel
             {
                 _loadingSpinner.SetActive(true);
             }
-            else if ((ppCount == 0) || (ppCount == 1 && (PlayerProfile.Inst.GetLevelScore(leaderboardName) > 0)))
+            else if ((leaderCount == 0) || (leaderCount == 1 && (PlayerProfile.Inst.GetLevelScore(leaderboardName) > 0)))
             {
                 _shareButton.SetActive(true);
             }
@@ -166,15 +166,15 @@ public class LeaderboardScreen : GUIPanel
     {
         CommonScreensMgr.Inst.TransitionOutAllPanels();
 
-        GameObject obj = GameObject.Find("ResultsScreen");
-        if (obj != null)
+        GameObject screen = GameObject.Find("ResultsScreen");
+        if (screen != null)
         {
-            obj.GetComponent<GUIPanel>().TransitionOut();
+            screen.GetComponent<GUIPanel>().TransitionOut();
         }
-        obj = GameObject.Find("FailedScreen");
-        if (obj != null)
+        screen = GameObject.Find("FailedScreen");
+        if (screen != null)
         {
-            obj.GetComponent<GUIPanel>().TransitionOut();
+            screen.GetComponent<GUIPanel>().TransitionOut();
         }
 
         GameMgr.Inst.ResetData();

@@ -19,17 +19,17 @@ public class WSAchievements : WebService
     /// </summary>
     public static WSAchievements AddTo(GameObject go)
     {
-        WSAchievements newCommand;
+        WSAchievements achievements;
         if (WSApp.Inst.IsGooglePlayServicesMissing() || WSApp.Inst.InstalledThroughAmazonStore())
         {
-            newCommand = go.AddComponent<WSAmazonAchievements>();
+            achievements = go.AddComponent<WSAmazonAchievements>();
         }
         else
         {
-            newCommand = go.AddComponent<WSAchievementsAndroid>();
+            achievements = go.AddComponent<WSAchievementsAndroid>();
         }
-        DontDestroyOnLoad(newCommand);
-        return newCommand;
+        DontDestroyOnLoad(achievements);
+        return achievements;
     }
 	
 	public string LastError { get; protected set; }
