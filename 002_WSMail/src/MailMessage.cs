@@ -20,7 +20,7 @@ public class MailMessage : GUIPanel
     /// "mail_someone" name.
     /// </summary>
     public WSAppUser Sender { get { return WSApp.Inst.GetKnownFriend(_attachedMessage.Sender); } }
-    public MailItem Message{ get { return _attachedMessage.Item; } }
+    public MailItem Item{ get { return _attachedMessage.Item; } }
     /// <summary>
     /// The checkmark doubles as the consumed flag. ConsumeMail returns early once it is set, so a
     /// message is consumed at most once.

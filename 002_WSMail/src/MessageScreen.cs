@@ -165,7 +165,7 @@ public class MessageScreen : GUIPanel
 		bool caresSend = false, caresRecieve = false;
 		for(int i = 0; i < _inbox.Count; ++i)
 		{
-			switch(_inbox[i].Message)
+			switch(_inbox[i].Item)
 			{
 				case MailItem.LifeGift:
 					if (!_inbox[i].GiftUsed && PlayerProfile.Inst.CurrentHealth < 5)
