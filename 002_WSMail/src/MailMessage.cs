@@ -31,10 +31,10 @@ public class MailMessage : GUIPanel
     {
 		_attachedMessage = message;
 		
-		string name = Localization.Localize("mail_someone");
+		string senderName = Localization.Localize("mail_someone");
         if (Sender != null)
         {
-            name = Sender.Name;
+            senderName = Sender.Name;
 
             if (Sender.Id != null)
                 WSApp.Inst.GetFriendImage(Sender.Id, UpdateImage, 100, 100);
@@ -45,13 +45,13 @@ public class MailMessage : GUIPanel
 			// other than LifeGift gets the help layout, but clicks act only for LifeRequest.
 			_acceptBtn.name = "LifeBtn";
 			_lifeIcon.gameObject.SetActive(true);
-			_message.text = name +" "+ Localization.Localize("mail_getlife");
+			_message.text = senderName +" "+ Localization.Localize("mail_getlife");
 			
 			UpdateLifeButton();
 		}else{
 			_acceptBtn.name = "HelpBtn";
 			_helpIcon.gameObject.SetActive(true);
-			_message.text = name +" "+ Localization.Localize("mail_sendlife");
+			_message.text = senderName +" "+ Localization.Localize("mail_sendlife");
 		
 			UpdateHelpButton();
 		}
