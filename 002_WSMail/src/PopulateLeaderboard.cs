@@ -116,7 +116,7 @@ public class PopulateLeaderboard : MonoBehaviour
             else
             {
                 // Otherwise the top three are shown, then the player with one neighbour on each
-                // side. Index 7 shows ranks 8, 9 and 10 in slots 3-5.
+                // side. Index 7 shows ranks 7, 8 and 9 in slots 3-5.
                 PopulateEntries(0, _entryItems.Count - 3, 0);
                 PopulateEntries(_entryItems.Count - 3, _entryItems.Count, index - 1);
             }
