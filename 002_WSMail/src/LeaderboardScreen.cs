@@ -101,7 +101,7 @@ public class LeaderboardScreen : GUIPanel
         if (_loadingSpinner.activeSelf)
         {
             // One full turn per second, in scaled time.
-            _loadingSpinner.transform.Rotate(new Vector3(0, 0, -360 * Time.deltaTime));
+            _loadingSpinner.transform.Rotate(new Vector3(0, 0, -M3Constants.k360RotationDegrees * Time.deltaTime));
         }
     }
 
