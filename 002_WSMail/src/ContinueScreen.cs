@@ -453,14 +453,14 @@ public class ContinueScreen : GUIPanel
 				AudioController.Play("sfx_ui_button_confirm");
 				// Retry and quit are passed to the warning popup as the action to run, rather than
 				// called here.
-				GameSystem.Inst.WarningPopup.Activate(new System.Action(Retry), Localization.Localize("message_loselife"));
+				GameSystem.Inst.WarningPopup.Activate(Retry, Localization.Localize("message_loselife"));
 				break;
 			}
 			case "BackBtn":
 			case "QuitBtn":
 			{
 				AudioController.Play("sfx_ui_button_back");
-				GameSystem.Inst.WarningPopup.Activate(new System.Action(Quit), Localization.Localize("message_loselife"));
+				GameSystem.Inst.WarningPopup.Activate(Quit, Localization.Localize("message_loselife"));
 				break;
 			}
 			case "DoneBtn":
