@@ -48,7 +48,7 @@ public class MessageScreen : GUIPanel
 
 		for (int i = 0; i < PlayerProfile.Inst.UnreadMail.Count; ++i)
 		{
-			MailMessage message = (MailMessage)Instantiate(_messagePrefab);
+			MailMessage message = Instantiate(_messagePrefab);
 			message.transform.parent = ShellManager.Inst.getPanel("MessageList").transform;
 			message.transform.localPosition = new Vector3(0.0f, _heightStart - (_heightDiff * i), 0.0f);
 			message.transform.localScale = Vector3.one;
@@ -165,7 +165,7 @@ public class MessageScreen : GUIPanel
 		bool caresSend = false, caresRecieve = false;
 		for(int i = 0; i < _inbox.Count; ++i)
 		{
-			switch(_inbox[i].Message)
+			switch(_inbox[i].Item)
 			{
 				case MailItem.LifeGift:
 					if (!_inbox[i].GiftUsed && PlayerProfile.Inst.CurrentHealth < 5)

@@ -41,7 +41,7 @@ public class PopulateLeaderboard : MonoBehaviour
         // Six entries in a row at x = -460 + 275*i, i.e. -460, -185, 90, 365, 640, 915.
         for (int i = 0; i < _numEntries; i ++)
         {
-            LeaderboardEntry tempEntry = (LeaderboardEntry)Instantiate(_entryPrefab);
+            LeaderboardEntry tempEntry = Instantiate(_entryPrefab);
             tempEntry.transform.parent = Leaderboard.transform;
             tempEntry.transform.localPosition = new Vector3(_xStart + _xDiff * i, _yPos, 0f);
             tempEntry.transform.localScale = Vector3.one;
@@ -116,7 +116,7 @@ public class PopulateLeaderboard : MonoBehaviour
             else
             {
                 // Otherwise the top three are shown, then the player with one neighbour on each
-                // side. Index 7 shows ranks 8, 9 and 10 in slots 3-5.
+                // side. Index 7 shows ranks 7, 8 and 9 in slots 3-5.
                 PopulateEntries(0, _entryItems.Count - 3, 0);
                 PopulateEntries(_entryItems.Count - 3, _entryItems.Count, index - 1);
             }
