@@ -610,7 +610,7 @@ public class GameBoard : MonoBehaviour
 
 	IEnumerator Fly(Vector3 from, Vector3 to, Color color)
 	{
-		UISprite fly = (UISprite)Instantiate(_blastFlyup);
+		UISprite fly = Instantiate(_blastFlyup);
 		fly.transform.parent = _blastFlyup.transform.parent;
 		fly.color = color;
 		fly.gameObject.SetActive(true);

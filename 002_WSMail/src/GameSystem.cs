@@ -391,7 +391,7 @@ public class GameSystem : MonoBehaviour
 
 	void SetupCreditsScreen()
 	{
-		GameObject creditsScreen = Instantiate(_creditsScreenPrefab) as GameObject;
+		GameObject creditsScreen = Instantiate(_creditsScreenPrefab);
 		CreditsScreen screen = creditsScreen.GetComponent<CreditsScreen>();
 
         // The credits screen is placed under the NGUI anchor, and the regular HUD is hidden while
