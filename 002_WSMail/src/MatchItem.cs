@@ -382,12 +382,12 @@ public class MatchItem : MonoBehaviour
 			// Example: weights {0, 0, 60, 30, 10} give totals 0, 0, 60, 90, 100. A roll of 45
 			// gives x2, 95 gives x4, and 100 matches no bucket.
 			int randBoost = Mathf.CeilToInt(UnityEngine.Random.value * 100f);
-			int count = 0;
+			int runningTotal = 0;
 			for (int i = 0; i < GameSystem.Inst.ScoreBoostDist.Length; i++) 
 			{
-				count += GameSystem.Inst.ScoreBoostDist[i];
+				runningTotal += GameSystem.Inst.ScoreBoostDist[i];
 				
-				if( randBoost < count)
+				if( randBoost < runningTotal)
 				{
 					scoreBoostFactor = Mathf.Clamp(i, GameSystem.Inst.MinScoreBoost, GameSystem.Inst.MaxScoreBoost);
 					break;
@@ -639,27 +639,27 @@ public class MatchItem : MonoBehaviour
 		}
 		
 		// Only the four orthogonal neighbours are told, not the diagonals.
-		MatchItem tempTile = null;
+		MatchItem neighbor = null;
 		
-		tempTile = GameBoard.Inst.FindTile(new TilePoint(point.x - 1, point.y));
+		neighbor = GameBoard.Inst.FindTile(new TilePoint(point.x - 1, point.y));
 		
-		if(tempTile)
-			tempTile.NeighborWasMatched();
+		if(neighbor)
+			neighbor.NeighborWasMatched();
 		
-		tempTile = GameBoard.Inst.FindTile(new TilePoint(point.x + 1, point.y));
+		neighbor = GameBoard.Inst.FindTile(new TilePoint(point.x + 1, point.y));
 		
-		if(tempTile)
-			tempTile.NeighborWasMatched();
+		if(neighbor)
+			neighbor.NeighborWasMatched();
 		
-		tempTile = GameBoard.Inst.FindTile(new TilePoint(point.x, point.y - 1));
+		neighbor = GameBoard.Inst.FindTile(new TilePoint(point.x, point.y - 1));
 		
-		if(tempTile)
-			tempTile.NeighborWasMatched();
+		if(neighbor)
+			neighbor.NeighborWasMatched();
 		
-		tempTile = GameBoard.Inst.FindTile(new TilePoint(point.x, point.y + 1));
+		neighbor = GameBoard.Inst.FindTile(new TilePoint(point.x, point.y + 1));
 		
-		if(tempTile)
-			tempTile.NeighborWasMatched();
+		if(neighbor)
+			neighbor.NeighborWasMatched();
 	}
 	
 	public void TallyMatch()
@@ -1078,11 +1078,11 @@ public class MatchItem : MonoBehaviour
 		}
 	}
 	
-	public static bool TypeIsAttack(Defines.TileTypes attack) //Not the best way to determine attacks, but it works
+	public static bool TypeIsAttack(Defines.TileTypes type) //Not the best way to determine attacks, but it works
 	{
         // Relies on the attack types holding values 1 to 5, so reordering the enum changes the
         // result.
-        return ((int)attack != 0) && ((int)attack < 6);
+        return ((int)type != 0) && ((int)type < 6);
 	}
 	
 	public static bool TypeIsBenefit(Defines.TileTypes type)
