@@ -380,9 +380,9 @@ public class DestructibleObject : MonoBehaviour
 
     protected IEnumerator DoExitTile()
     {
-        Defines.AnimationInfo death_anim = _exitTileAnim;
+        Defines.AnimationInfo exit_anim = _exitTileAnim;
 
-        if (_pristineMesh && _pristineMesh.animation && _pristineMesh.animation[death_anim.Name])
+        if (_pristineMesh && _pristineMesh.animation && _pristineMesh.animation[exit_anim.Name])
         {
             if (_hideEnemiesOnExit)
             {
@@ -395,9 +395,9 @@ public class DestructibleObject : MonoBehaviour
                     }
                 }
             }
-            _pristineMesh.animation[death_anim.Name].speed = 1;
-            _pristineMesh.animation.CrossFadeQueued(death_anim.Name, death_anim.BlendTime, QueueMode.PlayNow, PlayMode.StopSameLayer);
-            yield return new WaitForSeconds(_pristineMesh.animation[death_anim.Name].length - death_anim.WaitTimeReduction);
+            _pristineMesh.animation[exit_anim.Name].speed = 1;
+            _pristineMesh.animation.CrossFadeQueued(exit_anim.Name, exit_anim.BlendTime, QueueMode.PlayNow, PlayMode.StopSameLayer);
+            yield return new WaitForSeconds(_pristineMesh.animation[exit_anim.Name].length - exit_anim.WaitTimeReduction);
         }
     }
     
@@ -406,12 +406,12 @@ public class DestructibleObject : MonoBehaviour
         // WalkedThrough is set with no death coroutine and no wait.
         _damageState = Defines.DamageStates.WalkedThrough;
         
-        Defines.AnimationInfo death_anim = _exitTileAnim;
-        if (_pristineMesh && _pristineMesh.animation && _pristineMesh.animation[death_anim.Name])
+        Defines.AnimationInfo exit_anim = _exitTileAnim;
+        if (_pristineMesh && _pristineMesh.animation && _pristineMesh.animation[exit_anim.Name])
         {
-            _pristineMesh.animation.Play(death_anim.Name);
+            _pristineMesh.animation.Play(exit_anim.Name);
             // Jumping the time to the clip length shows the exit anim's end pose at once.
-            _pristineMesh.animation[death_anim.Name].time = _pristineMesh.animation[death_anim.Name].length;
+            _pristineMesh.animation[exit_anim.Name].time = _pristineMesh.animation[exit_anim.Name].length;
         }
     }
 }
