@@ -539,7 +539,7 @@ public class GameSystem : MonoBehaviour
 		enemyGroup.gameObject.transform.localPosition = Vector3.zero;
 		// Setting localPosition to zero first means the group takes its y and z from _enemyGroups,
 		// and only x is set below.
-		Vector3 buffer = enemyGroup.gameObject.transform.position;
+		Vector3 groupPosition = enemyGroup.gameObject.transform.position;
 
 		if (start_destroyed)
 		{
@@ -547,12 +547,12 @@ public class GameSystem : MonoBehaviour
 			{
 				// The first destroyed group sits one spacing beyond where the hero stops after
 				// walking the intro distance. Its vignette is shown already demolished.
-				buffer.x = _levelIntroDistance + _enemyStopDistance + _enemySpawnDistance; 
+				groupPosition.x = _levelIntroDistance + _enemyStopDistance + _enemySpawnDistance; 
 				enemyGroup.Vignette.DemolishTile();
 			}
 			else
 			{
-				buffer.x = _enemyDestroyedList[_enemyDestroyedList.Count - 1].transform.position.x + _enemySpawnDistance;
+				groupPosition.x = _enemyDestroyedList[_enemyDestroyedList.Count - 1].transform.position.x + _enemySpawnDistance;
 			}
 
 			enemyGroup.ResetVignette();
@@ -571,11 +571,11 @@ public class GameSystem : MonoBehaviour
 		{
 			if (_enemyList.Count == 0)
 			{
-				buffer.x = _enemyDestroyedList[_enemyDestroyedList.Count - 1].transform.position.x + _enemySpawnDistance;
+				groupPosition.x = _enemyDestroyedList[_enemyDestroyedList.Count - 1].transform.position.x + _enemySpawnDistance;
 			}
 			else
 			{
-				buffer.x = _enemyList[_enemyList.Count - 1].transform.position.x + _enemySpawnDistance;
+				groupPosition.x = _enemyList[_enemyList.Count - 1].transform.position.x + _enemySpawnDistance;
 			}
 
 			enemyGroup.ResetVignette();
@@ -591,7 +591,7 @@ public class GameSystem : MonoBehaviour
 			_numEnemiesSpawned++;
 		}
 
-		enemyGroup.gameObject.transform.position = buffer;
+		enemyGroup.gameObject.transform.position = groupPosition;
 	}
 
 	public void CycleEnemySpawns()
@@ -761,9 +761,9 @@ public class GameSystem : MonoBehaviour
         {
             // The hero stays in place and the enemy groups scroll left at _enemySpeed units per
             // second. The background follows them.
-            Vector3 spawnLocation = _enemyGroups.transform.position;
-            spawnLocation.x -= _enemySpeed * Time.deltaTime;
-            _enemyGroups.transform.position = spawnLocation;
+            Vector3 groupsPosition = _enemyGroups.transform.position;
+            groupsPosition.x -= _enemySpeed * Time.deltaTime;
+            _enemyGroups.transform.position = groupsPosition;
             _backgroundGroup.UpdatePosition();
         }
 

@@ -510,18 +510,18 @@ public class ObjectiveMgr : MonoBehaviour
 
 	public int GetNumObjectiveBlasts()
 	{
-		int bls = 0;
+		int blasts = 0;
 		
 		foreach(Objective o in _limitObjectiveList)
 		{
-			bls += o.GetNumVictoryBlastTiles();
+			blasts += o.GetNumVictoryBlastTiles();
 		}
 		foreach(Objective o in _winObjectiveList)
 		{
-			bls += o.GetNumVictoryBlastTiles();
+			blasts += o.GetNumVictoryBlastTiles();
 		}
 		
-		return bls;
+		return blasts;
 	}
 	
 	/// <summary>
