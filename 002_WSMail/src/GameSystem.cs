@@ -406,7 +406,7 @@ public class GameSystem : MonoBehaviour
 	}
 
     /// <summary>
-    /// Called from GetNextVignetteData step
+    /// Called from GameLoader's LoadSceneObjectsAsync, once every group is in the available pool
     /// </summary>
 	public void GenerateEnemyList()
 	{
