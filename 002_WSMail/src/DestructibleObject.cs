@@ -221,8 +221,7 @@ public class DestructibleObject : MonoBehaviour
                 rndr.material.SetTextureOffset("_MainTex", new Vector2((float)i * 0.5f, 0));
             }
             // Each flicker waits between 0.02 and 0.3 seconds.
-            float delay = Random.Range(_minTimeBetweenFlickers, 0.3f);
-            yield return new WaitForSeconds(delay);
+            yield return new WaitForSeconds(Random.Range(_minTimeBetweenFlickers, 0.3f));
         }
     }
 

@@ -341,8 +341,7 @@ public class FixedTile : MonoBehaviour
 		// Puts the sprite back at its starting position before hiding it.
 		destination.y += 150f;
 		DropOffSprite.transform.localPosition = destination;
-		UISprite sprite = DropOffSprite.GetComponent<UISprite>();
-		sprite.color = Color.white;
+		DropOffSprite.GetComponent<UISprite>().color = Color.white;
 		DropOffSprite.gameObject.SetActive(false);
 	}
 

@@ -275,9 +275,7 @@ public class GameSystem : MonoBehaviour
             newHud.transform.localScale = Vector3.one;
             newHud.transform.localPosition = Vector3.zero;
 
-            NPCHud hud = newHud.GetComponent<NPCHud>();
-
-            NPCHuds.Add(hud);
+            NPCHuds.Add(newHud.GetComponent<NPCHud>());
         }
     }
 
