@@ -271,7 +271,7 @@ public class GameMgr : MonoBehaviour
 						if (_Config == null)
 						{
 								// Instantiated from the prefab on first access.
-								_Config = (GlobalConfig)(Instantiate(GlobalConfigPrefab));
+								_Config = Instantiate(GlobalConfigPrefab);
 						}
 						return _Config;
 				}
@@ -474,7 +474,7 @@ public class GameMgr : MonoBehaviour
 				}
 
 				_data._levelScore += score;
-				GameSystem.Inst.Hud.SetScore((int)_data._levelScore, true);
+				GameSystem.Inst.Hud.SetScore(_data._levelScore, true);
 				ObjectiveMgr.Inst.UpdateScoreObjective();
 		}
 

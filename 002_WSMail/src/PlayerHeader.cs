@@ -45,7 +45,7 @@ public class PlayerHeader : GUIPanel
 
 		for (int i = 1; i < NUM_BOOST_DISPLAYS; i++)
 		{
-			TimedBoostDisplays.Add((Instantiate(BaseTimedBoostDisplay.gameObject) as GameObject).GetComponent<TimedBoostShellUI>());
+			TimedBoostDisplays.Add(Instantiate(BaseTimedBoostDisplay.gameObject).GetComponent<TimedBoostShellUI>());
 		}
 
 		foreach (TimedBoostShellUI display in TimedBoostDisplays)

@@ -102,13 +102,13 @@ public partial class PlayerProfile : MonoBehaviour
 		CurrentMonster.AddTimeBoostStats( CurrentBoosts );
 		
 		// Create the dictionary that defines all the attack damages
-		gameData.TileValueBase[Defines.TileTypes.AttackOne	] += (int)MonsterTileDamageModifiers[Defines.TileTypes.AttackOne.ToString()];
+		gameData.TileValueBase[Defines.TileTypes.AttackOne	] += MonsterTileDamageModifiers[Defines.TileTypes.AttackOne.ToString()];
 		// Both branches above rewrite every TileValueBase entry, so these additions land once per
 		// call on top of fresh base values.
-		gameData.TileValueBase[Defines.TileTypes.AttackTwo	] += (int)MonsterTileDamageModifiers[Defines.TileTypes.AttackTwo.ToString()];
-		gameData.TileValueBase[Defines.TileTypes.AttackThree] += (int)MonsterTileDamageModifiers[Defines.TileTypes.AttackThree.ToString()];
-		gameData.TileValueBase[Defines.TileTypes.AttackFour] += (int)MonsterTileDamageModifiers[Defines.TileTypes.AttackFour.ToString()];
-		gameData.TileValueBase[Defines.TileTypes.AttackFive] += (int)MonsterTileDamageModifiers[Defines.TileTypes.AttackFive.ToString()];
+		gameData.TileValueBase[Defines.TileTypes.AttackTwo	] += MonsterTileDamageModifiers[Defines.TileTypes.AttackTwo.ToString()];
+		gameData.TileValueBase[Defines.TileTypes.AttackThree] += MonsterTileDamageModifiers[Defines.TileTypes.AttackThree.ToString()];
+		gameData.TileValueBase[Defines.TileTypes.AttackFour] += MonsterTileDamageModifiers[Defines.TileTypes.AttackFour.ToString()];
+		gameData.TileValueBase[Defines.TileTypes.AttackFive] += MonsterTileDamageModifiers[Defines.TileTypes.AttackFive.ToString()];
 		// Defense and Nuclear take flat bonuses rather than entries from the per-tile modifier
 		// dictionary.
 		gameData.TileValueBase[Defines.TileTypes.Defense] += MonsterHealingBonus;
@@ -185,7 +185,7 @@ public partial class PlayerProfile : MonoBehaviour
 	/// </summary>
 	public int GetTileDropRate( Defines.TileTypes type ) {
 		if ( gameData.TileDropRate.ContainsKey( type ) && MonsterTileDropModifiers.ContainsKey( type.ToString() ) ) {
-			return gameData.TileDropRate[type] + (int)MonsterTileDropModifiers[type.ToString()];
+			return gameData.TileDropRate[type] + MonsterTileDropModifiers[type.ToString()];
 		}
 		return 0;
 	}

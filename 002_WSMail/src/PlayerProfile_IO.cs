@@ -189,7 +189,7 @@ public partial class PlayerProfile : MonoBehaviour {
 				}
 			}
 			// The 3 stars on the world map should be cleared too
-			( ShellManager.Inst.getPanel( "WorldMap" ).GetComponent<WorldMap>() as WorldMap ).UpdateButtonScaling( true );
+			ShellManager.Inst.getPanel( "WorldMap" ).GetComponent<WorldMap>().UpdateButtonScaling( true );
 			
 			// Update PlayerHeader
 			PlayerHeader plHeader = (PlayerHeader)ShellManager.Inst.getPanel("PlayerHeader");
