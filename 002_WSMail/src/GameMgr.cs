@@ -858,7 +858,7 @@ public class GameMgr : MonoBehaviour
 						_levelResult = Defines.LevelResultEnum.Incomplete;
 						_levelEnd = true;
 						// One slot for each InventoryItem value, indexed by its integer.
-						_activatedPowerups = new bool[11];
+						_activatedPowerups = new bool[(int)Defines.InventoryItem.Count];
 
 						_currentStars = 0;
 						_currentCity = string.Empty;

@@ -106,7 +106,7 @@ public class PlayerData {
     public void ResetInventory() {
 		inventory = new Dictionary<string, int>();
 		// Item ids run from 1 to 10; id 0 gets no entry.
-		for (int i = 1; i < 11; i++) {
+		for (int i = 1; i < (int)Defines.InventoryItem.Count; i++) {
 			inventory.Add(((Defines.InventoryItem)i).ToString(), 0);
 		}
     }
