@@ -21,19 +21,19 @@ public partial class PlayerProfile : MonoBehaviour {
 		if ( CurrentHealth < 5 ) {
 			TimeSpan timePassed = currTime.Subtract( _prevLifeTime );
 			
-			double timeP = timePassed.TotalSeconds;
-			if ( timeP > GameData.healthRegenInSeconds ) {
+			double secondsPassed = timePassed.TotalSeconds;
+			if ( secondsPassed > GameData.healthRegenInSeconds ) {
 				// Counts whole intervals only. 4000 s elapsed gives 2 lives, and the timer moves
 				// forward 3600 s, keeping 400 s toward the next life.
-				int quotient = (int)timeP / GameData.healthRegenInSeconds;
-				if ( quotient > 5 ) {
-					quotient = 5;
+				int livesRegained = (int)secondsPassed / GameData.healthRegenInSeconds;
+				if ( livesRegained > 5 ) {
+					livesRegained = 5;
 				}
-				else if ( quotient < 0 ) {
-					quotient = 0;
+				else if ( livesRegained < 0 ) {
+					livesRegained = 0;
 				}
-				ModifyHealth( quotient );
-				_prevLifeTime = _prevLifeTime.Add( TimeSpan.FromSeconds( quotient * GameData.healthRegenInSeconds ) );
+				ModifyHealth( livesRegained );
+				_prevLifeTime = _prevLifeTime.Add( TimeSpan.FromSeconds( livesRegained * GameData.healthRegenInSeconds ) );
 			}
 		}
 	}

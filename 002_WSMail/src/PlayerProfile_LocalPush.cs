@@ -15,11 +15,11 @@ public partial class PlayerProfile : MonoBehaviour
 		if ( CurrentHealth < 5 ) {
 			// This is the delay until all five lives return. At 3 lives and 600 s into the current
 			// interval, 2 × 1800 − 600 = 3000 s.
-			int timeToNextLife = ( 5 - CurrentHealth ) * GameData.healthRegenInSeconds;
-			timeToNextLife -= ( (int)DateTime.UtcNow.Subtract( _prevLifeTime ).TotalSeconds % GameData.healthRegenInSeconds );
+			int timeToFullLives = ( 5 - CurrentHealth ) * GameData.healthRegenInSeconds;
+			timeToFullLives -= ( (int)DateTime.UtcNow.Subtract( _prevLifeTime ).TotalSeconds % GameData.healthRegenInSeconds );
 			// Random.Range with int bounds excludes the maximum, so the suffix runs from 1 to
 			// NumPushMessages.
-			MyData.NotificationIDs.Add( WSApp.Inst.SendLocalNotification( Localization.Localize( "title_livesreminder" ), Localization.Localize( "message_livesreminder" + ( UnityEngine.Random.Range( 0, NumPushMessages ) + 1 ) ), timeToNextLife, 0, 1 ) );
+			MyData.NotificationIDs.Add( WSApp.Inst.SendLocalNotification( Localization.Localize( "title_livesreminder" ), Localization.Localize( "message_livesreminder" + ( UnityEngine.Random.Range( 0, NumPushMessages ) + 1 ) ), timeToFullLives, 0, 1 ) );
 		}
 
 		// Send comeback alerts at 3, 7 and 14 days
