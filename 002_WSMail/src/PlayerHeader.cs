@@ -252,8 +252,7 @@ public class PlayerHeader : GUIPanel
 			return;
 		}
 
-		string name = button.name;
-		switch (name)
+		switch (button.name)
 		{
 		case "UpgradesBtn":
 			AudioController.Play("sfx_ui_button_confirm");

@@ -54,8 +54,7 @@ public partial class PlayerProfile : MonoBehaviour {
 	public string GetGenericBoostDescription( string boostId ) {
 		if ( TimedBoost.IsValidTimedBoost( boostId ) ) {
 			// A temporary boost built only to read its description.
-			TimedBoost tb = new TimedBoost( boostId );
-			return tb.GetTimedBoostDescription();
+			return new TimedBoost( boostId ).GetTimedBoostDescription();
 		}
 		else {
 			return GetLevelBoostDescription( boostId );

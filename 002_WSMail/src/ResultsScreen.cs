@@ -232,8 +232,7 @@ public class ResultsScreen : GUIPanel
     private void SetRewardDurationAlpha(int rewardIndex, float alpha)
     {
         // Children named "Background" keep their alpha, so only the other widgets dim.
-        var widgets = RewardDurations[rewardIndex].GetComponentsInChildren<UIWidget>();
-        foreach (var w in widgets)
+        foreach (var w in RewardDurations[rewardIndex].GetComponentsInChildren<UIWidget>())
             if (w.name != "Background")
             {
                 var color = w.color;
@@ -432,8 +431,7 @@ public class ResultsScreen : GUIPanel
 
     private IEnumerator AnimateNewStar(int star)
     {
-        var tween = RewardStars[star].GetComponent<TweenController>();
-        tween.ResetAndPlayAll(true, null);
+        RewardStars[star].GetComponent<TweenController>().ResetAndPlayAll(true, null);
         StartCoroutine(StarEffects[star].PlayFX());
 
         ++_animExp;
