@@ -43,7 +43,7 @@ public class TimedBoost
 	private int durationInHours;
 	public string BoostId;
 	
-	// New boost from store purchase
+	// Loaded boost from local save
 	public TimedBoost(string boostId, string expires) : this(boostId)
 	{
 		// Parsed with a fixed en-US culture so the same expiry string reads alike on any device
@@ -58,7 +58,7 @@ public class TimedBoost
 	int[] damageValues = new int[] { 10, 10, 10};
 	int[] defenseValues = new int[] { 10, 10, 10};
 	
-	// Loaded boost from local save
+	// New boost, such as a reward; ActivateTimer sets its expiry
 	public TimedBoost(string boostId)
 	{
 		BoostId = boostId;
