@@ -1298,7 +1298,7 @@ public partial class WSApp : WebService
 		giftToSend.GiftId = (int)giftId;
 		giftToSend.GiftQuantity = giftQuantity;
 		
-		MailBox.SendMessage("quabefen", giftToSend);
+		MailBox.SendMessage("fuse", giftToSend);
 		MailBox.Send(SendMailCallback);
 		
 		return giftToSend;

@@ -113,7 +113,7 @@ namespace WSMail {
 			MailClients = new Dictionary<string, Client>();
 			// Keys are lower case, and SendMessage lowercases the client name before looking it
 			// up.
-			MailClients["quabefen"] = new FuseClient();
+			MailClients["fuse"] = new FuseClient();
 			MailClients["facebook"] = new FacebookClient();
 			Inbox = new List<Message>();
 			Outbox = new List<Message>();
