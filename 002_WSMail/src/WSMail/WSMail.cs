@@ -294,7 +294,7 @@ namespace WSMail {
 									
 									// A timestamp that cannot be parsed falls back to the current
 									// UTC time.
-									if (!DateTime.TryParse((string)when, out request.Timestamp))
+									if (!DateTime.TryParse(when, out request.Timestamp))
 										request.Timestamp = DateTime.UtcNow;
 
 									request.MailClient = this;
@@ -395,8 +395,8 @@ namespace WSMail {
 			// server.
 			if (message.Id != null && message.Id.Contains("_"))
 			{
-				Facebook_GraphRequest graphRequest2 = new Facebook_GraphRequest(message.Id, HTTPVerb.DELETE);
-				graphRequest2.Start(DeleteRequestCompletionHandler, null);
+				Facebook_GraphRequest graphRequest = new Facebook_GraphRequest(message.Id, HTTPVerb.DELETE);
+				graphRequest.Start(DeleteRequestCompletionHandler, null);
 			}
 		}
 
