@@ -1315,19 +1315,19 @@ public partial class WSApp : WebService
 			WSAppMail appMail;
 			
 			WSMail.Message msg = MailBox.Inbox[i];
-			WSMail.Gift Gift = msg as WSMail.Gift;
-			WSMail.Request Request = msg as WSMail.Request;
+			WSMail.Gift gift = msg as WSMail.Gift;
+			WSMail.Request request = msg as WSMail.Request;
 			
-			if(Gift != null)
+			if(gift != null)
 			{
-				appMail = new WSAppMail(Gift.Body, (MailItem)Gift.GiftId, Gift.Timestamp);
+				appMail = new WSAppMail(gift.Body, (MailItem)gift.GiftId, gift.Timestamp);
 			}
-			else if(Request != null)
+			else if(request != null)
 			{
 				int requestItem;
-				if(int.TryParse(Request.Data, out requestItem) == false) requestItem = -2;
+				if(int.TryParse(request.Data, out requestItem) == false) requestItem = (int)MailItem.InviteRequest;
 
-				appMail = new WSAppMail(Request.Sender, (MailItem)requestItem, Request.Timestamp);
+				appMail = new WSAppMail(request.Sender, (MailItem)requestItem, request.Timestamp);
 				
 			}
 			else
@@ -1354,10 +1354,10 @@ public partial class WSApp : WebService
 		
 		foreach(WSMail.Message msg in MailBox.Inbox)
 		{
-			WSMail.Request Request = !(msg is WSMail.Request) ? null : msg as WSMail.Request;
+			WSMail.Request request = msg as WSMail.Request;
 			int requestItem;
 			
-			if(Request == null || (int.TryParse(Request.Data, out requestItem) && requestItem != -2)) // filter out invite requests
+			if(request == null || (int.TryParse(request.Data, out requestItem) && requestItem != (int)MailItem.InviteRequest)) // filter out invite requests
 			{
 				count++;
 			}
