@@ -622,8 +622,7 @@ public partial class WSApp : WebService
 		{
 			if(Friends[i].scoresUpdated != WebService.CompletionState.COMP_TRUE)
 			{
-				string suffix = i.ToString();
-				batch.AddRequest("App-GetFriendScores_" + suffix, ScoresWaitHandler, Friends[i]);
+				batch.AddRequest("App-GetFriendScores_" + i.ToString(), ScoresWaitHandler, Friends[i]);
 				
 				StartCoroutine(GetScores(Friends[i]));
 			}
@@ -1019,18 +1018,18 @@ public partial class WSApp : WebService
 		
 		if(friends != null && friends.Count > 0) {
 			for(int i = 0; i < friends.Count; i++) {
-				int s = friends[i].scores.GetScore(levelName);
+				int friendScore = friends[i].scores.GetScore(levelName);
 				
-				if(s > 0) {
-					fld.Add(new FriendLeaderData(friends[i], s));
+				if(friendScore > 0) {
+					fld.Add(new FriendLeaderData(friends[i], friendScore));
 				}
 			}
 		}
 		
-		int s2 = PlayerProfile.Inst.GetLevelScore(levelName);
+		int myScore = PlayerProfile.Inst.GetLevelScore(levelName);
 		
-		if(s2 > 0) {
-			fld.Add(new FriendLeaderData(Me, s2));
+		if(myScore > 0) {
+			fld.Add(new FriendLeaderData(Me, myScore));
 		}
 		
 		fld.Sort(delegate(FriendLeaderData x, FriendLeaderData y) { return y.Score.CompareTo(x.Score); });
