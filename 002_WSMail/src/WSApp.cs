@@ -1984,9 +1984,9 @@ public partial class WSApp : WebService
 		
 		// don't show ads on the first level
 		string levelName = "";
-		if(WSFuse.GameConfig.ContainsKey("ad_start_on_stage"))
+		if(WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdStartOnStage))
 		{
-			levelName = "LEVEL" + WSFuse.GameConfig["ad_start_on_stage"].PadLeft(3, '0');
+			levelName = "LEVEL" + WSFuse.GameConfig[FuseConfigKeys.AdStartOnStage].PadLeft(3, '0');
 		}
 		if(PlayerProfile.Inst.GetLevelScore(levelName) <= 0)
 		{
@@ -2002,9 +2002,9 @@ public partial class WSApp : WebService
 				if(occurrenceMod > 0 && occurrence % occurrenceMod == 0)
 				{	
 					maxAdServiceRetries = 0;
-					if(WSFuse.GameConfig.ContainsKey("ad_service_order"))
+					if(WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdServiceOrder))
 					{
-						string[] serviceOrder = WSFuse.GameConfig["ad_service_order"].Split(',');						
+						string[] serviceOrder = WSFuse.GameConfig[FuseConfigKeys.AdServiceOrder].Split(',');						
 						maxAdServiceRetries = serviceOrder.Length;
 					}
 					
@@ -2099,9 +2099,9 @@ public partial class WSApp : WebService
 			adServiceOrder.Clear();
 		}
 		
-		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey("ad_service_order"))
+		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdServiceOrder))
 		{
-			string[] config = WSFuse.GameConfig["ad_service_order"].Split(',');				
+			string[] config = WSFuse.GameConfig[FuseConfigKeys.AdServiceOrder].Split(',');				
 			bool cachChartboostAd = false;
 			
 			foreach(string conf in config)
