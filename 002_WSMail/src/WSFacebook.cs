@@ -499,15 +499,15 @@ public class WSFacebook : WebService {
 			if (state != null) state(CompletionState.COMP_FAIL);
 			yield break;
 		}
-		WWW uiTexture = new WWW(url);
-		yield return uiTexture;
-		if (uiTexture.error != null) {
+		WWW download = new WWW(url);
+		yield return download;
+		if (download.error != null) {
 			user.profileImage = null;
-			LastError = uiTexture.error;
+			LastError = download.error;
 			if (state != null) state(CompletionState.COMP_FAIL);
 			yield break;
 		}
-		user.profileImage = uiTexture.texture;
+		user.profileImage = download.texture;
 		if (state != null) state(CompletionState.COMP_TRUE);
 	}
 
