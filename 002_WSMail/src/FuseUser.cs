@@ -13,6 +13,6 @@ public class FuseUser {
 
 	#region Life cycle
 	public FuseUser() { }
-	public FuseUser(FuseAPI.Friend user) { Friend = user; }
+	public FuseUser(FuseAPI.Friend friend) { Friend = friend; }
 	#endregion
 }
