@@ -606,8 +606,8 @@ public class WSFacebook : WebService {
 							FacebookScorePackage[] array = JsonMapper.ToObject<FacebookScorePackage[]>(json);
 							foreach (FacebookScorePackage d in array) {
 								FacebookScorePayload payload = d.scores;
-								foreach (FacebookScore d2 in payload.data) {
-									AssignScore(d2);
+								foreach (FacebookScore score in payload.data) {
+									AssignScore(score);
 								}
 							}
 						}
