@@ -622,8 +622,7 @@ public partial class WSApp : WebService
 		{
 			if(Friends[i].scoresUpdated != WebService.CompletionState.COMP_TRUE)
 			{
-				string suffix = i.ToString();
-				batch.AddRequest("App-GetFriendScores_" + suffix, ScoresWaitHandler, Friends[i]);
+				batch.AddRequest("App-GetFriendScores_" + i.ToString(), ScoresWaitHandler, Friends[i]);
 				
 				StartCoroutine(GetScores(Friends[i]));
 			}
@@ -1019,18 +1018,18 @@ public partial class WSApp : WebService
 		
 		if(friends != null && friends.Count > 0) {
 			for(int i = 0; i < friends.Count; i++) {
-				int s = friends[i].scores.GetScore(levelName);
+				int friendScore = friends[i].scores.GetScore(levelName);
 				
-				if(s > 0) {
-					fld.Add(new FriendLeaderData(friends[i], s));
+				if(friendScore > 0) {
+					fld.Add(new FriendLeaderData(friends[i], friendScore));
 				}
 			}
 		}
 		
-		int s2 = PlayerProfile.Inst.GetLevelScore(levelName);
+		int myScore = PlayerProfile.Inst.GetLevelScore(levelName);
 		
-		if(s2 > 0) {
-			fld.Add(new FriendLeaderData(Me, s2));
+		if(myScore > 0) {
+			fld.Add(new FriendLeaderData(Me, myScore));
 		}
 		
 		fld.Sort(delegate(FriendLeaderData x, FriendLeaderData y) { return y.Score.CompareTo(x.Score); });
@@ -1298,7 +1297,7 @@ public partial class WSApp : WebService
 		giftToSend.GiftId = (int)giftId;
 		giftToSend.GiftQuantity = giftQuantity;
 		
-		MailBox.SendMessage("quabefen", giftToSend);
+		MailBox.SendMessage("fuse", giftToSend);
 		MailBox.Send(SendMailCallback);
 		
 		return giftToSend;
@@ -1315,19 +1314,19 @@ public partial class WSApp : WebService
 			WSAppMail appMail;
 			
 			WSMail.Message msg = MailBox.Inbox[i];
-			WSMail.Gift Gift = msg as WSMail.Gift;
-			WSMail.Request Request = msg as WSMail.Request;
+			WSMail.Gift gift = msg as WSMail.Gift;
+			WSMail.Request request = msg as WSMail.Request;
 			
-			if(Gift != null)
+			if(gift != null)
 			{
-				appMail = new WSAppMail(Gift.Body, (MailItem)Gift.GiftId, Gift.Timestamp);
+				appMail = new WSAppMail(gift.Body, (MailItem)gift.GiftId, gift.Timestamp);
 			}
-			else if(Request != null)
+			else if(request != null)
 			{
 				int requestItem;
-				if(int.TryParse(Request.Data, out requestItem) == false) requestItem = -2;
+				if(int.TryParse(request.Data, out requestItem) == false) requestItem = (int)MailItem.InviteRequest;
 
-				appMail = new WSAppMail(Request.Sender, (MailItem)requestItem, Request.Timestamp);
+				appMail = new WSAppMail(request.Sender, (MailItem)requestItem, request.Timestamp);
 				
 			}
 			else
@@ -1354,10 +1353,10 @@ public partial class WSApp : WebService
 		
 		foreach(WSMail.Message msg in MailBox.Inbox)
 		{
-			WSMail.Request Request = !(msg is WSMail.Request) ? null : msg as WSMail.Request;
+			WSMail.Request request = msg as WSMail.Request;
 			int requestItem;
 			
-			if(Request == null || (int.TryParse(Request.Data, out requestItem) && requestItem != -2)) // filter out invite requests
+			if(request == null || (int.TryParse(request.Data, out requestItem) && requestItem != (int)MailItem.InviteRequest)) // filter out invite requests
 			{
 				count++;
 			}
@@ -1985,9 +1984,9 @@ public partial class WSApp : WebService
 		
 		// don't show ads on the first level
 		string levelName = "";
-		if(WSFuse.GameConfig.ContainsKey("ad_start_on_stage"))
+		if(WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdStartOnStage))
 		{
-			levelName = "LEVEL" + WSFuse.GameConfig["ad_start_on_stage"].PadLeft(3, '0');
+			levelName = "LEVEL" + WSFuse.GameConfig[FuseConfigKeys.AdStartOnStage].PadLeft(3, '0');
 		}
 		if(PlayerProfile.Inst.GetLevelScore(levelName) <= 0)
 		{
@@ -2003,9 +2002,9 @@ public partial class WSApp : WebService
 				if(occurrenceMod > 0 && occurrence % occurrenceMod == 0)
 				{	
 					maxAdServiceRetries = 0;
-					if(WSFuse.GameConfig.ContainsKey("ad_service_order"))
+					if(WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdServiceOrder))
 					{
-						string[] serviceOrder = WSFuse.GameConfig["ad_service_order"].Split(',');						
+						string[] serviceOrder = WSFuse.GameConfig[FuseConfigKeys.AdServiceOrder].Split(',');						
 						maxAdServiceRetries = serviceOrder.Length;
 					}
 					
@@ -2100,9 +2099,9 @@ public partial class WSApp : WebService
 			adServiceOrder.Clear();
 		}
 		
-		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey("ad_service_order"))
+		if(WSFuse.GameConfig != null && WSFuse.GameConfig.ContainsKey(FuseConfigKeys.AdServiceOrder))
 		{
-			string[] config = WSFuse.GameConfig["ad_service_order"].Split(',');				
+			string[] config = WSFuse.GameConfig[FuseConfigKeys.AdServiceOrder].Split(',');				
 			bool cachChartboostAd = false;
 			
 			foreach(string conf in config)
