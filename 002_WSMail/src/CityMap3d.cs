@@ -439,7 +439,7 @@ public class CityMap3d : MonoBehaviour
         ChallengeNode.renderer.material = OpaqueMaterial;
         ChallengeNode.renderer.material.mainTexture = City.MapNodeTexture;
         // NodeMeshes must hold at least 8 entries in the inspector for this index.
-        ChallengeNode.GetComponent<MeshFilter>().mesh = NodeMeshes[7];
+        ChallengeNode.GetComponent<MeshFilter>().mesh = NodeMeshes[NewCityMapPanel.CHALLENGE_NODE_MESH_INDEX];
         ChallengeNode.gameObject.SetActive(false);
 
         CurrentLevelEffects = ((GameObject)Instantiate(CurrentLevelPrefab)).transform;
