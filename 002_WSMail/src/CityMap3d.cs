@@ -80,7 +80,7 @@ public class CityMap3d : MonoBehaviour
 
     private CityBackdrop City;
     private Transform BossTravelNode;
-    private int[] CurrentNodeIndex;
+    private int[] NodeLevelIndex;
     private Transform[] LevelNodes;
     private List<Transform> UIBindTransforms;
     private List<Transform> UIBindCollisions;
@@ -296,7 +296,7 @@ public class CityMap3d : MonoBehaviour
         // currently bound to that slot. Only the upper bound is checked.
         if (nodeIndex < LevelNodes.Length)
         {
-            return UIBindTransforms[CurrentNodeIndex[nodeIndex]];
+            return UIBindTransforms[NodeLevelIndex[nodeIndex]];
         }
         return null;
     }
@@ -304,7 +304,7 @@ public class CityMap3d : MonoBehaviour
     {
         if (nodeIndex < LevelNodes.Length)
         {
-            return UIBindCollisions[CurrentNodeIndex[nodeIndex]];
+            return UIBindCollisions[NodeLevelIndex[nodeIndex]];
         }
         return null;
     }
@@ -321,7 +321,7 @@ public class CityMap3d : MonoBehaviour
     #region Update Map Functions
     public void BindNodeToTransform(int nodeIndex, int levelIndex, int meshIndex, bool boss = false)
     {
-        CurrentNodeIndex[nodeIndex] = levelIndex;
+        NodeLevelIndex[nodeIndex] = levelIndex;
         LevelNodes[nodeIndex].localPosition = City.LevelLocations[levelIndex].localPosition;
         Vector3 eulerAngles = LevelNodes[nodeIndex].eulerAngles;
         if (!boss)
@@ -415,7 +415,7 @@ public class CityMap3d : MonoBehaviour
         if (LevelNodes == null)
         {
             LevelNodes = new Transform[MinVisibleNodes];
-            CurrentNodeIndex = new int[MinVisibleNodes];
+            NodeLevelIndex = new int[MinVisibleNodes];
             for (int i = 0; i < MinVisibleNodes; i++)
             {
                 LevelNodes[i] = ((GameObject)Instantiate(Node)).transform;
@@ -522,11 +522,11 @@ public class CityMap3d : MonoBehaviour
     public int GetCurrentStartIndex()
     {
         int min = City.LevelLocations.Length - 1;
-        for (int i = 0; i < CurrentNodeIndex.Length; i++)
+        for (int i = 0; i < NodeLevelIndex.Length; i++)
         {
-            if (City.LevelLocations[CurrentNodeIndex[i]].localPosition.z < City.LevelLocations[min].localPosition.z)
+            if (City.LevelLocations[NodeLevelIndex[i]].localPosition.z < City.LevelLocations[min].localPosition.z)
             {
-                min = CurrentNodeIndex[i];
+                min = NodeLevelIndex[i];
             }
         }
         return min;
