@@ -242,11 +242,11 @@ public class LevelNode : MonoBehaviour
         
         // Stops any challenge pulse and restores the plain border, since this node may have shown
         // a challenge before.
-        foreach(TweenColor change in this.BorderColorTweens)
-            change.enabled = false;
+        foreach(TweenColor tween in this.BorderColorTweens)
+            tween.enabled = false;
 
-        foreach(UISprite change in this.ColorizedBorders)
-            change.color = LevelBorderColor;
+        foreach(UISprite border in this.ColorizedBorders)
+            border.color = LevelBorderColor;
 
         if (isNewLevel)
             this.RefreshFriendPhotos();
@@ -419,14 +419,14 @@ public class LevelNode : MonoBehaviour
         if ((int)level.ChallengeType < this.ChallengeColorsBase.Length)
         {
             // 'tween' the colors so they pulse
-            foreach (TweenColor change in this.BorderColorTweens)
+            foreach (TweenColor tween in this.BorderColorTweens)
             {
-                change.from = this.ChallengeColorsBase[(int)level.ChallengeType];
-                change.to = this.ChallengeColorsPulse[(int)level.ChallengeType];
+                tween.from = this.ChallengeColorsBase[(int)level.ChallengeType];
+                tween.to = this.ChallengeColorsPulse[(int)level.ChallengeType];
                 // Reset restarts the tween from the new 'from' colour, so a reused tween picks up
                 // this challenge's colours.
-                change.Reset();
-                change.PlayForward();
+                tween.Reset();
+                tween.PlayForward();
             }
         }
 
