@@ -315,18 +315,18 @@ public class NewCityMapPanel : GUIPanel
                 {
                     CurrentGate = LevelNode.LevelName;
                     // Gate names carry their number after the 4-char "GATE" prefix. "GATE05" gives
-                    // 6 levels. If CityGate is "GATE02", 6 - (1 + 2) leaves 3. A non-numeric
+                    // zone 6. If CityGate is "GATE02", 6 - (1 + 2) leaves zone 3. A non-numeric
                     // suffix makes int.Parse throw.
-                    int numLevels = int.Parse(LevelNode.LevelName.Substring(4)) + 1;
+                    int zoneNumber = int.Parse(LevelNode.LevelName.Substring(4)) + 1;
                     // The GateLevelReqs indexer throws if this gate has no entry.
                     int neededStars = PlayerProfile.Inst.GetRemainingStars(CurrentCity.GateLevelReqs[LevelNode.LevelName]);
                     
                     if (CurrentCity.CityGate != string.Empty && LevelIsGate(CurrentCity.CityGate))
                     {
-                        numLevels -= 1 + int.Parse(CurrentCity.CityGate.Substring(4,2));
+                        zoneNumber -= 1 + int.Parse(CurrentCity.CityGate.Substring(4,2));
                     }
 
-                    ((UnlockGateScreen)CommonScreensMgr.Inst.getPanel("UnlockGateScreen")).PromptUnlockLevels(cityLocKey, numLevels, neededStars, UnlockGateCallback);
+                    ((UnlockGateScreen)CommonScreensMgr.Inst.getPanel("UnlockGateScreen")).PromptUnlockLevels(cityLocKey, zoneNumber, neededStars, UnlockGateCallback);
                 }
             }
             else if (LevelNode.CurrentAccessibility == Defines.CityNodeType.Beaten
@@ -343,15 +343,15 @@ public class NewCityMapPanel : GUIPanel
             {
                 // Check for gate
                 CurrentGate = CurrentLevelName;
-                int numLevels = int.Parse(CurrentLevelName.Substring(4)) + 1;
+                int zoneNumber = int.Parse(CurrentLevelName.Substring(4)) + 1;
                 int neededStars = PlayerProfile.Inst.GetRemainingStars(CurrentCity.GateLevelReqs[CurrentLevelName]);
 
                 if (CurrentCity.CityGate != string.Empty && LevelIsGate(CurrentCity.CityGate))
                 {
-                    numLevels -= 1 + int.Parse(CurrentCity.CityGate.Substring(4, 2));
+                    zoneNumber -= 1 + int.Parse(CurrentCity.CityGate.Substring(4, 2));
                 }
 
-                ((UnlockGateScreen)CommonScreensMgr.Inst.getPanel("UnlockGateScreen")).PromptUnlockLevels(cityLocKey, numLevels, neededStars, UnlockGateCallback);
+                ((UnlockGateScreen)CommonScreensMgr.Inst.getPanel("UnlockGateScreen")).PromptUnlockLevels(cityLocKey, zoneNumber, neededStars, UnlockGateCallback);
             }
             else
             {
