@@ -43,7 +43,7 @@ public class StarsTest : MonoBehaviour
 	// Each sequence takes a new id; an older one stops once the id has moved on.
 	private int starRun;
 
-	IEnumerator StarStart(int num)
+	IEnumerator StarStart(int starCount)
 	{
 		int run = ++starRun;
 		// Resets every star so a new key press restarts the sequence.
@@ -54,8 +54,8 @@ public class StarsTest : MonoBehaviour
 
 		yield return new WaitForSeconds(initialDelay);		
 
-		// num must not exceed the length of stars or effects.
-		for (int i = 0; i < num && run == starRun; i++)
+		// starCount must not exceed the length of stars or effects.
+		for (int i = 0; i < starCount && run == starRun; i++)
 		{
 			if (stars[i] != null)
 			{
@@ -70,14 +70,14 @@ public class StarsTest : MonoBehaviour
 		}
 	}
 
-	IEnumerator StartEffect(int num, int run)
+	IEnumerator StartEffect(int starIndex, int run)
 	{
 		yield return new WaitForSeconds(effectDelay);
 
-		if (run == starRun && effects[num] != null)
+		if (run == starRun && effects[starIndex] != null)
 		{
-			effects[num].SetActive(true);
-			effects[num].GetComponent<ParticleSystem>().Play();			
+			effects[starIndex].SetActive(true);
+			effects[starIndex].GetComponent<ParticleSystem>().Play();			
 		}
 	}
 }
