@@ -1110,7 +1110,7 @@ public class NewCityMapPanel : GUIPanel
     /// <summary>
     /// Scrolls the map down or up until the next level.
     /// </summary>
-    /// <param name="firstLevel">The absolute index of the first node on the level (not the absolute city map level index).</param>
+    /// <param name="firstLevel">The city map level index of the first visible level before the move (not a node slot).</param>
     /// <param name="goUp">True if going up (deliniates nodes different in some ways).</param>
     public void CycleNodes(int firstLevel, bool goUp)
     {
