@@ -418,12 +418,12 @@ public class CityMap3d : MonoBehaviour
             NodeLevelIndex = new int[MinVisibleNodes];
             for (int i = 0; i < MinVisibleNodes; i++)
             {
-                LevelNodes[i] = ((GameObject)Instantiate(Node)).transform;
+                LevelNodes[i] = Instantiate(Node).transform;
                 LevelNodes[i].parent = TransRoot;
             }
-            BossTravelNode = ((GameObject)Instantiate(BossNode)).transform;
+            BossTravelNode = Instantiate(BossNode).transform;
             BossTravelNode.parent = TransRoot;
-            ChallengeNode = ((GameObject)Instantiate(BossNode)).transform;
+            ChallengeNode = Instantiate(BossNode).transform;
             ChallengeNode.parent = TransRoot;
             ChallengeNode.name = "ChallengeNode";
         }
@@ -442,7 +442,7 @@ public class CityMap3d : MonoBehaviour
         ChallengeNode.GetComponent<MeshFilter>().mesh = NodeMeshes[NewCityMapPanel.CHALLENGE_NODE_MESH_INDEX];
         ChallengeNode.gameObject.SetActive(false);
 
-        CurrentLevelEffects = ((GameObject)Instantiate(CurrentLevelPrefab)).transform;
+        CurrentLevelEffects = Instantiate(CurrentLevelPrefab).transform;
         ActivateCurrentEffects(false);
 
         // Each level location gets two anchors: one at UINodeOffset height for the UI and one at
@@ -659,7 +659,7 @@ public class CityMap3d : MonoBehaviour
 
     private IEnumerator PerformLevelBeaten(int absoluteIndex)
     {
-        ParticleSystem LevelBeatenParts = ((GameObject)Instantiate(LevelBeatenPrefab)).GetComponent<ParticleSystem>();
+        ParticleSystem LevelBeatenParts = Instantiate(LevelBeatenPrefab).GetComponent<ParticleSystem>();
         // The effect is parented into the level space so it scrolls with the map.
         LevelBeatenParts.transform.parent = City.LevelLocations[0].parent;
         LevelBeatenParts.transform.localScale = Vector3.one;

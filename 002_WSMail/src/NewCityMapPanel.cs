@@ -554,7 +554,7 @@ public class NewCityMapPanel : GUIPanel
         // Build Node List
         for (int i = CurrentNodes.Count; i < CityManager.MinVisibleNodes; ++i)
         {
-            CurrentNodes.Add((LevelNode)Instantiate(LevelNodePrefab));
+            CurrentNodes.Add(Instantiate(LevelNodePrefab));
             CurrentNodes[i].SetupFollowCameras(CityManager.camera, UICamera.mainCamera, CityManager.GetNodeTransform(i), CityManager.GetCollisionTransform(i));
 
             // Add to map anchor and reset for correct setup
@@ -567,7 +567,7 @@ public class NewCityMapPanel : GUIPanel
         // transforms.
         if (ChallengeNode == null)
         {
-            ChallengeNode = (LevelNode)Instantiate(LevelNodePrefab);
+            ChallengeNode = Instantiate(LevelNodePrefab);
             ChallengeNode.SetupFollowCameras(CityManager.camera, UICamera.mainCamera, CityManager.GetChallengeUITransform(), CityManager.GetChallengeCollisionTransform());
             ChallengeNode.transform.parent = MapNodeAnchor.transform;
             ChallengeNode.transform.localScale = Vector3.one;
