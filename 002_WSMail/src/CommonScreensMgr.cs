@@ -145,13 +145,13 @@ public sealed class CommonScreensMgr : MonoBehaviour
 	/// <summary>
 	/// Shifts the depth of every widget in the subtree, e.g. depth 3 with a shift of 10 becomes 13.
 	/// </summary>
-	public static void AdjustWidgetDepth( Transform shift, int depthShift )
+	public static void AdjustWidgetDepth( Transform root, int depthShift )
 	{
-		UIWidget w = shift.GetComponent< UIWidget >();
+		UIWidget w = root.GetComponent< UIWidget >();
 		if( w != null )
 			w.depth += depthShift;
 
-		foreach( Transform child in shift ) {
+		foreach( Transform child in root ) {
 			AdjustWidgetDepth( child, depthShift );
 		}
 	}

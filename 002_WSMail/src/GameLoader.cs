@@ -13,8 +13,8 @@ public class GameLoader : MonoBehaviour {
 		{
 			// If GameMgr isn't found, this must be a new scene.
 			// Load up shell loader
-			GameObject shell = new GameObject("SetupController");
-            SetupController start_up_controller = shell.AddComponent<SetupController>();
+			GameObject setupController = new GameObject("SetupController");
+            setupController.AddComponent<SetupController>();
 			return;
 		}
 		
@@ -49,10 +49,10 @@ public class GameLoader : MonoBehaviour {
 		for(int i = 0; i < GameMgr.Inst.EnemyPrefabs.Length; ++i)
 		{
 			// One group per EnemyPrefabs entry.
-			EnemyGroup enemy = (new GameObject("Enemy Group", typeof(EnemyGroup))).GetComponent<EnemyGroup>();
-			enemy.SpawnEnemies(GameMgr.Inst.EnemyPrefabs[i]);
+			EnemyGroup enemyGroup = (new GameObject("Enemy Group", typeof(EnemyGroup))).GetComponent<EnemyGroup>();
+			enemyGroup.SpawnEnemies(GameMgr.Inst.EnemyPrefabs[i]);
 			
-			foreach(NpcControl npc in enemy.InitialEnemies)
+			foreach(NpcControl npc in enemyGroup.InitialEnemies)
 			{
 				// Empty slots in a group are skipped.
 				if (npc == null) continue;
@@ -71,9 +71,9 @@ public class GameLoader : MonoBehaviour {
 			}
 			
 			// The group is parked under Purgatory at the local origin until it is used.
-			enemy.gameObject.transform.parent = GameSystem.Inst.Purgatory.transform;
-			enemy.gameObject.transform.localPosition = Vector3.zero;
-			GameSystem.Inst.EnemyAvailableList.Add(enemy);
+			enemyGroup.gameObject.transform.parent = GameSystem.Inst.Purgatory.transform;
+			enemyGroup.gameObject.transform.localPosition = Vector3.zero;
+			GameSystem.Inst.EnemyAvailableList.Add(enemyGroup);
 		}
 		
 		// Runs only after every group is in EnemyAvailableList.

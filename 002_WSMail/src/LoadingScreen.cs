@@ -79,12 +79,12 @@ public class LoadingScreen : GUIPanel
         _loadingTime += Time.deltaTime;
     }
 
-    IEnumerator LoadLevelAsync(string name)
+    IEnumerator LoadLevelAsync(string levelName)
     {
         // The screen is shown for at least a second before the scene switch and again after it.
         yield return new WaitForSeconds(_minLoadingTime);
 
-        Application.LoadLevel(name);
+        Application.LoadLevel(levelName);
         yield return new WaitForSeconds(_minLoadingTime);
 
         // This was implemented as a coroutine so that we can load objects and wait for them
@@ -164,7 +164,7 @@ public class LoadingScreen : GUIPanel
     }
 
     // Show the loading window and load the new map.
-    public void LoadLevel(string name)
+    public void LoadLevel(string levelName)
     {
         // Stays true until ClearLoadScreen hides the screen.
         _isLoading = true;
@@ -177,6 +177,6 @@ public class LoadingScreen : GUIPanel
 
         TransitionIn();
 
-        StartCoroutine(LoadLevelAsync(name));
+        StartCoroutine(LoadLevelAsync(levelName));
     }
 }

@@ -261,7 +261,7 @@ public class TutorialScreen : GUIPanel
 		ActivateMessage(header, message, new Vector3(-457, 110, 0), textHeight, -1, -1);
 	}
 
-	private void ActivateMessage(string header, string message, Vector3 pos, int textHeight, int newHeight = -1, int newWidth = -1, bool leftInput = true, string[] message_vars = null)
+	private void ActivateMessage(string header, string message, Vector3 pos, int textHeight, int newHeight = -1, int newWidth = -1, bool leftAnchor = true, string[] message_vars = null)
 	{
 		HeaderLabel.text = Localization.Localize(header);
 		if (message_vars == null)
@@ -280,7 +280,7 @@ public class TutorialScreen : GUIPanel
 		// The position must be set before SetTransitionAnchor. The right-anchor branch adds to
 		// this value instead of replacing it.
 		MessageRoot.transform.localPosition = pos;
-		SetTransitionAnchor(leftInput);
+		SetTransitionAnchor(leftAnchor);
 		MessageRoot.gameObject.SetActive(true);
 		MessageRoot.PlayForward();
 		AudioController.Play("sfx_ui_tutorial_in");
@@ -1517,9 +1517,9 @@ public class TutorialScreen : GUIPanel
 
 			float factor = Mathf.Abs(((timer - Time.realtimeSinceStartup) / pulseDur) - (pulseDur)) * 2f;
 
-			foreach (MatchItem nuke in GlowTiles)
+			foreach (MatchItem tile in GlowTiles)
 			{
-				nuke.tileSprite.color = Color.Lerp(Color.grey, Color.white, factor);
+				tile.tileSprite.color = Color.Lerp(Color.grey, Color.white, factor);
 			}
 
 			yield return null;
@@ -1527,9 +1527,9 @@ public class TutorialScreen : GUIPanel
 
 		if (currentSequence == sequence)
 		{
-			foreach (MatchItem nuke in GlowTiles)
+			foreach (MatchItem tile in GlowTiles)
 			{
-				nuke.tileSprite.color = Color.white;
+				tile.tileSprite.color = Color.white;
 			}
 		}
 	}
@@ -1602,18 +1602,18 @@ public class TutorialScreen : GUIPanel
 		}
 	}
 
-	private void ShowAnchoredMessage(string header, string message, string attachments, int textHeight, int newHeight = -1, int newWidth = -1, bool leftInput =  true, string[] message_vars = null)
+	private void ShowAnchoredMessage(string header, string message, string anchorPath, int textHeight, int newHeight = -1, int newWidth = -1, bool leftAnchor =  true, string[] message_vars = null)
 	{
 		Vector3 fakePos = Vector3.one;
 		// GameObject.Find returns null for a missing path, and .transform then throws, so the
 		// anchor object must exist and be active.
-		Transform anchor = GameObject.Find(attachments).transform;
+		Transform anchor = GameObject.Find(anchorPath).transform;
 		// Either child may be missing. A null target leaves that part where ActivateMessage put
 		// it.
 		MessageRootTarget = anchor.FindChild("MessageRoot");
 		CaretTarget = anchor.FindChild("Caret");
 
-		ActivateMessage(header, message, fakePos, textHeight, newHeight, newWidth, leftInput, message_vars);
+		ActivateMessage(header, message, fakePos, textHeight, newHeight, newWidth, leftAnchor, message_vars);
 		ActivateVignetteFader(true);
 
 		if (CaretTarget != null)
@@ -1794,7 +1794,7 @@ public class TutorialScreen : GUIPanel
 		}
 	}
 
-	public void EnchanceMessage()
+	public void EnhanceMessage()
 	{
 		if (currentTut == Tutorial.BlastTiles && sequence == 1)
 		{
@@ -3019,7 +3019,7 @@ public class TutorialScreen : GUIPanel
 
 		if ((!ret && currentTut == Tutorial.BlastTiles) && sequence == 1)
 		{
-			CurrentTutorialScreen.EnchanceMessage();
+			CurrentTutorialScreen.EnhanceMessage();
 		}
 
 		return ret;
