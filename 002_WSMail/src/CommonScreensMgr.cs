@@ -122,7 +122,7 @@ public sealed class CommonScreensMgr : MonoBehaviour
 
 	public DebugScreen CreateDebugPanel()
 	{
-		DebugScreen panel = ((GameObject)Instantiate( _debugPanel ) ).GetComponent< DebugScreen >();
+		DebugScreen panel = Instantiate( _debugPanel ).GetComponent< DebugScreen >();
 		panel.transform.parent = _uiRoot.transform.FindChild("Camera/Anchor");
 		panel.transform.localPosition = Vector3.zero;
 		panel.transform.localScale = Vector3.one;

@@ -2050,7 +2050,7 @@ public class TutorialScreen : GUIPanel
 				HighlightObject(GameSystem.Inst.Hud.transform.FindChild("ObjectiveAnchor"), 1000);
 				// The highlight fades on its own after 4 seconds of scaled time. The message stays
 				// until the player makes a match.
-				StartCoroutine(WaitAndDisableFader(4f));
+				StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 				if (GameBoard.Inst.curTiles.Count > 0)
 				{
 					FreshMatch = false;
@@ -2163,7 +2163,7 @@ public class TutorialScreen : GUIPanel
 						ProgressTutorial();
 						StartCoroutine(PulseTile(item, sequence));
 						HighlightObject(item.transform, 1000);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 					}
 
 					// No rubble tile on the board: leaving combat still advances to step 2, which
@@ -2188,7 +2188,7 @@ public class TutorialScreen : GUIPanel
 						ProgressTutorial();
 						StartCoroutine(PulseTile(item, sequence));
 						HighlightObject(item.transform, 1000);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 					}
 				}
 				break;
@@ -2363,7 +2363,7 @@ public class TutorialScreen : GUIPanel
 						// Clipping stays off while the tile is highlighted and is turned back on
 						// in DisableMessageAndDestroy.
 						ActivateBoardClipping(false);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 
 						ActivateTileInfoImage(item.tileSprite.spriteName);
 
@@ -2455,7 +2455,7 @@ public class TutorialScreen : GUIPanel
 						StartCoroutine(PulseTile(item, sequence));
 						HighlightObject(item.transform, 1000);
 						ActivateBoardClipping(false);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 					}
 				}
 				break;
@@ -2529,7 +2529,7 @@ public class TutorialScreen : GUIPanel
 							StartCoroutine(PulseTile(item, sequence));
 							HighlightObject(item.transform.transform, 1000);
 							ActivateBoardClipping(false);
-							StartCoroutine(WaitAndDisableFader(4f));
+							StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 						}
 					}
 				}
@@ -2625,7 +2625,7 @@ public class TutorialScreen : GUIPanel
 						StartCoroutine(PulseTile(item, sequence));
 						HighlightObject(item.transform, 1000);
 						ActivateBoardClipping(false);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 
 						ActivateTileInfoImage(item.tileSprite.spriteName);
 
@@ -2666,7 +2666,7 @@ public class TutorialScreen : GUIPanel
 						StartCoroutine(PulseTile(item, sequence));
 						HighlightObject(item.transform, 1000);
 						ActivateBoardClipping(false);
-						StartCoroutine(WaitAndDisableFader(4f));
+						StartCoroutine(WaitAndDisableFader(FADER_DISABLE_WAIT));
 					}
 				}
 				break;
