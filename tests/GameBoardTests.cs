@@ -1,6 +1,5 @@
 // Tests of GameBoard: chains dragged over the Game scene's board (LEVEL010), scoring, refill, power nodes, hand-off to combat, enemy attacks, boost tutorials.
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using TT = Defines.TileTypes;
@@ -207,7 +206,7 @@ public class GameBoardTests
 	{
 		NpcControl enemy = GameSystem.Inst.TargetEnemy;
 		Weapon shell = new GameObject("shell").AddComponent<Weapon>();
-		typeof(NpcControl).GetField("_attackPatterns", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(enemy, new[] { new AttackPattern { AttackInfo = new[] {
+		TestEngine.SetField(enemy, "_attackPatterns", new[] { new AttackPattern { AttackInfo = new[] {
 			new AttackInformation { AttackDamage = 1, AttackAnim = new Defines.AnimationInfo() },
 			new AttackInformation { AttackDamage = 9, AttackAnim = new Defines.AnimationInfo(), WeaponPrefab = shell, LaunchTransform = enemy.transform } } } });
 		enemy.ResetObject();

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -200,7 +199,7 @@ public class GameJobsTests
 		TweenScale s = go.AddComponent<TweenScale>();
 		s.to = Vector3.one * 2;
 		TweenController c = go.AddComponent<TweenController>();
-		typeof(TweenController).GetField("tweens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, new UITweener[] { a, s });
+		TestEngine.SetField(c, "tweens", new UITweener[] { a, s });
 		go.SetActive(true);
 		Assert.False(s.enabled);
 		int done = 0;
@@ -235,7 +234,7 @@ public class GameJobsTests
 		fx.gameObject.SetActive(false);
 		foreach (var f in new (string, object)[] { ("star", Child<UISprite>(go, "Star")), ("starText", new UILabel[0]), ("levelText", level),
 			("slider", slider), ("par", new[] { fx.gameObject, null, null }), ("ScoreAnimDelay", 0.5f) })
-			typeof(LevelUpBar).GetField(f.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bar, f.Item2);
+			TestEngine.SetField(bar, f.Item1, f.Item2);
 		go.SetActive(true);
 		Host.Frame();
 		Time.timeScale = 0;
@@ -295,9 +294,9 @@ public class GameJobsTests
 		go.SetActive(false);
 		PowerupHudDisplay hud = go.AddComponent<PowerupHudDisplay>();
 		TweenController sparkle = go.AddComponent<TweenController>();
-		typeof(TweenController).GetField("tweens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sparkle, new UITweener[0]);
-		typeof(PowerupHudDisplay).GetField("SparkleControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hud, sparkle);
-		typeof(PowerupHudDisplay).GetField("SparkleDelay", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hud, 1f);
+		TestEngine.SetField(sparkle, "tweens", new UITweener[0]);
+		TestEngine.SetField(hud, "SparkleControl", sparkle);
+		TestEngine.SetField(hud, "SparkleDelay", 1f);
 		go.SetActive(true);
 		int first = 0, second = 0;
 		hud.ActivateHintSparkleEffects(true, () => first++);

@@ -1,6 +1,7 @@
 // Test helper: a fresh engine (no objects, time 0) on a new temporary data folder, seed 1.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 public static class TestEngine
@@ -35,6 +36,10 @@ public static class TestEngine
 		string path = Path.Combine(Application.persistentDataPath, file);
 		File.WriteAllText(path, File.ReadAllText(path).Replace(text, by));
 	}
+
+	// Sets a private serialized field, as a layout would.
+	public static void SetField(object target, string field, object value) =>
+		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
 	// Runs frames (1/30 s each) for that long.
 	public static void Wait(float seconds) { for (int n = (int)Math.Ceiling(seconds * 30 - 1e-3); n > 0; n--) Host.Frame(); }
